@@ -11,7 +11,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Forms;
 using WelriRa.Help;
-using WelriRa.Renderer;
 using WelriRa.Settings;
 using Application = System.Windows.Application;
 using Directory = System.IO.Directory;

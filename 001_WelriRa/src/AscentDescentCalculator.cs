@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Xml;
 using System.Xml.XPath;
-using GlobalConfig;
-using WelriRa.Elements;
 using WelriRa.Property;
-using MiscControlsPortable;
 using WelriRa.Properties;
 
 namespace WelriRa

@@ -7,8 +7,6 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Controls;
 using System.Windows.Input;
-using WelriRa.Custom;
-using WelriRa.Windows;
 using WelriRa.Actions.GaugeDesignerActions;
 
 namespace WelriRa

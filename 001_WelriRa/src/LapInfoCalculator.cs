@@ -4,7 +4,6 @@ using System.Xml;
 using System.Xml.XPath;
 using System.Reflection;
 using System.Xml.Schema;
-using WelriRa.Resource;
 using WelriRa.Property;
 using WelriRa;
 

@@ -12,18 +12,14 @@ using System.ComponentModel;
 using System.Collections.Generic;
 using System.Windows.Forms.Integration;
 using System.Windows.Threading;
-using WelriRa.Utility;
 using System.Management;
 using System.Drawing;
-using ColorPicker.Models;
 using WelriRa.Actions;
 using System.Windows.Media.Effects;
 using Microsoft.Win32.SafeHandles;
 
 using DataRow = System.Collections.Generic.Dictionary<string, double>;
-using WelriRa.DataLoggers.AIMDataLogger;
 using WelriRa.Actions.MainWindowActions;
-using WelriRa.SplashScreen;
 using WelriRa.Settings;
 
 namespace WelriRa

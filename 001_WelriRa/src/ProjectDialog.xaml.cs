@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
 using Microsoft.Win32;
-using LanvaVan;
 using WelriRa.Settings;
 
 namespace WelriRa

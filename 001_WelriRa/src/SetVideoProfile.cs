@@ -1,6 +1,5 @@
 using System;
 
-using WelriRa.Serialization;
 using System.Xml.XPath;
 
 namespace WelriRa

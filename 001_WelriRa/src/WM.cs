@@ -2,7 +2,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Windows;
-using ColorPicker;
 
 /// <summary>
 /// Values of Win32 window messages for use in window procedure hooks; the enum is uint to match the

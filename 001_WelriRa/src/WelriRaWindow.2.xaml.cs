@@ -10,14 +10,12 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 
-using WelriRa.PreProcess;
 using WelriRa.DataLoggers;
 
 using WelriRa.Actions;
 using WelriRa.Actions.MainWindowActions;
 
 using ICSharpCode.SharpZipLib.Zip;
-using Win32_Game_Utils;
 
 namespace WelriRa
 {

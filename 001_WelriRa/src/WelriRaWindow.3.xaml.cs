@@ -16,7 +16,6 @@ using System.Windows.Interop;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using WelriRa.Actions.MainWindowActions;
-using WelriRa.Dialogs;
 
 namespace WelriRa
 {

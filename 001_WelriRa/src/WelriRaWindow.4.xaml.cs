@@ -10,7 +10,6 @@ namespace WelriRa {
     using System.Runtime.CompilerServices;
     using System.Threading;
     using System.Windows.Threading;
-    using ColorPicker;
     using WelriRa.Actions;
     using WelriRa.Actions.MainWindowActions;
     using WelriRa.DataLoggers;

@@ -1,9 +1,5 @@
 namespace WelriRa
 {
-    using Chart;
-    using Chart.ZedGraphMods;
-    using MathParseUtil;
-    using SharedGraphicsUtils;
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;

@@ -18,7 +18,6 @@ using System.Windows.Media;
 using ZedGraph;
 using WelriRa;
 using WelriRa.Actions;
-using WelriRa.Actions.ChildWindowActions;
 using WelriRa.Actions.MainWindowActions;
 using WelriRa.Help;
 using System.Diagnostics.Contracts;

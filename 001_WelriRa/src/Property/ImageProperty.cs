@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Windows.Controls;
-using WelriRa.Resource;
 using System.IO;
 using System.Reflection;
 using System.Windows;

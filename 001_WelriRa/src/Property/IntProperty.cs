@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Controls;
 using System.Windows.Data;
-using WelriRa.Resource;
 using System.Windows;
 
 namespace WelriRa.Property

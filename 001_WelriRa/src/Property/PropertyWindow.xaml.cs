@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using WelriRa.Resource;
 using WelriRa.Settings;
-using WelriRa.Out.Function;
 using System.ComponentModel;
 using WelriRa.Help;
 

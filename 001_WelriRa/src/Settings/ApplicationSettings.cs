@@ -7,8 +7,6 @@ using System.Windows;
 using System.Xml;
 using System.Diagnostics;
 
-using WelriRa.GaugeProfiler;
-using WelriRa.Calculators;
 
 #endregion
 

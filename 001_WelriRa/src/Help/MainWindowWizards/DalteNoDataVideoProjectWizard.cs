@@ -1,4 +1,3 @@
-using WelriRa.Help.MainWindow.WizardSteps;
 
 namespace WelriRa.Help.MainWindowWizards
 {
