@@ -19,7 +19,7 @@ namespace WelriRa
     /// Interaction logic for Window1.xaml
     /// </summary>
     public partial class WelriRaWindow : System.Windows.Window, INotifyPropertyChanged,
-        MainWindowActions.IActionHandler, IComponentResizeHandler
+        WelriRa.Actions.MainWindowActions.IActionHandler, IComponentResizeHandler
     {
         public event PropertyChangedEventHandler PropertyChanged;
         private void OnPropertyChanged(string name)

@@ -22,7 +22,7 @@ namespace WelriRa
     /// <summary>
     /// Interaction logic for WelriRaWindow.xaml.
     /// </summary>
-    public partial class WelriRaWindow : Window, INotifyPropertyChanged, MainWindowActions.IActionHandler, IComponentResizeHandler
+    public partial class WelriRaWindow : Window, INotifyPropertyChanged, WelriRa.Actions.MainWindowActions.IActionHandler, IComponentResizeHandler
     {
 #region Main Window Actions
 

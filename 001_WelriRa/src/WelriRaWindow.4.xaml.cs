@@ -396,7 +396,6 @@ namespace WelriRa {
             
         }
 
-        enum AlignmentHorizontal { Left, Center, Right }
 
         private void AlignHorizontally( AlignmentHorizontal alignment ) {
             try {
@@ -475,7 +474,6 @@ namespace WelriRa {
             }
         }
 
-        enum AlignmentVertical { Top, Center, Bottom }
 
         private void AlignVertically( AlignmentVertical alignment ) {
             try {
