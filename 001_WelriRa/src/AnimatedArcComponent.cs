@@ -136,7 +136,7 @@ namespace WelriRa
             // A missing loop attribute reads as false.
             loop = XMLTools.GetBoolAttribute(componentNode, LOOP_ATTRIBUTE_NAME, false).Value;
             analogRangeSettings.DeSerialize(componentNode);
-            penSettings = new PenSettings(componentNode);
+            penSettings = new PenSettings(componentNode, null);
         }
 
         public override void Serialize(string gaugeDir, XmlDocument xmlDoc, XmlNode componentNode)
@@ -147,7 +147,7 @@ namespace WelriRa
             XMLTools.AddAttribute(xmlDoc, componentNode, LOOP_ATTRIBUTE_NAME, loop);
 
             analogRangeSettings.Serialize(xmlDoc, componentNode);
-            penSettings.Serialize(xmlDoc, componentNode);
+            penSettings.Serialize(xmlDoc, componentNode, null);
         }
 
         public override void CloneFrom(Component orig)

@@ -152,6 +152,7 @@ namespace WelriRa
                     try
                     {
                         Trace.WriteLine("Validating license.");
+                        LicenseManager.Singleton.ValidateLicense();
                         Trace.WriteLine("License validated. Partner ID = " + LicenseManager.Singleton.PartnerID + ".");
                     }
                     catch (Exception ex)

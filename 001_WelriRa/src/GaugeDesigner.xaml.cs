@@ -1658,7 +1658,7 @@ namespace WelriRa
 			}
 
 			// An unchanged dialog leaves no history entry.
-			if (input.Type == inputNameDialog.InputType && input.Name.Equals(inputNameDialog.InputName) && input.FromFastestLapSamePos == inputNameDialog.FromFastestLapSamePos)
+			if (input.Type.IsEqual(inputNameDialog.InputType) && input.Name.Equals(inputNameDialog.InputName) && input.FromFastestLapSamePos == inputNameDialog.FromFastestLapSamePos)
 			{
 				return;
 			}

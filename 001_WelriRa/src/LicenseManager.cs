@@ -152,7 +152,7 @@ namespace WelriRa
             // 1.7.2a: populate the request       
             try
             {
-                webRequest = WebRequest.Create(ACTIVATION_URL);
+                webRequest = WebRequest.Create(ApplicationSettings.Singleton.ActivationURL ?? ACTIVATION_URL);
                 webRequest.ContentType = "application/x-www-form-urlencoded";
                 webRequest.Method = "POST";
                 webRequest.Proxy = WebRequest.GetSystemWebProxy();
@@ -262,7 +262,7 @@ namespace WelriRa
             // 1.7.2a: populate the request       
             try
             {
-                webRequest = WebRequest.Create(DEACTIVATION_URL);
+                webRequest = WebRequest.Create(ApplicationSettings.Singleton.DeactivationURL ?? DEACTIVATION_URL);
                 webRequest.ContentType = "application/x-www-form-urlencoded";
                 webRequest.Method = "POST";
                 webRequest.Proxy = WebRequest.GetSystemWebProxy();

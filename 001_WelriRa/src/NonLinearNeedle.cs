@@ -146,6 +146,7 @@ namespace WelriRa
         /// </summary>
         override public void Configure(float transparency, IList<Input> inputs, IList<DataProfile> dataLogger)
         {
+            ConfigureInputs(inputs, dataLogger);
             penSettings.Configure(transparency);
 
             analogRangeSettings.Configure(parent, GetLogger((int)INPUT_INDICES.VALUE_INPUT_INDEX, dataLogger), GetLoggerColumnIndex((int)INPUT_INDICES.VALUE_INPUT_INDEX, dataLogger));

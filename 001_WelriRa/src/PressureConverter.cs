@@ -167,8 +167,8 @@ namespace WelriRa
             base.GetPropertyGroups(propertyGroups);
             PropertyGroup conversionGroup = new PropertyGroup("Conversion Settings");
             propertyGroups.Add(conversionGroup);
-            conversionGroup.Properties.Add(new StringsProperty("InputUnit", "Input Unit", PressureConverter.PRESSURE_UNITS));
-            conversionGroup.Properties.Add(new StringsProperty("OutputUnit", "Output Unit", PressureConverter.PRESSURE_UNITS));
+            conversionGroup.Properties.Add(new StringsProperty("InputUnit", "Input Unit", PressureConverter.PRESSURE_UNITS, false));
+            conversionGroup.Properties.Add(new StringsProperty("OutputUnit", "Output Unit", PressureConverter.PRESSURE_UNITS, false));
             conversionGroup.Properties.Add(new BoolProperty("MakeRelativeToAtmosphere", "Make relative to atmospheric pressure."));
         }
 

@@ -130,8 +130,8 @@ namespace WelriRa
             base.GetPropertyGroups(propertyGroups);
             PropertyGroup conversionGroup = new PropertyGroup("Conversion Settings");
             propertyGroups.Add(conversionGroup);
-            conversionGroup.Properties.Add(new StringsProperty("InputUnit", "Input Unit", TemperatureConverter.TEMPERATURE_UNITS));
-            conversionGroup.Properties.Add(new StringsProperty("OutputUnit", "Output Unit", TemperatureConverter.TEMPERATURE_UNITS));
+            conversionGroup.Properties.Add(new StringsProperty("InputUnit", "Input Unit", TemperatureConverter.TEMPERATURE_UNITS, false));
+            conversionGroup.Properties.Add(new StringsProperty("OutputUnit", "Output Unit", TemperatureConverter.TEMPERATURE_UNITS, false));
         }
 
         /// <summary>

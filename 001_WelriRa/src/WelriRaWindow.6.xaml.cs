@@ -556,7 +556,6 @@ namespace WelriRa
                 if (analysisTabSelected && inActionStack == false)
                 {
                     CheckBox laptimeCheckBox = (CheckBox)sender;
-                    Chart chart = project.ChartManager.Charts[analysisTabIndex];
                     int lapnumber = (int)laptimeCheckBox.Tag;
                     ChartAddLapAction chartAction = new ChartAddLapAction(this, (WelriRa.Chart.ChartType)analysisTabIndex, analysisTabInfo[analysisTabIndex], lapnumber);
                     chartAction.Do();

@@ -340,6 +340,7 @@ namespace WelriRa.DataLoggers
 				{
 					// ExitCode throws if the process was killed and disposed by OnCancel. In that
 					// case it stays -1 and the extraction counts as failed.
+					this.ffmpegProcess.WaitForExit();
 					exitCode = this.ffmpegProcess.ExitCode;
 				}
 				catch (Exception)

@@ -1358,6 +1358,8 @@ namespace WelriRa.DataLoggers
 			if (!cc.Cancelled)
 			{
 				Calculator calc = cc.ChosenCalculator.CreateInstance();
+				if (calc.ShouldPromptForInfo)
+					calc.PromptForInfo(this);
 				profile.Calculators.Add(calc);
 
 				this.calculatorsListBox.DataContext = null;

@@ -20,7 +20,7 @@ namespace WelriRa.DataLoggers {
 
                 using( StreamWriter sw = new StreamWriter( csvFileName, false ) ) {
                     sw.WriteLine( @"LanvaVan SpeedAngle CSV File" );
-                    sw.WriteLine( @"Time,Latitude,Longitude,Speed,Angle,MaxAngle,AccelGs,Lap" );
+                    sw.WriteLine( @"Time,Latitude,Longitude,Speed,Angle,MaxAngle,AccelGs,Lap,Distance,Bearing" );
 
                     using( StreamReader sr = new StreamReader( saFi.FullName ) ) {
                         bool foundDataLine = false;
@@ -86,23 +86,23 @@ namespace WelriRa.DataLoggers {
                                     angleValue = angleValue / 80 * 1.5;
                                     maxAngleValue = maxAngleValue / 80 * 1.5;
 
-                                    // The column values here do not follow the header order; each
-                                    // CSV row is written in the order shown.
+                                    // Both rows follow the header order; the second holds speed and
+                                    // max angle 0.05 s later.
                                     sw.WriteLine( startTime.AddSeconds( timeSecs ).ToUniversalTime().ToString( @"yyyy/MM/dd HH:mm:ss.fff" ) + ',' +
-                                                  distance + ',' +
                                                   latitude + ',' +
+                                                  longitude + ",," +
+                                                  angleValue + ",," +
                                                   accelGs + ',' +
-                                                  longitude + ',' +
-                                                  bearing + ',' +
-                                                  angleValue + ',' +
-                                                  lap );
+                                                  lap + ',' +
+                                                  distance + ',' +
+                                                  bearing );
 
                                     sw.WriteLine( startTime.AddSeconds( timeSecs + 0.05 ).ToUniversalTime().ToString( @"yyyy/MM/dd HH:mm:ss.fff" ) +
-                                                  ",,,," +
+                                                  ",,," +
                                                   speed +
                                                   ",," +
-                                                  maxAngleValue + ',' +
-                                                  lap );
+                                                  maxAngleValue + ",," +
+                                                  lap + ",," );
                                 }
                             }
 

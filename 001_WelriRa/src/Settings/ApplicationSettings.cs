@@ -1,6 +1,7 @@
 #region Using directives
 
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Xml.XPath;
 using System.Windows;
@@ -78,6 +79,8 @@ namespace WelriRa.Settings
 		private const double DEFAULT_DALTENO_GPS_DATA_OFFSET = -0.4;
 
 		private const string PROMPT_SETTINGS_NODE_NAME = "PromptSettings";
+
+		private const string TOOL_SETTINGS_NODE_NAME = "ToolSettings";
 
 		private const string TOLD_USER_HOW_TO_REENABLE_PROMPTS_ATTRIBUTE_NAME =
 			"toldUserHowToReEnablePrompts";
@@ -313,6 +316,11 @@ namespace WelriRa.Settings
 		private string dataToolPath;
 		private string ffProbePath;
 		private string dataDirectory;
+		/// <summary>
+		/// Paths of the helper programs and the licence server addresses given in the settings
+		/// file's ToolSettings node, by attribute name. Each one given replaces the default.
+		/// </summary>
+		private readonly Dictionary<string, string> toolSettings = new Dictionary<string, string>();
 		private string tempDir;
 		private string projectsDir;
 		private string videoExportDir;
@@ -691,6 +699,19 @@ namespace WelriRa.Settings
 				//
 				dataProfileWindowSettings.DeSerialize(settingsRootNode);
 				//
+				// Helper program paths and licence server addresses.
+				//
+				toolSettings.Clear();
+				var toolSettingsNode = settingsRootNode.SelectSingleNode(TOOL_SETTINGS_NODE_NAME);
+				if (toolSettingsNode != null && toolSettingsNode.MoveToFirstAttribute())
+				{
+					do
+					{
+						toolSettings[toolSettingsNode.Name] = toolSettingsNode.Value;
+					}
+					while (toolSettingsNode.MoveToNextAttribute());
+				}
+				//
 				// Property window settings.
 				//
 				propertyWindowSettings.DeSerialize(settingsRootNode,
@@ -900,6 +921,13 @@ namespace WelriRa.Settings
 				gaugeDesignerSettings.Serialize(settingsDoc, settingsRootNode);
 				projectWindowSettings.Serialize(settingsDoc, settingsRootNode);
 				dataProfileWindowSettings.Serialize(settingsDoc, settingsRootNode);
+				if (toolSettings.Count > 0)
+				{
+					var toolSettingsNode =
+						XMLTools.AddSubNode(settingsDoc, settingsRootNode, TOOL_SETTINGS_NODE_NAME);
+					foreach (var toolSetting in toolSettings)
+						XMLTools.AddAttribute(settingsDoc, toolSettingsNode, toolSetting.Key, toolSetting.Value);
+				}
 				propertyWindowSettings.Serialize(settingsDoc,
 					settingsRootNode, PROPERTY_WINDOW_NODE_NAME);
 				colorWindowSettings.Serialize(settingsDoc,
@@ -1076,6 +1104,25 @@ namespace WelriRa.Settings
 			dataSettingsWindowSettings.SetDefaults();
 		}
 
+		/// <summary>
+		/// The licence server addresses given in the settings file, or null for the built-in ones.
+		/// </summary>
+		public string ActivationURL
+		{
+			get { return ToolSetting("activationURL", null); }
+		}
+
+		public string DeactivationURL
+		{
+			get { return ToolSetting("deactivationURL", null); }
+		}
+
+		private string ToolSetting(string name, string defaultValue)
+		{
+			string value;
+			return toolSettings.TryGetValue(name, out value) ? value : defaultValue;
+		}
+
 		public string ProductWebURL
 		{
 			get { return PRODUCT_WEB_PAGE; }
@@ -1099,27 +1146,27 @@ namespace WelriRa.Settings
 
 		public string XDataPath
 		{
-			get { return (xdataPath); }
+			get { return ToolSetting("xdata", xdataPath); }
 		}
 
 		public string FFMpegPath
 		{
-			get { return (ffMpegPath); }
+			get { return ToolSetting("ffmpeg", ffMpegPath); }
 		}
 
 		public string DataToolPath
 		{
-			get { return (dataToolPath); }
+			get { return ToolSetting("dataTool", dataToolPath); }
 		}
 
 		public string FFProbePath
 		{
-			get { return (ffProbePath); }
+			get { return ToolSetting("ffprobe", ffProbePath); }
 		}
 
 		public string FIT2LanvaVanCSVPath
 		{
-			get { return (fit2LanvaVanCSVPath); }
+			get { return ToolSetting("fit2LanvaVanCSV", fit2LanvaVanCSVPath); }
 		}
 
 		public string DataDirectory

@@ -54,6 +54,10 @@ namespace WelriRa.Actions.MainWindowActions
         /// </summary>
         void OnDataSettingsChanged(IList<int> loggerIndicies, int selectedLoggerIndex, Double currentTimeValue);
         void OnSplitsChanged(int loggerIndex);
+        /// <summary>
+        /// The data file's Synced and SyncOffset have changed.
+        /// </summary>
+        void OnDataSyncChanged(int loggerIndex);
         void OnLogoSettingsChanged();
     }
 }
