@@ -1,0 +1,68 @@
+using System;
+using System.IO;
+using System.Xml;
+using WelriRa.Settings;
+
+namespace WelriRa.Tests
+{
+    /// <summary>
+    /// Sets the program up as App.Application_Startup does: the application directory is the test
+    /// output (which holds the shipped DataProfiles and Settings), the data directory a fresh temp
+    /// folder, and Settings.xml's ToolSettings point the helper programs at stubs/ and the
+    /// machine's ffmpeg. Every test that reaches ApplicationSettings calls Init first.
+    /// </summary>
+    internal static class TestEnvironment
+    {
+        private static readonly object initLock = new object();
+        private static bool initialized;
+
+        public static string RepoRoot { get; private set; }
+
+        public static void Init()
+        {
+            lock (initLock)
+            {
+                if (initialized)
+                    return;
+                // Tests built elsewhere name the checkout in WELRIRA_REPO.
+                RepoRoot = FindRepoRoot(AppDomain.CurrentDomain.BaseDirectory) ?? Environment.GetEnvironmentVariable("WELRIRA_REPO");
+
+                ApplicationSettings.Singleton.ApplicationDirectory = AppDomain.CurrentDomain.BaseDirectory;
+                ApplicationSettings.Singleton.DataDirectory = NewTempDir();
+                Directory.CreateDirectory(Path.Combine(ApplicationSettings.Singleton.DataDirectory, "Settings"));
+
+                // A complete settings file as the program writes it, then the tool settings added.
+                ApplicationSettings.Singleton.Save();
+                string settingsFile = Path.Combine(ApplicationSettings.Singleton.DataDirectory, "Settings", "Settings.xml");
+                var doc = new XmlDocument();
+                doc.Load(settingsFile);
+                XmlElement tools = doc.CreateElement("ToolSettings");
+                tools.SetAttribute("ffmpeg", "/usr/bin/ffmpeg");
+                tools.SetAttribute("xdata", Path.Combine(RepoRoot, "stubs", "xdata", "xdata"));
+                tools.SetAttribute("dataTool", Path.Combine(RepoRoot, "stubs", "DataTool", "DataTool"));
+                tools.SetAttribute("fit2LanvaVanCSV", Path.Combine(RepoRoot, "stubs", "FIT2LanvaVanCSV", "FIT2LanvaVanCSV"));
+                doc.DocumentElement.AppendChild(tools);
+                doc.Save(settingsFile);
+                ApplicationSettings.Singleton.Load();
+                initialized = true;
+            }
+        }
+
+        private static string FindRepoRoot(string dir)
+        {
+            for (var info = new DirectoryInfo(dir); info != null; info = info.Parent)
+            {
+                if (Directory.Exists(Path.Combine(info.FullName, "stubs")) && Directory.Exists(Path.Combine(info.FullName, "001_WelriRa")))
+                    return info.FullName;
+            }
+            return null;
+        }
+
+        public static string NewTempDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "WelriRaTests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+    }
+}
