@@ -450,7 +450,8 @@ namespace WelriRa
                         continue;
                     }
                     double xMin, xMax, yMin, yMax;
-                    curve.GetRange(out xMin, out xMax, out yMin, out yMax, true, false, pane);
+                    // Not ignoring initial zeros: a map track starts at the lap start, (0, 0).
+                    curve.GetRange(out xMin, out xMax, out yMin, out yMax, false, false, pane);
                     minX = Math.Min(minX, xMin);
                     maxX = Math.Max(maxX, xMax);
                     minY = Math.Min(minY, yMin);

@@ -124,7 +124,6 @@ namespace WelriRa
         /// </summary>
         public void Dispose()
         {
-            GC.SuppressFinalize(this);
         }
 
         /// <summary>

@@ -194,10 +194,15 @@ namespace WelriRa
                 }
             }
 
-            float reach = 0;
-            foreach (PointF corner in new PointF[] { new PointF(0, 0), new PointF(imageWidth, 0), new PointF(0, imageHeight), new PointF(imageWidth, imageHeight) })
-                reach = (float)Math.Max(reach, Math.Sqrt((corner.X - axisX) * (corner.X - axisX) + (corner.Y - axisY) * (corner.Y - axisY)));
-            width = Math.Max(1, reach * 2);
+            // Without an image a 50 x 50 box keeps the needle selectable in the editor.
+            float reach = 25;
+            if (src != null)
+            {
+                reach = 0;
+                foreach (PointF corner in new PointF[] { new PointF(0, 0), new PointF(imageWidth, 0), new PointF(0, imageHeight), new PointF(imageWidth, imageHeight) })
+                    reach = (float)Math.Max(reach, Math.Sqrt((corner.X - axisX) * (corner.X - axisX) + (corner.Y - axisY) * (corner.Y - axisY)));
+            }
+            width = reach * 2;
             height = width;
 
             base.Configure(transparency, inputs, dataLogger);

@@ -96,9 +96,8 @@ namespace WelriRa
 			for ( int lapIndex = 0; lapIndex < logger.LapCount; lapIndex++ )
 			{
 				int startIndex = logger.GetLapOffset(lapIndex );
-				// A lap ends one row before the next lap's offset, so GetLapOffset must accept
-				// lapIndex equal to LapCount.
-				int endIndex = logger.GetLapOffset(lapIndex+1) -1;
+				// Open-course laps end at the finish, not where the next lap starts.
+				int endIndex = logger.GetLapOffset(lapIndex) + logger.GetLapRowCount(lapIndex) -1;
 
 				double total = 0, value;
 

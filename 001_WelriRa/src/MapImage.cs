@@ -76,12 +76,15 @@ namespace WelriRa
             minY = double.MaxValue;
             for (int i = 0; i < xs.Length; i++)
             {
+                // Rows without a position (NaN) are left out of the extent and the track.
+                if (double.IsNaN(xs[i]) || double.IsNaN(ys[i]))
+                    continue;
                 minX = Math.Min(minX, xs[i]);
                 maxX = Math.Max(maxX, xs[i]);
                 minY = Math.Min(minY, ys[i]);
                 maxY = Math.Max(maxY, ys[i]);
             }
-            if (xs.Length == 0)
+            if (minX > maxX)
             {
                 minX = minY = 0;
                 maxX = maxY = 1;
@@ -108,6 +111,8 @@ namespace WelriRa
                 ImageManager.SetGraphicsOptions(graphics);
                 for (int i = 1; i < xs.Length; i++)
                 {
+                    if (double.IsNaN(xs[i - 1] + ys[i - 1] + xs[i] + ys[i]))
+                        continue;
                     PointF start = Translate(xs[i - 1], ys[i - 1]);
                     PointF end = Translate(xs[i], ys[i]);
                     graphics.DrawLine((i % 2 == 1) ? evenPen : oddPen, start.X, mapBitmap.Height - start.Y, end.X, mapBitmap.Height - end.Y);

@@ -109,6 +109,15 @@ namespace WelriRa
 			this.DataContext = this;
 		}
 
+		/// <summary>
+		/// -y overwrites an existing output file, and -c copy joins the clips without re-encoding,
+		/// in the order given by the list file; -safe 0 lets the list name absolute paths.
+		/// </summary>
+		internal string MergeArguments
+		{
+			get { return "-y -f concat -safe 0 -i \"" + listFile + "\" -c copy \"" + destFilename + "\""; }
+		}
+
 		public bool HasGPMFData
 		{
 			get
@@ -374,9 +383,7 @@ namespace WelriRa
 				ffmpegProcess.StartInfo.RedirectStandardError = true;
 				ffmpegProcess.StartInfo.UseShellExecute = false;
 				ffmpegProcess.StartInfo.CreateNoWindow = true;
-				// -y overwrites an existing output file, and -c copy joins the clips without
-				// re-encoding, in the order given by the list file.
-				ffmpegProcess.StartInfo.Arguments = "-y -f concat -i \"" + listFile + "\" -c copy \"" + destFilename + "\"";
+				ffmpegProcess.StartInfo.Arguments = this.MergeArguments;
 
 
 				ffmpegProcess.Start();
@@ -402,6 +409,7 @@ namespace WelriRa
 				int exitCode = -1;
 				try
 				{
+					ffmpegProcess.WaitForExit();
 					exitCode = ffmpegProcess.ExitCode;
 				}
 				catch (Exception)
@@ -463,6 +471,7 @@ namespace WelriRa
 				int exitCode = -1;
 				try
 				{
+					dataToolProcess.WaitForExit();
 					exitCode = dataToolProcess.ExitCode;
 				}
 				catch (Exception)

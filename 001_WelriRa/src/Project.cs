@@ -104,7 +104,11 @@ namespace WelriRa
 
         static Project()
         {
-            logoBitmap = new Bitmap(Application.GetResourceStream(new Uri("Resources\\BriredexLogo.png", UriKind.Relative)).Stream);
+            // Without WPF's resources (the tests' stand-in) there is no logo; it is drawn for the partner only.
+            var logoResource = Application.GetResourceStream(new Uri("Resources\\BriredexLogo.png", UriKind.Relative));
+            if (logoResource == null)
+                return;
+            logoBitmap = new Bitmap(logoResource.Stream);
             logoBitmap.SetResolution(96, 96);
         }
 

@@ -42,7 +42,10 @@ namespace WelriRa
 
 		public override void Stop()
 		{
-			render.Stop();
+			// A finished render has cleared the renderer, so there is nothing left to stop.
+			MediaFoundationRenderer.RenderVideo current = render;
+			if (current != null)
+				current.Stop();
 		}
 
 		public override void Render(Project project, String sourceFileName, String destFileName, double startInMilliseconds, double endInMilliseconds, VideoProfile profile, bool rotate)

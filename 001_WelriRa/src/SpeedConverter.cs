@@ -207,7 +207,7 @@ namespace WelriRa
                         case 1:
                             return inputValue * 1.852; // kph
                         case 3:
-                            return inputValue * 0.5148; // m/s
+                            return inputValue * 0.514444444; // m/s
                         case 4:
                             return inputValue * 101.268591; // FPM
                     }
@@ -222,7 +222,7 @@ namespace WelriRa
                         case 1:
                             return inputValue * 3.6; // kph
                         case 2:
-                            return inputValue * 1.94250194250194; // knots
+                            return inputValue * 1.94384449; // knots
                         case 4:
                             return inputValue * 196.850394; // FPM
                     }

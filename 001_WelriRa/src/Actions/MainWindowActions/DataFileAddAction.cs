@@ -41,6 +41,14 @@ namespace WelriRa.Actions.MainWindowActions
                     return;
                 }
 
+                // Each file keeps its own copy of the profile in the project ("name (1)" when the
+                // name is taken), so removing one file leaves the copies of the others.
+                string baseName = newProfile.Name;
+                for (int count = 1; File.Exists(Path.Combine(Path.Combine(ProjectManager.Singleton.ProjectSandboxDir, "DataProfiles"), newProfile.Name + ".xml")); count++)
+                {
+                    newProfile.Name = baseName + " (" + count + ")";
+                }
+
                 addedProfile = newProfile;
             }
 

@@ -82,13 +82,18 @@ namespace Microsoft.Shell
         {
             Thread listener = new Thread(() =>
             {
+                NamedPipeServerStream next = null;
                 while (true)
                 {
                     try
                     {
-                        using (NamedPipeServerStream pipe = new NamedPipeServerStream(channelName, PipeDirection.In, 1))
+                        using (NamedPipeServerStream pipe = next ?? NewServer(channelName))
                         {
+                            next = null;
                             pipe.WaitForConnection();
+                            // The next instance is open before this one closes: a copy connecting
+                            // meanwhile would otherwise be dropped (Mono's pipes lose it).
+                            next = NewServer(channelName);
                             BinaryReader reader = new BinaryReader(pipe);
                             int count = reader.ReadInt32();
                             List<string> args = new List<string>(count);
@@ -106,6 +111,11 @@ namespace Microsoft.Shell
             // A background thread does not keep the process alive once the application ends.
             listener.IsBackground = true;
             listener.Start();
+        }
+
+        private static NamedPipeServerStream NewServer(string channelName)
+        {
+            return new NamedPipeServerStream(channelName, PipeDirection.In, NamedPipeServerStream.MaxAllowedServerInstances);
         }
 
         public static bool Send(string channelName, IList<string> args)
