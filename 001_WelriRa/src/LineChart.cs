@@ -248,6 +248,8 @@ namespace WelriRa
             {
                 pane = AddPane(host);
                 pane.YAxis.Title.Text = graphName;
+                // FindUniqueDataTypes reads the category back from here.
+                pane.Y2Axis.Title.Text = category;
             }
 
             EllipseObj marker = new EllipseObj(0, 0, 30, 30, Color.DarkSlateGray, lineColors[CalculateColorIndex(colorIndex, lapList[0])]);

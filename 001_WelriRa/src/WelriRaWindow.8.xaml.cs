@@ -311,8 +311,11 @@ namespace WelriRa
 
                 videoSlider.Maximum = mediaElement.NaturalDuration.HasTimeSpan ? mediaElement.NaturalDuration.TimeSpan.TotalMilliseconds : 0;
                 videoSliderAdorner.SelectionStart = project.VideoStartTrim;
-                // A negative end trim means none: the selection runs to the end.
-                videoSliderAdorner.SelectionEnd = (project.VideoEndTrim < 0) ? videoSlider.Maximum : project.VideoEndTrim;
+                // A negative end trim means none: the selection runs to the end, and the project
+                // gets that end, which its end credits are placed against.
+                if (project.VideoEndTrim < 0)
+                    project.VideoEndTrim = videoSlider.Maximum;
+                videoSliderAdorner.SelectionEnd = project.VideoEndTrim;
                 videoSliderAdorner.ArrangeAdorners();
 
                 MediaIsLoaded = true;

@@ -31,7 +31,11 @@ namespace WelriRa.Tests
                 ApplicationSettings.Singleton.DataDirectory = NewTempDir();
                 Directory.CreateDirectory(Path.Combine(ApplicationSettings.Singleton.DataDirectory, "Settings"));
 
-                // A complete settings file as the program writes it, then the tool settings added.
+                // First run: no settings file, so Load sets the defaults. Projects go to a temp folder
+                // (as if chosen in the options), then a complete settings file as the program writes
+                // it gets the tool settings.
+                ApplicationSettings.Singleton.Load();
+                ApplicationSettings.Singleton.ProjectsDir = NewTempDir();
                 ApplicationSettings.Singleton.Save();
                 string settingsFile = Path.Combine(ApplicationSettings.Singleton.DataDirectory, "Settings", "Settings.xml");
                 var doc = new XmlDocument();
