@@ -160,6 +160,7 @@ namespace WelriRa
                         Trace.WriteLine("Caught a licensing exception in AppStartup(): " + ex);
                         MessageBox.Show("Licensing error. Please restart LanvaVan.");
                         Current.Shutdown(1);
+                        return;
                     }
 
                     mainWin.Show();

@@ -592,31 +592,56 @@ namespace WelriRa
         {
             XmlElement chartNode = XMLTools.AddSubNode(xmlDoc, chartsNode, "Chart");
             AddChartAttributes(xmlDoc, chartNode);
-            List<string> written = new List<string>();
-            foreach (GraphInfo gi in this.graphList)
+            if (!isTemplate)
             {
-                if (!isTemplate)
+                foreach (GraphInfo gi in this.graphList)
                 {
                     AddGraphAttributes(xmlDoc, XMLTools.AddSubNode(xmlDoc, chartNode, GRAPH_NODE_NAME), gi);
                 }
-                else if (!written.Contains(gi.graphName + "\n" + gi.category))
+            }
+            // Data types charted for no input yet (a project made from a template) are kept as
+            // template graphs too.
+            foreach (DataProfileManager.DataType type in TemplateDataTypes())
+            {
+                if (isTemplate || !this.graphList.Exists(gi => gi.graphName == type.Name))
                 {
-                    written.Add(gi.graphName + "\n" + gi.category);
-                    AddGraphAttributes(xmlDoc, XMLTools.AddSubNode(xmlDoc, chartNode, GRAPH_NODE_NAME), gi.graphName, gi.category);
+                    AddGraphAttributes(xmlDoc, XMLTools.AddSubNode(xmlDoc, chartNode, GRAPH_NODE_NAME), type.Name, type.Category);
                 }
             }
         }
 
         /// <summary>
-        /// Draws each saved graph of a loaded input with that input's selected laps. renamedFiles
-        /// maps saved file names to the files located during loading.
+        /// The graph names and categories a template keeps, each once.
+        /// </summary>
+        protected virtual List<DataProfileManager.DataType> TemplateDataTypes()
+        {
+            List<DataProfileManager.DataType> types = new List<DataProfileManager.DataType>();
+            foreach (GraphInfo gi in this.graphList)
+            {
+                if (!types.Exists(t => t.Name == gi.graphName && t.Category == gi.category))
+                {
+                    types.Add(new DataProfileManager.DataType(gi.category, gi.graphName, true));
+                }
+            }
+            return types;
+        }
+
+        /// <summary>
+        /// Draws each saved graph of a loaded input with that input's selected laps; a graph without
+        /// an input is read as a template's. renamedFiles maps saved file names to the files
+        /// located during loading.
         /// </summary>
         public void Deserialize(Project project, XPathNavigator chartNode, Dictionary<string, string> renamedFiles, Dictionary<string, List<int>> inputsLapMap)
         {
             XPathNodeIterator iterator = chartNode.Select(GRAPH_NODE_NAME);
             while (iterator.MoveNext())
             {
-                string filename = XMLTools.GetRequiredStringAttribute(iterator.Current, INPUT_ATTRIBUTE);
+                string filename = XMLTools.GetStringAttribute(iterator.Current, INPUT_ATTRIBUTE, null);
+                if (filename == null)
+                {
+                    ParseGraph(project, null, null, iterator.Current, new List<int>());
+                    continue;
+                }
                 if (renamedFiles.ContainsKey(filename))
                 {
                     filename = renamedFiles[filename];

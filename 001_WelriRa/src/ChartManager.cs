@@ -192,13 +192,13 @@ namespace WelriRa
 
         /// <summary>
         /// Picks the first logger in list order that has GPS XY data. If none has any, RefLogger
-        /// keeps its previous value.
+        /// keeps its previous value. A logger being removed (still in the list) is passed over.
         /// </summary>
-        private void SetRefLogger()
+        private void SetRefLogger(DataProfile removed = null)
         {
             foreach (DataProfile logger in project.DataLoggerList)
             {
-                if (logger.HasGpsXYData)
+                if (logger != removed && logger.HasGpsXYData)
                 {
                     RefLogger = logger;
                     break;
@@ -242,7 +242,7 @@ namespace WelriRa
             }
             if (project.DataLoggerList != null)
             {
-                SetRefLogger();
+                SetRefLogger(logger);
                 chartInfo[1].MapChart.ChangeReferenceLogger(RefLogger, project);
                 chartInfo[1].PlotChart.ChangeReferenceLogger(RefLogger, project);
                 chartInfo[1].LineChart.ChangeReferenceLogger(RefLogger, project);

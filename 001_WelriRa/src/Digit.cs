@@ -214,6 +214,7 @@ namespace WelriRa {
 					Bitmap img = null;
                     try {
 				        OpenGaugeImageFile( ref img, gaugeDir, this.imagePaths[i] );
+						if( this.width < 0 || this.height < 0 ) { this.width = img.Width; this.height = img.Height; }
 						// Ceiling rounds fractional sizes up; for example, a width of 24.3 gives a
 						// 25-pixel bitmap.
 						this.digitImages[i] = new Bitmap( (int)Math.Ceiling( this.Width ), (int)Math.Ceiling( this.Height ), PixelFormat.Format32bppPArgb );

@@ -317,6 +317,12 @@ namespace WelriRa
             return uniqueDataTypes;
         }
 
+        // A project loaded as a template (SaveProjectAsTemplate) holds its data types as panes only.
+        protected override List<DataProfileManager.DataType> TemplateDataTypes()
+        {
+            return FindUniqueDataTypes();
+        }
+
         public void RemovePane(GraphPane pane, WindowsFormsHost winFormHost)
         {
             z1.MasterPane.PaneList.Remove(pane);

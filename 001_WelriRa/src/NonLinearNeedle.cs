@@ -173,7 +173,7 @@ namespace WelriRa
             double value = 0;
             // With no logger (e.g. in the editor) the stored test value is drawn instead of live
             // data.
-            if (dataLogger == null)
+            if ((dataLogger == null) || useTestValues)
             {
                 value = testValue;
             }

@@ -180,6 +180,11 @@ namespace WelriRa
         /// </summary>
         public void HandleProcessArgs(IList<string> args)
         {
+            // App shows the window only after the licence check; a later copy's arguments that
+            // arrive before then are dropped.
+            if (!IsVisible)
+                return;
+
             for (int i = 1; i < args.Count; i++)
             {
                 string arg = args[i];

@@ -3,6 +3,10 @@ using System.IO;
 using System.Xml;
 using WelriRa.Settings;
 
+// The program keeps its settings, profiles, data types and licence state in singletons, so the tests
+// run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace WelriRa.Tests
 {
     /// <summary>
@@ -48,6 +52,10 @@ namespace WelriRa.Tests
                 doc.DocumentElement.AppendChild(tools);
                 doc.Save(settingsFile);
                 ApplicationSettings.Singleton.Load();
+                // Built here, under the lock: test classes run in parallel, and a second test
+                // would otherwise use these while the first is still filling them.
+                GC.KeepAlive(DataProfileManager.Singleton);
+                GC.KeepAlive(GaugeManager.Singleton);
                 initialized = true;
             }
         }

@@ -102,7 +102,6 @@ namespace WelriRa.Actions.MainWindowActions
                 int loggerIndex = loggerIndicies[i];
                 DataProfile oldDP = oldProfiles[i];
                 DataProfile currentDataProfile = project.DataLoggerList[loggerIndex];
-                project.ChartManager.UpdateInput(currentDataProfile);
 
                 // Rebuilds from the saved old profile the same way Do does, so undo and redo stay
                 // symmetric.
@@ -119,6 +118,7 @@ namespace WelriRa.Actions.MainWindowActions
                 project.DataLoggerList[loggerIndex] = opened;
                 opened.InitializeLapOffsets();
                 opened.InitializeGPSExtent();
+                project.ChartManager.UpdateInput(opened);
             }
 
             actionHandler.OnDataSettingsChanged(loggerIndicies, selectedSyncLoggerIndex, currentTimeValue);
