@@ -17,7 +17,7 @@ namespace WelriRa
 		/// <summary>
 		/// Frame rates offered after the source's own.
 		/// </summary>
-		internal static readonly string[] FrameRates = { "23.976", "24", "25", "29.97", "30", "50", "59.94", "60" };
+		private static readonly string[] FrameRates = { "23.976", "24", "25", "29.97", "30", "50", "59.94", "60" };
 
 		private string sourceFps;
 		private string sourceBitrate;

@@ -483,12 +483,8 @@ namespace WelriRa
 
         private static Calculator CreateCalculator(string xmlNodeName)
         {
-            foreach (Calculator prototype in DataProfileManager.Singleton.CalculatorList.Values)
-            {
-                if (prototype.XmlNodeName == xmlNodeName)
-                    return prototype.CreateInstance();
-            }
-            return null;
+            Calculator prototype;
+            return DataProfileManager.Singleton.CalculatorList.TryGetValue(xmlNodeName, out prototype) ? prototype.CreateInstance() : null;
         }
 
         #endregion

@@ -104,11 +104,7 @@ namespace WelriRa
 
         static Project()
         {
-            // Without WPF's resources (the tests' stand-in) there is no logo; it is drawn for the partner only.
-            var logoResource = Application.GetResourceStream(new Uri("Resources\\BriredexLogo.png", UriKind.Relative));
-            if (logoResource == null)
-                return;
-            logoBitmap = new Bitmap(logoResource.Stream);
+            logoBitmap = new Bitmap(Application.GetResourceStream(new Uri("Resources\\BriredexLogo.png", UriKind.Relative)).Stream);
             logoBitmap.SetResolution(96, 96);
         }
 

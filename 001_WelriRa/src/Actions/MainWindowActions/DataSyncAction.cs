@@ -37,15 +37,8 @@ namespace WelriRa.Actions.MainWindowActions
         private void SetSync(bool sync, double offset)
         {
             DataProfile dataProfile = actionHandler.GetProject().DataLoggerList[loggerIndex];
-            if (sync)
-            {
-                dataProfile.Sync(offset);
-            }
-            else
-            {
-                dataProfile.Synced = false;
-                dataProfile.SyncOffset = offset;
-            }
+            dataProfile.SyncOffset = offset;
+            dataProfile.Synced = sync;
 
             actionHandler.OnDataSyncChanged(loggerIndex);
         }

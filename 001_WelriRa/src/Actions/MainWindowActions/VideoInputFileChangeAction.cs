@@ -66,16 +66,8 @@ namespace WelriRa.Actions.MainWindowActions
 
             for (int i = 0; i < oldSynced.Count; i++)
             {
-                DataProfile dataProfile = project.DataLoggerList[i];
-                if (oldSynced[i])
-                {
-                    dataProfile.Sync(oldSyncOffsets[i]);
-                }
-                else
-                {
-                    dataProfile.Synced = false;
-                    dataProfile.SyncOffset = oldSyncOffsets[i];
-                }
+                project.DataLoggerList[i].SyncOffset = oldSyncOffsets[i];
+                project.DataLoggerList[i].Synced = oldSynced[i];
             }
 
             actionHandler.OnProjectVideoInputFileChanged();
