@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using System.Text;
 using WelriRa.Actions.MainWindowActions;
 using Xunit;
@@ -34,46 +32,6 @@ namespace WelriRa.Tests
         private static double AccelGAt(int row) { return 0.25 * (row % 4) - 0.5; }
         private static double XAt(int row) { return XOf(PathAt(row, 100)); }
         private static double YAt(int row) { return YOf(PathAt(row, 100)); }
-
-        /// <summary>
-        /// The window's side of the chart actions, as WelriRaWindow.5 does them: GetProject, the
-        /// graph add/remove handlers and the fixed-aspect zoom.
-        /// </summary>
-        private class WindowHandler : RealProxy
-        {
-            private readonly Project project;
-
-            public WindowHandler(Project project) : base(typeof(IActionHandler)) { this.project = project; }
-
-            public IActionHandler Handler { get { return (IActionHandler)GetTransparentProxy(); } }
-
-            public override IMessage Invoke(IMessage msg)
-            {
-                var call = (IMethodCallMessage)msg;
-                object[] a = call.Args;
-                object result = null;
-                switch (call.MethodName)
-                {
-                    case "GetProject":
-                        result = this.project;
-                        break;
-                    case "OnAddChartGraph":
-                        var chart = (Chart)a[0];
-                        chart.AddGraph((DataProfile)a[1], (DataProfile)a[2], (string)a[3], (string)a[4], (int)a[5], (int)a[6], (int)a[7], (List<int>)a[8]);
-                        chart.Refresh();
-                        break;
-                    case "OnRemoveChartGraph":
-                        ((Chart)a[0]).RemoveGraph((string)a[1], (string)a[2]);
-                        break;
-                    case "OnFixedAspectChartZoom":
-                        ((Chart)a[1]).Zoom = new Chart.ZoomInfo((Chart.ZoomInfo)a[2]);
-                        ((Chart)a[1]).CorrectAspectRatio();
-                        ((ZedGraphControl)a[0]).Refresh();
-                        break;
-                }
-                return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
-            }
-        }
 
         private static string WriteProfileAndData(string dir, string name, int step = 100)
         {
@@ -119,35 +77,17 @@ namespace WelriRa.Tests
             return logger;
         }
 
-        /// <summary>
-        /// A new project saved in the projects folder and opened with its sandbox, as the window
-        /// creates and opens one.
-        /// </summary>
-        private static Project NewProject(out WindowHandler window)
-        {
-            TestEnvironment.Init();
-            string name = "Charts" + Guid.NewGuid().ToString("N");
-            Assert.True(ProjectManager.Singleton.CreateProjectDir(name));
-            var project = new Project(Path.Combine(ProjectManager.Singleton.ProjectsRootDir, name));
-            project.Save(false);
-            Assert.True(ProjectManager.Singleton.InitializeProjectSandboxDir(project.DirName));
-            window = new WindowHandler(project);
-            return project;
-        }
-
         // A data file added as the window adds it: DataFileAddAction.
-        private static DataProfile AddDataFile(WindowHandler window, string name, int step)
+        private static DataProfile AddDataFile(ProjectKit kit, string name, int step)
         {
             string dir = TestEnvironment.NewTempDir();
             string file = WriteProfileAndData(dir, name, step);
-            var add = New<DataFileAddAction>(window.Handler, null, file, new DataProfile(Path.Combine(dir, name + ".xml")));
-            add.Do();
-            Assert.True(add.AddedOK);
-            return window.Handler.GetProject().DataLoggerList.Last();
+            Assert.True(kit.AddDataFile(file, new DataProfile(Path.Combine(dir, name + ".xml"))).AddedOK);
+            return kit.Project.DataLoggerList.Last();
         }
 
         // The test is not compiled against the WPF stand-ins, so constructors and members whose
-        // signatures name a WPF type (owner Window, WindowsFormsHost) are reached by reflection.
+        // signatures name a WPF type (WindowsFormsHost) are reached by reflection.
         private static T New<T>(params object[] args)
         {
             return (T)Activator.CreateInstance(typeof(T), args);
@@ -199,7 +139,7 @@ namespace WelriRa.Tests
             // Another data type added by its column through the window's action, in its own pane;
             // undo takes the line and its pane away.
             LineChart chart = SpeedChart(Chart.ChartType.TimeChart, logger);
-            var action = New<ChartAddGraphAction>(new WindowHandler(null).Handler, chart, Host(chart), logger, logger, 0,
+            var action = New<ChartAddGraphAction>(new WindowStandIn(null).Handler, chart, Host(chart), logger, logger, 0,
                 logger.GetColumnIndex("Current Lap Time"), "LatG", "G-Forces", new List<int> { 1 });
             action.Do();
             AssertPoints(chart.FindGraph("Lateral Gs", logger.DataFilename).curveItems[1], Lap1Rows, r => TimeAt(r) - 8, LatGAt);
@@ -270,13 +210,13 @@ namespace WelriRa.Tests
         [Fact]
         public void ChartSettingsAreSavedWithTheProjectAndRestored()
         {
-            WindowHandler window;
-            Project project = NewProject(out window);
+            ProjectKit kit = ProjectKit.Empty("Charts");
+            Project project = kit.Project;
             // AddInput draws the fastest lap (1).
-            DataProfile logger = AddDataFile(window, "Laps", 100);
+            DataProfile logger = AddDataFile(kit, "Laps", 100);
             // On the time tab: lateral Gs added and lap 0 checked (InsertLapIntoGraphs, UpdateChartManager).
             ChartManager.ChartInfo time = project.ChartManager.Charts[0];
-            New<ChartAddGraphAction>(window.Handler, time.LineChart, Host(time.LineChart), logger, logger, 0,
+            New<ChartAddGraphAction>(kit.Window.Handler, time.LineChart, Host(time.LineChart), logger, logger, 0,
                 logger.GetColumnIndex("Current Lap Time"), "LatG", "G-Forces", new List<int> { 1 }).Do();
             var lap0 = new List<int> { 0 };
             time.MapChart.InsertLapIntoGraph(logger, null, null, "Map", 0, logger.GpsXColumnIndex, logger.GpsYColumnIndex, lap0);
@@ -308,10 +248,10 @@ namespace WelriRa.Tests
         [Fact]
         public void ASecondDataFileIsChartedAgainstTheReferenceUntilItBecomesTheReference()
         {
-            WindowHandler window;
-            Project project = NewProject(out window);
-            DataProfile coarse = AddDataFile(window, "Coarse", 100);
-            DataProfile fine = AddDataFile(window, "Fine", 50);
+            ProjectKit kit = ProjectKit.Empty("Charts");
+            Project project = kit.Project;
+            DataProfile coarse = AddDataFile(kit, "Coarse", 100);
+            DataProfile fine = AddDataFile(kit, "Fine", 50);
             ChartManager charts = project.ChartManager;
             Assert.Same(coarse, charts.RefLogger);
 
@@ -324,7 +264,7 @@ namespace WelriRa.Tests
                 k => 100 * k, k => SpeedAt(16 + 2 * k));
 
             // The coarse file removed as the window removes it: the fine one is the reference now.
-            var remove = new DataFileRemoveAction(window.Handler);
+            var remove = new DataFileRemoveAction(kit.Window.Handler);
             remove.AddDataInputFile(0);
             remove.Do();
             Assert.Same(fine, charts.RefLogger);
@@ -373,7 +313,7 @@ namespace WelriRa.Tests
             var fitted = new Chart.ZoomInfo(map.Zoom);
 
             // The user zooms to the square (0, 0)-(100, 100) in a chart twice as wide as high.
-            var zoom = new FixedAspectChartZoomAction(new WindowHandler(null).Handler, map.ChartControl, map,
+            var zoom = new FixedAspectChartZoomAction(new WindowStandIn(null).Handler, map.ChartControl, map,
                 new Chart.ZoomInfo(0, 100, 0, 100), fitted);
             zoom.Do();
             double unitsPerPixel = 100 / Math.Min(pane.Chart.Rect.Width, pane.Chart.Rect.Height);
@@ -392,11 +332,11 @@ namespace WelriRa.Tests
         [Fact]
         public void ATemplateKeepsTheChartedDataTypesForTheNextProjectsData()
         {
-            WindowHandler window;
-            Project project = NewProject(out window);
-            DataProfile logger = AddDataFile(window, "Laps", 100);
+            ProjectKit kit = ProjectKit.Empty("Charts");
+            Project project = kit.Project;
+            DataProfile logger = AddDataFile(kit, "Laps", 100);
             ChartManager.ChartInfo time = project.ChartManager.Charts[0];
-            New<ChartAddGraphAction>(window.Handler, time.LineChart, Host(time.LineChart), logger, logger, 0,
+            New<ChartAddGraphAction>(kit.Window.Handler, time.LineChart, Host(time.LineChart), logger, logger, 0,
                 logger.GetColumnIndex("Current Lap Time"), "LatG", "G-Forces", new List<int> { 1 }).Do();
             project.Save(false);
             DataProfileManager.Singleton.CopySandboxDataProfilesToProject(project);
@@ -412,7 +352,7 @@ namespace WelriRa.Tests
             Assert.True(ProjectManager.Singleton.InitializeProjectSandboxDir(reopened.DirName));
 
             // The new project's data gets a line for each data type the template charts.
-            DataProfile data = AddDataFile(new WindowHandler(reopened), "Next", 100);
+            DataProfile data = AddDataFile(new ProjectKit { Project = reopened, Window = new WindowStandIn(reopened) }, "Next", 100);
             LineChart line = reopened.ChartManager.Charts[0].LineChart;
             AssertPoints(line.FindGraph(Speed.Name, data.DataFilename).curveItems[1], Lap1Rows, r => TimeAt(r) - 8, SpeedAt);
             AssertPoints(line.FindGraph("Lateral Gs", data.DataFilename).curveItems[1], Lap1Rows, r => TimeAt(r) - 8, LatGAt);
@@ -422,15 +362,15 @@ namespace WelriRa.Tests
         [Fact]
         public void ChangedDataSettingsRedrawTheChartsWithTheNewLaps()
         {
-            WindowHandler window;
-            Project project = NewProject(out window);
-            DataProfile logger = AddDataFile(window, "Laps", 100);
+            ProjectKit kit = ProjectKit.Empty("Charts");
+            Project project = kit.Project;
+            DataProfile logger = AddDataFile(kit, "Laps", 100);
             LineChart line = project.ChartManager.Charts[0].LineChart;
 
             // Ignoring the first lap leaves the 4 s lap (rows 8-15) as lap 0, the fastest.
             var ignoreFirst = new DataProfile(logger);
             ignoreFirst.IgnoreFirstLap = true;
-            var change = new DataFileSettingsChanged(window.Handler, DataFileSettingsChanged.SubAction.EditDataSettings, 0, 0);
+            var change = new DataFileSettingsChanged(kit.Window.Handler, DataFileSettingsChanged.SubAction.EditDataSettings, 0, 0);
             change.AddDataProfile(0, new DataProfile(logger), ignoreFirst);
             change.Do();
             DataProfile changed = project.DataLoggerList[0];

@@ -206,17 +206,13 @@ namespace WelriRa.Tests
             Assert.Equal(new Component[] { rect, inner }, found);
 
             // The selection box spans the selected boxes (inner at 15..25, the plot at 130..170 x
-            // 30..70); a project's overlay box of a gauge includes the gauge itself.
+            // 30..70). (A project's overlay box of a gauge: ProjectTests.GaugesFoundOnTheOverlay.)
             inner.Selected = true;
             plot.Selected = true;
             Assert.False(rect.HasASelectedParent);
             var box = new RectangleF();
             gauge.GetSelectionBox(0, 0, false, ref box);
             Assert.Equal(new RectangleF(15, 15, 155, 55), box);
-            gauge.X = 300;
-            var overlay = new RectangleF();
-            gauge.GetSelectionBox(0, 0, true, ref overlay);
-            Assert.Equal(new RectangleF(300, 0, 200, 100), overlay);
         }
 
         [Fact]

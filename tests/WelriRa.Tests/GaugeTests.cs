@@ -24,11 +24,7 @@ namespace WelriRa.Tests
         {
             TestEnvironment.Init();
             string[] latLon = { "45.000,-122.001", "45.000,-122.000", "45.001,-122.000", "45.001,-122.001" };
-            var lines = new List<string> { "LanvaVan Holux GPX CSV File", "Time,Latitude,Longitude,Elevation,Speed" };
-            for (int i = 0; i < 4; i++)
-                lines.Add(i + "," + latLon[i] + ",50," + Speeds[i]);
-            string csv = Path.Combine(TestEnvironment.NewTempDir(), "lap.csv");
-            File.WriteAllLines(csv, lines);
+            string csv = ProjectKit.WriteDataFile(TestEnvironment.NewTempDir(), new double[] { 0, 1, 2, 3 }, Speeds, latLon);
             var profile = new DataProfile(DataProfileManager.Singleton.FindBestProfile(csv));
             Assert.Null(profile.OpenDataFile(csv));
             return profile;
@@ -654,13 +650,7 @@ namespace WelriRa.Tests
 
             // OnClickNewGauge, then a bar added and saved by the designer; the toolbox copy of a
             // premade gauge is read-only.
-            Assert.True(manager.CreateGaugeDir(name));
-            var gauge = new Gauge();
-            gauge.SetDefaults();
-            gauge.Name = name;
-            gauge.GaugeDir = Path.Combine(manager.GaugeRootDir, name);
-            gauge.Inputs.Add(new Input("Value", SpeedType, false));
-            Add(gauge, new Bar(), 0, 0, "Value");
+            Gauge gauge = ProjectKit.MakeToolboxGauge(name);
             gauge.IsReadOnly = true;
             gauge.Save();
             manager.AddGauge(name);

@@ -15,7 +15,10 @@ namespace WelriRa.Tests
     /// </summary>
     public class OutsideProgramTests
     {
-        private static void Run(string program, string arguments)
+        /// <summary>
+        /// Runs a program to its end (it must succeed) and returns its output. VideoTests uses it too.
+        /// </summary>
+        internal static string Run(string program, string arguments)
         {
             using (Process p = new Process())
             {
@@ -29,6 +32,7 @@ namespace WelriRa.Tests
                 string output = p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
                 Assert.True(p.ExitCode == 0, program + " " + arguments + ":\n" + output + error.Result);
+                return output.Trim();
             }
         }
 

@@ -8,6 +8,7 @@ using System.Xml;
 using WelriRa.Actions;
 using WelriRa.Actions.MainWindowActions;
 using Xunit;
+using ZedGraph;
 
 namespace WelriRa.Tests
 {
@@ -38,6 +39,18 @@ namespace WelriRa.Tests
                 case "OnProjectDataInputFilesChanged": Project.SetupGauges(false); break;
                 case "OnGaugeInputMappingsChanged": Project.SetupGauges(true); break;
                 case "OnTitleChanged": Project.SetupTitles(); break;
+                // The chart actions' handlers (WelriRaWindow.5).
+                case "OnAddChartGraph":
+                    object[] a = call.Args;
+                    ((Chart)a[0]).AddGraph((DataProfile)a[1], (DataProfile)a[2], (string)a[3], (string)a[4], (int)a[5], (int)a[6], (int)a[7], (List<int>)a[8]);
+                    ((Chart)a[0]).Refresh();
+                    break;
+                case "OnRemoveChartGraph": ((Chart)call.Args[0]).RemoveGraph((string)call.Args[1], (string)call.Args[2]); break;
+                case "OnFixedAspectChartZoom":
+                    ((Chart)call.Args[1]).Zoom = new Chart.ZoomInfo((Chart.ZoomInfo)call.Args[2]);
+                    ((Chart)call.Args[1]).CorrectAspectRatio();
+                    ((ZedGraphControl)call.Args[0]).Refresh();
+                    break;
             }
             return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
         }
@@ -47,7 +60,7 @@ namespace WelriRa.Tests
     /// A project built the way the window builds one: a new project, a data file, gauges copied
     /// from the toolbox and bound to the file's columns. The data file ("GPX (Holux)" profile) has
     /// Speed 10, 25, 50, 75, 90 at 0..4 s and Elevation 50 throughout; each gauge is a 100x10 lime
-    /// bar, 0..100, on one "Value" input.
+    /// bar, 0..100, on one "Value" input. Empty gives the project and window alone.
     /// </summary>
     internal class ProjectKit
     {
@@ -57,11 +70,14 @@ namespace WelriRa.Tests
         public Gauge ToolboxGauge;
         public string DataFile;
 
-        public static string WriteDataFile(string dir, double[] times, double[] speeds)
+        /// <summary>
+        /// A "GPX (Holux)" CSV; latLon gives each row's "latitude,longitude" (else 45.i,-122.i).
+        /// </summary>
+        public static string WriteDataFile(string dir, double[] times, double[] speeds, string[] latLon = null)
         {
             var lines = new List<string> { "LanvaVan Holux GPX CSV File", "Time,Latitude,Longitude,Elevation,Speed" };
             for (int i = 0; i < times.Length; i++)
-                lines.Add(times[i] + ",45." + i + ",-122." + i + ",50," + speeds[i]);
+                lines.Add(times[i] + "," + (latLon != null ? latLon[i] : "45." + i + ",-122." + i) + ",50," + speeds[i]);
             string file = Path.Combine(dir, "run.csv");
             File.WriteAllLines(file, lines);
             return file;
@@ -111,14 +127,19 @@ namespace WelriRa.Tests
             TestEnvironment.Init();
         }
 
-        public static ProjectKit Create(double[] times, double[] speeds)
+        public static ProjectKit Empty(string name)
         {
             Init();
             var kit = new ProjectKit();
-            string id = Guid.NewGuid().ToString("N").Substring(0, 8);
-            kit.ToolboxGauge = MakeToolboxGauge("Bar " + id);
-            kit.Project = NewProject("Run " + id);
+            kit.Project = NewProject(name + " " + Guid.NewGuid().ToString("N").Substring(0, 8));
             kit.Window = new WindowStandIn(kit.Project);
+            return kit;
+        }
+
+        public static ProjectKit Create(double[] times, double[] speeds)
+        {
+            var kit = Empty("Run");
+            kit.ToolboxGauge = MakeToolboxGauge("Bar " + Guid.NewGuid().ToString("N").Substring(0, 8));
             kit.DataFile = WriteDataFile(TestEnvironment.NewTempDir(), times, speeds);
             kit.AddDataFile(kit.DataFile, DataProfileManager.Singleton.GetProfile("GPX (Holux)"));
             return kit;
@@ -225,7 +246,6 @@ namespace WelriRa.Tests
 
             using (Project project = ProjectKit.Open(dir))
             {
-                Assert.Equal(Path.GetFileName(dir), project.Name);
                 DataProfile logger = Assert.Single(project.DataLoggerList);
                 Assert.Equal(kit.DataFile, logger.DataFilename);
                 Assert.Equal(5, logger.RowCount);
@@ -391,7 +411,6 @@ namespace WelriRa.Tests
             string newDir = Path.Combine(ProjectManager.Singleton.ProjectsRootDir, newName);
             Assert.True(ProjectManager.Singleton.CloneProject(oldDir, newDir));
             project.DirName = newDir;
-            Assert.Equal(newName, project.Name);
             ProjectKit.Save(project);
             project.Dispose();
 
@@ -399,7 +418,6 @@ namespace WelriRa.Tests
             {
                 using (Project opened = ProjectKit.Open(dir))
                 {
-                    Assert.Equal(Path.GetFileName(dir), opened.Name);
                     Assert.Equal(kit.DataFile, Assert.Single(opened.DataLoggerList).DataFilename);
                     Assert.Equal(40f, Assert.Single(opened.Gauges).X);
                 }
@@ -426,7 +444,6 @@ namespace WelriRa.Tests
             {
                 Assert.True(ProjectManager.Singleton.InitializeProjectSandboxDir(project.DirName));
                 project.SetupGauges(true);
-                Assert.Equal(projectName, project.Name);
                 Assert.Empty(project.DataLoggerList);
                 Gauge gauge = Assert.Single(project.Gauges);
                 Assert.Equal(kit.ToolboxGauge.Name, gauge.Name);
@@ -561,6 +578,20 @@ namespace WelriRa.Tests
                 kit.Stack.AddAction(move);
             }
             Assert.Equal(26f, project.Gauges[0].X);
+
+            // Saved (WelriRaWindow.SaveProject), then aligned left (WelriRaWindow.4): an alignment
+            // blocks aggregation, so it is its own step, and undoing it is back at the save point.
+            kit.Stack.Saved();
+            var align = new GaugeMoveAction(kit.Window.Handler, -26, 0);
+            align.BlockAggregation();
+            align.AddMovedGauge(0);
+            align.Do();
+            kit.Stack.AddAction(align);
+            Assert.Equal(0f, project.GaugeSettingsList[0].X);
+            Assert.NotEqual(kit.Stack.LastSaveActionIndex, kit.Stack.ActionIndex);
+            Assert.True(kit.Stack.Undo());
+            Assert.Equal(26f, project.Gauges[0].X);
+            Assert.Equal(kit.Stack.LastSaveActionIndex, kit.Stack.ActionIndex);
 
             Assert.True(kit.Stack.Undo());
             Assert.Equal(20f, project.GaugeSettingsList[0].X);

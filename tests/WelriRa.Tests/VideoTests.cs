@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
@@ -21,38 +20,20 @@ namespace WelriRa.Tests
         {
             string file = Path.Combine(dir, name);
             string d = seconds.ToString(CultureInfo.InvariantCulture);
-            Run("/usr/bin/ffmpeg", "-hide_banner -y -f lavfi -i color=c=black:s=" + width + "x" + height + ":r=10:d=" + d
+            OutsideProgramTests.Run("/usr/bin/ffmpeg", "-hide_banner -y -f lavfi -i color=c=black:s=" + width + "x" + height + ":r=10:d=" + d
                 + " -f lavfi -i sine=frequency=440:duration=" + d + " -c:v libx264 -pix_fmt yuv420p -c:a aac -shortest \"" + file + "\"");
             Assert.True(File.Exists(file));
             return file;
         }
 
-        private static string Run(string program, string arguments)
-        {
-            using (var process = new Process())
-            {
-                process.StartInfo.FileName = program;
-                process.StartInfo.Arguments = arguments;
-                process.StartInfo.UseShellExecute = false;
-                process.StartInfo.RedirectStandardOutput = true;
-                process.StartInfo.RedirectStandardError = true;
-                process.Start();
-                var error = process.StandardError.ReadToEndAsync();
-                string output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                Assert.True(process.ExitCode == 0, program + " " + arguments + "\n" + error.Result);
-                return output.Trim();
-            }
-        }
-
         private static string Probe(string file, string entries)
         {
-            return Run("/usr/bin/ffprobe", "-v error -count_frames -select_streams v:0 -show_entries " + entries + " -of csv=p=0 \"" + file + "\"");
+            return OutsideProgramTests.Run("/usr/bin/ffprobe", "-v error -count_frames -select_streams v:0 -show_entries " + entries + " -of csv=p=0 \"" + file + "\"");
         }
 
         private static double Duration(string file)
         {
-            return double.Parse(Run("/usr/bin/ffprobe", "-v error -show_entries format=duration -of csv=p=0 \"" + file + "\""), CultureInfo.InvariantCulture);
+            return double.Parse(OutsideProgramTests.Run("/usr/bin/ffprobe", "-v error -show_entries format=duration -of csv=p=0 \"" + file + "\""), CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -61,7 +42,7 @@ namespace WelriRa.Tests
         private static byte[] Frame(string file, double time, int width, int height)
         {
             string raw = file + "." + time.ToString(CultureInfo.InvariantCulture) + ".rgb";
-            Run("/usr/bin/ffmpeg", "-hide_banner -y -ss " + time.ToString(CultureInfo.InvariantCulture) + " -i \"" + file + "\" -frames:v 1 -f rawvideo -pix_fmt rgb24 \"" + raw + "\"");
+            OutsideProgramTests.Run("/usr/bin/ffmpeg", "-hide_banner -y -ss " + time.ToString(CultureInfo.InvariantCulture) + " -i \"" + file + "\" -frames:v 1 -f rawvideo -pix_fmt rgb24 \"" + raw + "\"");
             byte[] rgb = File.ReadAllBytes(raw);
             Assert.Equal(width * height * 3, rgb.Length);
             return rgb;
@@ -161,7 +142,7 @@ namespace WelriRa.Tests
             // Mono lacks, so the run is done here.
             var dialog = new MergeVideosProgressDialog(clips, dest);
             Assert.False(dialog.HasGPMFData);
-            Run(Settings.ApplicationSettings.Singleton.FFMpegPath, dialog.MergeArguments);
+            OutsideProgramTests.Run(Settings.ApplicationSettings.Singleton.FFMpegPath, dialog.MergeArguments);
 
             Assert.InRange(Duration(dest), expected - 0.1, expected + 0.1);
             Assert.Equal("30", Probe(dest, "stream=nb_read_frames"));
