@@ -90,7 +90,12 @@ namespace WelriRa
         {
             // The reference logger is refreshed first, because the distance line chart takes its x
             // column from it.
+            DataProfile oldRefLogger = RefLogger;
             SetRefLogger();
+            if (RefLogger != oldRefLogger)
+            {
+                ChangeDistanceChartsReference();
+            }
 
             // Add the data to our structures
             List<int> lapsSelected;
@@ -213,6 +218,7 @@ namespace WelriRa
         /// </summary>
         public void UpdateInput(DataProfile logger)
         {
+            DataProfile oldRefLogger = RefLogger;
             SetRefLogger();
 
             List<int> lapsSelected;
@@ -224,6 +230,11 @@ namespace WelriRa
                 chartInfo[i].MapChart.UpdateAllGraphs(logger, project.ChartManager.RefLogger, project.DataLoggerList.IndexOf(logger));
                 chartInfo[i].PlotChart.UpdateAllGraphs(logger, project.ChartManager.RefLogger, project.DataLoggerList.IndexOf(logger));
                 chartInfo[i].LineChart.UpdateAllGraphs(logger, project.ChartManager.RefLogger, project.DataLoggerList.IndexOf(logger));
+            }
+            // The other inputs move to a new reference once this one's graphs hold the new profile.
+            if (RefLogger != oldRefLogger)
+            {
+                ChangeDistanceChartsReference();
             }
         }
 
@@ -243,10 +254,18 @@ namespace WelriRa
             if (project.DataLoggerList != null)
             {
                 SetRefLogger(logger);
-                chartInfo[1].MapChart.ChangeReferenceLogger(RefLogger, project);
-                chartInfo[1].PlotChart.ChangeReferenceLogger(RefLogger, project);
-                chartInfo[1].LineChart.ChangeReferenceLogger(RefLogger, project);
+                ChangeDistanceChartsReference();
             }
+        }
+
+        /// <summary>
+        /// Moves the distance tab's charts to the current reference logger.
+        /// </summary>
+        private void ChangeDistanceChartsReference()
+        {
+            chartInfo[1].MapChart.ChangeReferenceLogger(RefLogger, project);
+            chartInfo[1].PlotChart.ChangeReferenceLogger(RefLogger, project);
+            chartInfo[1].LineChart.ChangeReferenceLogger(RefLogger, project);
         }
 
         /// <summary>

@@ -260,6 +260,8 @@ namespace WelriRa
                     Clear();
                 }
 
+                // A fresh data folder has no gauges folder yet.
+                Directory.CreateDirectory(gaugesRootDir);
                 string[] dirs = Directory.GetDirectories(gaugesRootDir);
                 // Sorting the folder names gives the order in which gauges are appended by
                 // AddGauge(Gauge).

@@ -318,6 +318,13 @@ namespace WelriRa
                     actionStack.Saved();
                     ProjectNeedToSave = false;
 
+                    // A later edit merged into the saved action would leave the save point in
+                    // place, and the edit would read as saved.
+                    if (actionStack.LastAction != null)
+                    {
+                        actionStack.LastAction.BlockAggregation();
+                    }
+
                     ProjectManager.Singleton.EnumerateProjects();
 
                     return true;

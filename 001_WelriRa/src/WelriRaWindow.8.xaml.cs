@@ -52,6 +52,10 @@ namespace WelriRa
         /// </summary>
         DispatcherTimer mediaTimer = new DispatcherTimer();
         DispatcherTimer mapTimer = new DispatcherTimer();
+        /// <summary>
+        /// Checks the trial's end while the program runs: a warning near it, exit once it is over.
+        /// </summary>
+        DispatcherTimer licenseTimer = new DispatcherTimer();
         bool mediaIsPlaying = false;
         bool mapIsPlaying = false;
 
@@ -70,6 +74,9 @@ namespace WelriRa
             mediaTimer.Tick += OnMediaTimer;
             mapTimer.Interval = TimeSpan.FromMilliseconds(MAP_UPDATE_TIMER_INTERVAL);
             mapTimer.Tick += OnMapTimer;
+            licenseTimer.Interval = TimeSpan.FromMilliseconds(LICENSE_CHECK_TIMER_INTERVAL);
+            licenseTimer.Tick += OnLicenseTimer;
+            licenseTimer.Start();
 
             renderMF = new RenderVideoMF(OnRenderStart, OnRenderStreamUpdate, OnRenderComplete);
 
@@ -492,6 +499,11 @@ namespace WelriRa
             mapIsPlaying = true;
             playMapButton.Content = "Pause Data";
             mapTimer.Start();
+        }
+
+        private void OnLicenseTimer(object sender, EventArgs e)
+        {
+            LicenseManager.Singleton.CheckForPendingExpiration();
         }
 
         private void OnMapTimer(object sender, EventArgs e)

@@ -65,6 +65,7 @@ namespace WelriRa
         const int WIZARD_SIZE_CHANGE_AMOUNT = 20;
         const int TEST_WAIT_INTERVAL = 100;
         const int GAUGE_UPDATE_TIMER_INTERVAL = 100;
+        const int LICENSE_CHECK_TIMER_INTERVAL = 60000;
         #endregion
         #region Commands
         /// <summary>

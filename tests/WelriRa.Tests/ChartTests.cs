@@ -271,6 +271,12 @@ namespace WelriRa.Tests
             Assert.Null(charts.Charts[1].LineChart.FindGraph(Speed.Name, coarse.DataFilename));
             AssertPoints(charts.Charts[1].LineChart.FindGraph(Speed.Name, fine.DataFilename).curveItems[1], fineLap1,
                 r => 50 * (r - 16), SpeedAt);
+
+            // Undone, the coarse file is the reference again and the fine one is charted against it.
+            remove.Undo();
+            Assert.Equal(coarse.DataFilename, charts.RefLogger.DataFilename);
+            AssertPoints(charts.Charts[1].LineChart.FindGraph(Speed.Name, fine.DataFilename).curveItems[1], Enumerable.Range(0, 8),
+                k => 100 * k, k => SpeedAt(16 + 2 * k));
         }
 
         private static string MarkerText(LineChart chart)

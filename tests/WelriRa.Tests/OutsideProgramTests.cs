@@ -170,7 +170,8 @@ namespace WelriRa.Tests
 
             Assert.Equal(new object[] { true, "CAM0042_20240501100000", true, false }, DalteNoID(video));
 
-            // CSVExtractionDialog's xdata run, with its arguments, into the project dir.
+            // CSVExtractionDialog's xdata run, with its arguments, into the project dir, then its
+            // merge of the aux track, whose result goes on to the project.
             string projectDir = Path.Combine(dir, "project");
             Directory.CreateDirectory(projectDir);
             string main = Path.Combine(projectDir, "clip 1.csv");
@@ -178,7 +179,7 @@ namespace WelriRa.Tests
             Assert.Equal("DalteNo", DataProfileManager.Singleton.FindBestProfile(main).Name);
             // Without an OBD-II file nothing is merged.
             Assert.Equal(main, DataMerger.MergeData(main, Path.Combine(projectDir, "none.csv")));
-            string merged = DataMerger.MergeData(main, Path.Combine(projectDir, "clip 1_OBD-II.csv"));
+            string merged = (string)Dialog("CSVExtractionDialog", "MergeAuxData", new object[] { main });
             Assert.Equal(Path.Combine(projectDir, "clip 1_WITH_OBD-II.csv"), merged);
 
             DataProfile p = DataFileTests.Open(merged, "DalteNo with OBD-II");

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using System.Xml;
@@ -190,6 +192,22 @@ namespace WelriRa.Tests
             project.Save(false);
             GaugeManager.Singleton.CopySandboxGaugesToProject(project);
             DataProfileManager.Singleton.CopySandboxDataProfilesToProject(project);
+        }
+
+        /// <summary>
+        /// WelriRaWindow.SaveProject itself on the kit's project and action stack. The window is made
+        /// without its constructor (its screen can't be built here), with only what SaveProject reads.
+        /// </summary>
+        public void SaveInWindow()
+        {
+            Type type = typeof(Project).Assembly.GetType("WelriRa.WelriRaWindow", true);
+            object window = FormatterServices.GetUninitializedObject(type);
+            BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            type.GetField("project", flags).SetValue(window, Project);
+            type.GetField("actionStack", flags).SetValue(window, Stack);
+            FieldInfo slider = type.GetField("videoSlider", flags);
+            slider.SetValue(window, FormatterServices.GetUninitializedObject(slider.FieldType));
+            Assert.True((bool)type.GetMethod("SaveProject", flags).Invoke(window, null));
         }
 
         /// <summary>
@@ -557,6 +575,26 @@ namespace WelriRa.Tests
         }
 
         [Fact]
+        public void DalteNoClipOfAnotherVideoSyncedByItsStartTime()
+        {
+            // Two clips of one camera, the second started 12 s after the first, whose video the
+            // project has; both files are added with auto-sync at an offset of 1 s.
+            var kit = ProjectKit.Empty("Clips");
+            kit.Project.VideoUniqueID = "CAM0042_20240501100000";
+            var profile = new DataProfile(DataProfileManager.Singleton.GetProfile("DalteNo")) { AutoSync = true, AutoSyncOffset = 1 };
+            string dir = TestEnvironment.NewTempDir();
+            foreach (string id in new[] { "CAM0042_20240501100000", "CAM0042_20240501100012" })
+            {
+                string file = Path.Combine(dir, id + ".csv");
+                File.WriteAllLines(file, new[] { "DalteNo xdata CSV File", "Unique ID:," + id, "", "", "", "", "Time,Speed", "0,50", "30,60" });
+                Assert.True(kit.AddDataFile(file, profile).AddedOK);
+            }
+            // Data time minus video time: the second clip's data is 12 s behind the first's.
+            Assert.Equal(1.0, kit.Project.DataLoggerList[0].SyncOffset);
+            Assert.Equal(-11.0, kit.Project.DataLoggerList[1].SyncOffset);
+        }
+
+        [Fact]
         public void UndoRedoOfAddingDataFileAndMovingGauge()
         {
             var kit = ProjectKit.Create();
@@ -579,11 +617,10 @@ namespace WelriRa.Tests
             }
             Assert.Equal(26f, project.Gauges[0].X);
 
-            // Saved (WelriRaWindow.SaveProject), then aligned left (WelriRaWindow.4): an alignment
-            // blocks aggregation, so it is its own step, and undoing it is back at the save point.
-            kit.Stack.Saved();
+            // Saved, then moved again: the move after the save is its own step, not merged into
+            // the saved one, and undoing it is back at the save point.
+            kit.SaveInWindow();
             var align = new GaugeMoveAction(kit.Window.Handler, -26, 0);
-            align.BlockAggregation();
             align.AddMovedGauge(0);
             align.Do();
             kit.Stack.AddAction(align);

@@ -80,6 +80,16 @@ namespace WelriRa.DataLoggers
 			return foundData;
 		}
 
+		/// <summary>
+		/// With /aux:obd2, xdata writes the OBD-II track beside the main file. Returns the merged
+		/// file, which goes on to the project, or the main file when there is no aux track.
+		/// </summary>
+		public static string MergeAuxData(string csvFilename)
+		{
+			string auxCSVFilename = csvFilename.Remove(csvFilename.LastIndexOf('.')) + "_OBD-II.csv";
+			return File.Exists(auxCSVFilename) ? DataMerger.MergeData(csvFilename, auxCSVFilename) : csvFilename;
+		}
+
 		public delegate void XDataLineDelegate(string line);
 		public delegate void XDataDoneDelegate();
 		#endregion
@@ -334,6 +344,10 @@ namespace WelriRa.DataLoggers
 				// Success is set whatever the exit code, so a nonzero xdata result is only logged.
 				// A cancel still reports failure through the cancelled flag.
 				this.successfulExtraction = true;
+				if (this.extractAuxData)
+				{
+					this.csvFilename = MergeAuxData(this.csvFilename);
+				}
 				if (exitCode != 0)
 				{
 					Trace.WriteLine("Extraction finished but we got an xdata error result = " + exitCode);

@@ -94,11 +94,11 @@ namespace WelriRa.Actions.MainWindowActions
                 return;
             }
 
-            // A profile that starts 12.5 s after the reference, with an offset of 1, is synced to
-            // 13.5 s.
+            // The offset is data time minus video time, so a profile that starts 12.5 s after the
+            // reference, with an offset of 1, is synced to -11.5 s.
             TimeSpan dataLoggerTimeDifference = dataProfile.DataStartTime.Value.Subtract(referenceProfile.DataStartTime.Value);
 
-            dataProfile.Sync(dataLoggerTimeDifference.TotalSeconds + dataProfile.AutoSyncOffset);
+            dataProfile.Sync(dataProfile.AutoSyncOffset - dataLoggerTimeDifference.TotalSeconds);
         }
     }
 }
