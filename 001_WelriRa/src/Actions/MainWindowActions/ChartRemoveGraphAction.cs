@@ -50,8 +50,8 @@ namespace WelriRa.Actions.MainWindowActions
 
         public override void Undo()
         {
-            // Undo adds the line back under columnName even when Do removed it by the type name.
-            actionHandler.OnAddChartGraph(chart, logger, refLogger, columnName, category, colorIndex, xColumn, logger.GetColumnIndex(columnName), lapList);
+            // Undo adds the line back under the same name that Do removed it by.
+            actionHandler.OnAddChartGraph(chart, logger, refLogger, (dataType == null) ? columnName : dataType.Name, category, colorIndex, xColumn, logger.GetColumnIndex(columnName), lapList);
         }
 
         public override string Tag
