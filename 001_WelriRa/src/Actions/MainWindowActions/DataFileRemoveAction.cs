@@ -130,11 +130,11 @@ namespace WelriRa.Actions.MainWindowActions
                 settings.InputMappings[refe.inputMapping.GaugeInput] = new InputMapping(refe.inputMapping);
             }
 
-            // Error indices are in ascending order, so removing them in this order shifts the
-            // later ones and can remove the wrong profile when more than one file fails.
-            foreach (int errorIndex in errorIndices)
+            // Error indices are in ascending order, so they are removed from the highest down to
+            // keep the lower ones valid while the list shrinks.
+            for (int k = errorIndices.Count - 1; k >= 0; k--)
             {
-                project.RemoveDataProfile(errorIndex, false, false);
+                project.RemoveDataProfile(errorIndices[k], false, false);
             }
 
             project.InitializeAllGPSData();
@@ -149,7 +149,9 @@ namespace WelriRa.Actions.MainWindowActions
                     continue;
                 }
 
-                project.ChartManager.AddInput(project.DataLoggerList[index]);
+                // The failed files below this index were removed again, so it moves down by
+                // their number.
+                project.ChartManager.AddInput(project.DataLoggerList[index - errorIndices.Count(e => e < index)]);
             }
 
             project.SetupGauges(false);
