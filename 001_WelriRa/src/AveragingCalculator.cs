@@ -294,7 +294,7 @@ namespace WelriRa
 							x_sum += Math.Cos(angle * DEGREES_TO_RADIANS);
 							y_sum += Math.Sin(angle * DEGREES_TO_RADIANS);
 						}
-						if(averageRowIndex == logger.RowCount-2)
+						if(averageRowIndex == logger.RowCount-1)
 							break;
 
 						double dt = logger.GetDataValueAtRowIndex(averageRowIndex+1, logger.TimeColumnIndex)-logger.GetDataValueAtRowIndex(averageRowIndex, logger.TimeColumnIndex);
