@@ -41,7 +41,7 @@ namespace WelriRa
                 task.AddParameter("FileName", fileName);
             }
 
-            return new CreateVideo();
+            return task;
         }
     }
 }
