@@ -41,7 +41,7 @@ namespace WelriRa
       private int[] values;
       /// <summary>
       /// Used with the same number whatever the input unit; the speed formulas below treat it as
-      /// feet for Standard and meters for Metric.
+      /// inches for Standard, as HPAndTorqueCalculator does, and meters for Metric.
       /// </summary>
       private double tireDiameter = 0.6;      // Assumes 0.6 meters (or 2 feet)
       private double finalDriveRatio = 3.7;   // Assumes 3.7 to 1
@@ -93,13 +93,14 @@ namespace WelriRa
       }
 
       /// <summary>
-      /// Copies the vehicle geometry and ratios but not inputUnit or gearCount, so a clone keeps
-      /// its own values of those two.
+      /// Copies the input unit, gear count, vehicle geometry and ratios from the template.
       /// </summary>
       public override void CloneFrom(Calculator orig)
       {
          base.CloneFrom(orig);
          CurrentGearCalculator calculatorTemplate = (CurrentGearCalculator) orig;
+         inputUnit = calculatorTemplate.inputUnit;
+         gearCount = calculatorTemplate.gearCount;
          tireDiameter = calculatorTemplate.tireDiameter;
          finalDriveRatio = calculatorTemplate.finalDriveRatio;
          // Copies element by element into this instance's array, so later edits to the template's
@@ -199,9 +200,9 @@ namespace WelriRa
                {
                   case UnitType.Standard:
                      {
-                        // Feet per minute times the feet-to-miles factor times 60 minutes gives
-                        // miles per hour; 811 revolutions of a 6.283 ft tire is about 5096 ft per
-                        // minute, about 58 mph.
+                        // Inches per minute times the inches-to-miles factor times 60 minutes
+                        // gives miles per hour; 811 revolutions of a 75.4 in (24 in diameter) tire
+                        // is about 61150 in per minute, about 58 mph.
                         expectedSpeed = rotationsPerSecond * tireCircumference * 0.0000157828283 * 60;
                      }
                      break;
