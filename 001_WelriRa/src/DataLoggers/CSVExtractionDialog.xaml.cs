@@ -130,9 +130,9 @@ namespace WelriRa.DataLoggers
 			{
 				activatedAtLeastOnce = true;
 
-				if (File.Exists(this.csvFilename))
+				if (!HandleExistingFile(ref this.csvFilename))
                 {
-					File.Delete(this.csvFilename);
+					return;
                 }
 				this.extractionThread = new Thread(new ThreadStart(ExtractionThreadProc));
 				this.extractionThread.Name = "CSV Extraction Thread";
