@@ -114,11 +114,16 @@ namespace WelriRa.DataLoggers
 							// Looking for something like: "DT:2015/09/22 19:28:19.394MBD:01FV:0105"
 							if (dataLine.StartsWith("DT:"))
                             {
-								// The text after "DT:" must match exactly. For "DT:2015/09/22
-								// 19:28:19.394MBD:01FV:0105" the trailing "MBD..." would make
-								// ParseExact throw, which lands in the catch below. FFF allows
-								// zero to three fraction digits.
-								startTime = DateTime.ParseExact(dataLine.Substring(3, dataLine.Length - 3), "yyyy/MM/dd HH:mm:ss.FFF", System.Threading.Thread.CurrentThread.CurrentCulture, System.Globalization.DateTimeStyles.AssumeUniversal);
+								// Only the date and time after "DT:" are parsed. For "DT:2015/09/22
+								// 19:28:19.394MBD:01FV:0105" the trailing "MBD..." is dropped
+								// first. FFF allows zero to three fraction digits.
+								string dtText = dataLine.Substring(3, dataLine.Length - 3);
+								int dtEnd = Math.Min(dtText.Length, 19);
+								while (dtEnd < dtText.Length && (dtText[dtEnd] == '.' || char.IsDigit(dtText[dtEnd])))
+								{
+									dtEnd++;
+								}
+								startTime = DateTime.ParseExact(dtText.Substring(0, dtEnd), "yyyy/MM/dd HH:mm:ss.FFF", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal);
 								break;
                             }
 						}
@@ -147,6 +152,7 @@ namespace WelriRa.DataLoggers
 		private Process ffmpegProcess;
 		private bool successfulExtraction;
 		private double videoDurationSecs;
+		private bool extractionDone;
         #endregion
 
         #region CTOR
@@ -196,6 +202,16 @@ namespace WelriRa.DataLoggers
 
 		protected override void OnClosing(CancelEventArgs e)
 		{
+			if (!this.extractionDone && this.extractionThread != null)
+			{
+				// The done callback closes the window once the extraction has stopped.
+				e.Cancel = true;
+				if (!this.cancelled)
+				{
+					OnCancel(this, null);
+				}
+				return;
+			}
 			base.OnClosing(e);
 		}
 		#endregion
@@ -257,8 +273,11 @@ namespace WelriRa.DataLoggers
 					// Takes the 8 characters "00:19:59" after "DURATION: ", so fractional seconds
 					// are dropped. For that example, 1199 seconds.
 					line = line.Substring(10, 8);
-					TimeSpan duration = TimeSpan.Parse(line);
-					this.videoDurationSecs = duration.TotalSeconds;
+					TimeSpan duration;
+					if (TimeSpan.TryParse(line, out duration))
+					{
+						this.videoDurationSecs = duration.TotalSeconds;
+					}
 				}
 			}
 			else if (line.StartsWith("SIZE="))
@@ -292,6 +311,7 @@ namespace WelriRa.DataLoggers
 
 		public void OnFFMpegDone()
 		{
+			this.extractionDone = true;
 			if ((!this.cancelled) && (!this.successfulExtraction))
 			{
 				MessageBox.Show("Data extraction failed.", "Data Extraction Failed");
