@@ -1115,6 +1115,7 @@ namespace WelriRa.DataLoggers
 					((FileLine)this.dataFileListBox.Items[lineIndex]).IsHeaderLine = false;
 
 					OnDataLineSelectionChanged(null,null);
+					ProfileChanged();
 					return;
 				}
 			}
@@ -1200,6 +1201,7 @@ namespace WelriRa.DataLoggers
 					((FileLine)this.dataFileListBox.Items[lineIndex]).IsIdentifierLine = false;
 
 					OnDataLineSelectionChanged(null,null);
+					ProfileChanged();
 					return;
 				}
 			}
