@@ -377,9 +377,9 @@ namespace WelriRa.DataLoggers
                                     }
                                     try
                                     {
-                                        // Roll and pitch are looked up without any prefix, so they
-                                        // only match elements with no namespace.
-                                        XPathNavigator rollNav = interPointNodes.Current.SelectSingleNode(ROLL_NODE_NAME, manager);
+                                        // Roll and pitch are looked up both without a prefix and
+                                        // with the track prefix.
+                                        XPathNavigator rollNav = interPointNodes.Current.SelectSingleNode(ROLL_NODE_NAME + "|" + trackPrefix + ROLL_NODE_NAME, manager);
                                         if (rollNav != null)
                                             rollStr = rollNav.Value;
                                     }
@@ -389,7 +389,7 @@ namespace WelriRa.DataLoggers
                                     }
                                     try
                                     {
-                                        XPathNavigator pitchNav = interPointNodes.Current.SelectSingleNode(PITCH_NODE_NAME, manager);
+                                        XPathNavigator pitchNav = interPointNodes.Current.SelectSingleNode(PITCH_NODE_NAME + "|" + trackPrefix + PITCH_NODE_NAME, manager);
                                         if (pitchNav != null)
                                             pitchStr = pitchNav.Value;
                                     }
@@ -530,10 +530,9 @@ namespace WelriRa.DataLoggers
                                         }
 
                                         // Synthetic times are plain seconds from zero, such as
-                                        // "0", "0.5", "1". They are formatted in the current
-                                        // culture, so the decimal separator may be a comma, which
-                                        // would break the CSV columns.
-                                        destTimeStr = curNode.ToString();
+                                        // "0", "0.5", "1". They are formatted in the invariant
+                                        // culture, so the decimal separator is always a point.
+                                        destTimeStr = curNode.ToString(System.Globalization.CultureInfo.InvariantCulture);
                                         isTime = false;
 
                                         // Acceleration samples for this point are placed relative
@@ -612,7 +611,7 @@ namespace WelriRa.DataLoggers
                                                     // with offsets 100 and 200 gives 2.1 and then 2.3,
                                                     // not 2.2.
                                                     accelBaseOffset += (double)info.m_offset / 1000.0;
-                                                    destTimeStr = accelBaseOffset.ToString();
+                                                    destTimeStr = accelBaseOffset.ToString(System.Globalization.CultureInfo.InvariantCulture);
                                                 }
 
                                                 writer.WriteLine(destTimeStr + ",,,,,,,," +
@@ -700,14 +699,14 @@ namespace WelriRa.DataLoggers
                                     emptyTime = true;
                                 }
 
-                                timeStr = curNode.ToString();
+                                timeStr = curNode.ToString(System.Globalization.CultureInfo.InvariantCulture);
                                 curNode += logInterval;
                             }
                             else
                             {
-                                // Unlike track points, waypoint times are not converted to UTC;
-                                // the parse result is formatted as returned.
-                                timeStr = DateTime.Parse(timeStr, System.Threading.Thread.CurrentThread.CurrentCulture, System.Globalization.DateTimeStyles.AssumeUniversal).ToString("yyyy/MM/dd HH:mm:ss.fff");
+                                // Like track points, waypoint times are converted back to UTC
+                                // before formatting.
+                                timeStr = DateTime.Parse(timeStr, System.Threading.Thread.CurrentThread.CurrentCulture, System.Globalization.DateTimeStyles.AssumeUniversal).ToUniversalTime().ToString("yyyy/MM/dd HH:mm:ss.fff");
                             }
 
                             writer.WriteLine(timeStr + "," + latStr + "," + lonStr + "," + eleStr + "," + speedStr);
