@@ -143,11 +143,11 @@ namespace WelriRa.DataLoggers {
                                 // Convert knots to km/h
                                 string knotStr = terms[7].Trim();
                                 double speed = Double.NaN;
-                                if (Double.TryParse(knotStr, out speed))
+                                if (Double.TryParse(knotStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out speed))
                                 {
                                     // For example, 10 knots gives 18.52 km/h.
                                     speed *= 1.852;     // 1 knot = 1.852 kilometers per hour
-                                    speedStr = (speed).ToString();
+                                    speedStr = (speed).ToString(CultureInfo.InvariantCulture);
                                 }
                             }
                             // RMC and GGA sentences with the same time of day fill one row: RMC
@@ -165,9 +165,9 @@ namespace WelriRa.DataLoggers {
                                 // read.
                                 string altitudeRawStr = terms[9].Trim();
                                 double altitude = Double.NaN;
-                                if (Double.TryParse(altitudeRawStr, out altitude))
+                                if (Double.TryParse(altitudeRawStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out altitude))
                                 {
-                                    altitudeStr = altitude.ToString();
+                                    altitudeStr = altitude.ToString(CultureInfo.InvariantCulture);
                                 }
                             }
                         }
@@ -231,7 +231,7 @@ namespace WelriRa.DataLoggers {
                     dateTime = new DateTime(startDate.Value.Year, startDate.Value.Month, startDate.Value.Day,
                         dateTime.Hour, dateTime.Minute, dateTime.Second, dateTime.Millisecond);
                 }
-                dateTime.AddDays(elapsedDays);
+                dateTime = dateTime.AddDays(elapsedDays);
 
                 // Set our logger's start time
                 if (loggerStartTime == null)
@@ -283,7 +283,7 @@ namespace WelriRa.DataLoggers {
         private static bool ParseLatitude(string rawLatStr, string directionStr, ref string latitudeStr)
         {
             double latitude = 0.0;
-            if (!Double.TryParse(rawLatStr, out latitude)){
+            if (!Double.TryParse(rawLatStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out latitude)){
                 return false;
             }
 
@@ -295,7 +295,7 @@ namespace WelriRa.DataLoggers {
                 latDegrees = -latDegrees;
             }
 
-            latitudeStr = latDegrees.ToString();
+            latitudeStr = latDegrees.ToString(CultureInfo.InvariantCulture);
 
             return true;
         }
@@ -306,7 +306,7 @@ namespace WelriRa.DataLoggers {
         private static bool ParseLongitude(string rawLonStr, string directionStr, ref string longitudeStr)
         {
             double longitude = 0.0;
-            if (!Double.TryParse(rawLonStr, out longitude)){
+            if (!Double.TryParse(rawLonStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out longitude)){
                 return false;
             }
 
@@ -317,7 +317,7 @@ namespace WelriRa.DataLoggers {
                 lonDegrees = -lonDegrees;
             }
 
-            longitudeStr = lonDegrees.ToString();
+            longitudeStr = lonDegrees.ToString(CultureInfo.InvariantCulture);
 
             return true;
         }
