@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Windows;
 using System.Windows.Input;
@@ -55,7 +56,7 @@ namespace WelriRa.DataLoggers {
 
                                         int seconds = millisecondsFromStart == 0 ? 0 : millisecondsFromStart / 25;
 
-                                        sw.WriteLine( seconds + @"," + nikeFuelDelta + ',' + nikeFuel );
+                                        sw.WriteLine( seconds + @"," + nikeFuelDelta.ToString( CultureInfo.InvariantCulture ) + ',' + nikeFuel.ToString( CultureInfo.InvariantCulture ) );
                                     }
                                 }
                             }
