@@ -67,7 +67,7 @@ namespace WelriRa.DataLoggers {
                                 string[] tokens = line.Split( equalsDelimiter );
                                 if( tokens.Length >= 2 ) {
                                     DateTime date = DateTime.MinValue;
-                                    if( DateTime.TryParseExact( tokens[ 1 ], @"yyyyMMdd", Thread.CurrentThread.CurrentCulture, System.Globalization.DateTimeStyles.AssumeUniversal, out date ) ) {
+                                    if( DateTime.TryParseExact( tokens[ 1 ], @"yyyyMMdd", Thread.CurrentThread.CurrentCulture, System.Globalization.DateTimeStyles.None, out date ) ) {
                                         startTime = new DateTime( date.Year, date.Month, date.Day, startTime.Hour, startTime.Minute, startTime.Second, startTime.Millisecond );
                                     }
                                 }
@@ -75,7 +75,7 @@ namespace WelriRa.DataLoggers {
                                 string[] tokens = line.Split( equalsDelimiter );
                                 if( tokens.Length >= 2 ) {
                                     DateTime time = DateTime.MinValue;
-                                    if( DateTime.TryParseExact( tokens[ 1 ], @"HH:mm:ss.f", Thread.CurrentThread.CurrentCulture, System.Globalization.DateTimeStyles.AssumeUniversal, out time ) ) {
+                                    if( DateTime.TryParseExact( tokens[ 1 ], @"HH:mm:ss.f", Thread.CurrentThread.CurrentCulture, System.Globalization.DateTimeStyles.None, out time ) ) {
                                         startTime = new DateTime( startTime.Year, startTime.Month, startTime.Day, time.Hour, time.Minute, time.Second, time.Millisecond );
                                     }
                                 }
@@ -211,7 +211,7 @@ namespace WelriRa.DataLoggers {
 
                                 if( bFields[ i ] == true ) {
                                     if( valueIndex < values.Length ) {
-                                        double.TryParse( values[ valueIndex++ ], out logValues[ i ] );
+                                        double.TryParse( values[ valueIndex++ ], System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out logValues[ i ] );
                                     }
                                 }
                             }
@@ -231,13 +231,13 @@ namespace WelriRa.DataLoggers {
                             if( double.IsNaN( logValues[ (int) DataFields.SPEED ] ) == false ) {
                                 // Speed arrives in tenths. Imperial values are turned into metric
                                 // first, e.g. imperial 100 becomes 16.09.
-                                sw.Write( ( bMetric == true ? logValues[ (int) DataFields.SPEED ] : logValues[ (int) DataFields.SPEED ] * 1.60934 ) / 10.0 );
+                                sw.Write( ( ( bMetric == true ? logValues[ (int) DataFields.SPEED ] : logValues[ (int) DataFields.SPEED ] * 1.60934 ) / 10.0 ).ToString( System.Globalization.CultureInfo.InvariantCulture ) );
                             }
                             sw.Write( ',' );
                             if( double.IsNaN( logValues[ (int) DataFields.ALTITUDE ] ) == false ) {
                                 // Imperial altitude is turned from feet into metres, then
                                 // multiplied by altitudeRatio.
-                                sw.Write( ( bMetric == true ? logValues[ (int) DataFields.ALTITUDE ] : logValues[ (int) DataFields.ALTITUDE ] * 0.3048 ) * altitudeRatio );
+                                sw.Write( ( ( bMetric == true ? logValues[ (int) DataFields.ALTITUDE ] : logValues[ (int) DataFields.ALTITUDE ] * 0.3048 ) * altitudeRatio ).ToString( System.Globalization.CultureInfo.InvariantCulture ) );
                             }
                             sw.Write( ',' );
                             if( double.IsNaN( logValues[ (int) DataFields.HRM ] ) == false ) {
