@@ -89,6 +89,10 @@ namespace WelriRa.DataLoggers
       }
 
       base.OnClosing(e);
+      if (!e.Cancel && wasCancelled)
+      {
+        DataProfileManager.Singleton.MappableDataTypes = oldDataTypes;
+      }
       ApplicationSettings.Singleton.DataTypesWindowSettings.StoreWindowSettings(this);
     }
 
@@ -98,7 +102,7 @@ namespace WelriRa.DataLoggers
       {
         KeyValuePair<string, DataProfileManager.DataCategory> c = (KeyValuePair<string, DataProfileManager.DataCategory>)categoriesListBox.SelectedItem;
         // Shows the live DataTypes list of the selected category, so edits change the manager's
-        // data directly; only Cancel restores it.
+        // data directly; only Cancel or closing without OK restores it.
         typesListBox.ItemsSource = c.Value.DataTypes;
       }
       else
