@@ -97,6 +97,15 @@ namespace WelriRa
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
             base.OnClosing(e);
+            if (wasCancelled == true && e.Cancel == false)
+            {
+                logger.StartFinishDistanceThreshold = oldStartFinishDistanceThreshold;
+                logger.ShowDistanceThreshold = oldShowDistanceThreshold;
+                if (distanceThresholdChangedDelegate != null)
+                {
+                    distanceThresholdChangedDelegate();
+                }
+            }
             ApplicationSettings.Singleton.DataSettingsWindowSettings.StoreWindowSettings(this);
         }
 
