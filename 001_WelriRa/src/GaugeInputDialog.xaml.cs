@@ -180,7 +180,7 @@ namespace WelriRa
 				Grid.SetColumnSpan(fastestLapSamePosCheckBox, 2);
 				fastestLapSamePosCheckBox.Style = ((Style)Application.Current.FindResource("CheckBoxStyle"));
 				fastestLapSamePosCheckBox.Tag = count;
-				fastestLapSamePosCheckBox.IsChecked = this.gauge.Inputs[count].FromFastestLapSamePos;
+				fastestLapSamePosCheckBox.IsChecked = mapping.FromFastestLapSamePos;
 				// Both events share one handler, attached after the initial state is set, so that
 				// state is not written into the mapping.
 				fastestLapSamePosCheckBox.Checked += OnFastestLapSamePosChecked;
