@@ -107,6 +107,8 @@ namespace WelriRa
 
 			HPAndTorqueCalculator src = (HPAndTorqueCalculator)orig;
 
+			inputUnit = src.inputUnit;
+			outputUnit = src.outputUnit;
 			gearCount = src.gearCount;
 			tireDiameter = src.tireDiameter;
 			finalDriveRatio = src.finalDriveRatio;
@@ -303,15 +305,14 @@ namespace WelriRa
 				return 0;
 			}
 
-			// Column 0 is returned as stored; other columns go through ConvertValue, so
-			// GetCurrentValue and GetValueAtRowIndex can differ for the same row when output is
-			// Standard.
+			// Both columns are returned as stored, already in the selected output units, so
+			// GetCurrentValue and GetValueAtRowIndex agree for the same row.
 			if(calculatorColumnIndex == 0)
 			{ 
 				return values[logger.CurrentRow, calculatorColumnIndex];
 			}
 
-			return ConvertValue(values[logger.CurrentRow, calculatorColumnIndex]);
+			return values[logger.CurrentRow, calculatorColumnIndex];
 		}
 
 		public override double GetValueAtRowIndex(DataProfile logger, int rowIndex, int calculatorColumnIndex)
@@ -385,7 +386,7 @@ namespace WelriRa
 
 			// Wheel torque is m·a·r; dividing by the engine-to-wheel ratio refers it back to the
 			// engine.
-			return mass * (tireDiameter/2) * acceleration/finalRatio;
+			return finalRatio == 0 ? 0 : mass * (tireDiameter/2) * acceleration/finalRatio;
 		}
 
 		protected override void GetPropertyGroups(List<PropertyGroup> propertyGroups)
