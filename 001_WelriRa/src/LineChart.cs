@@ -104,7 +104,7 @@ namespace WelriRa
             // Assumes the lap's points are sorted by ascending X, so the scan stops at the first
             // point at or beyond markerX. If markerX lies before the first point, index 0 is
             // returned.
-            while (xCoordinatePoint < markerX)
+            while (xCoordinatePoint < markerX && xCoordinateIndex < gi.curveItems[lap].Points.Count - 1)
             {
                 xCoordinateIndex++;
                 xCoordinatePoint = gi.curveItems[lap].Points[xCoordinateIndex].X;
