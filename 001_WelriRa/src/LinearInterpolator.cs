@@ -309,7 +309,7 @@ namespace WelriRa
             {
                 double val = logger.GetRawDataValueAtRowIndex(i, columnIndex);
                 tempValues[i] = val;
-                if (!double.IsNaN(val))
+                if (!double.IsNaN(val) && !double.IsInfinity(val))
                 {
                     sum += val;
                     count++;
@@ -323,7 +323,7 @@ namespace WelriRa
             for (int i = 0; i < logger.RowCount; i++)
             {
                 double val = tempValues[i];
-                if (!double.IsNaN(val))
+                if (!double.IsNaN(val) && !double.IsInfinity(val))
                 {
                     double diff = val - mean;
                     sumOfSquares += diff * diff;
