@@ -562,9 +562,9 @@ namespace WelriRa
             }
             else
             {
-                // Hosts and handlers are wired only when the list holds exactly one logger, so
+                // Hosts and handlers are wired only when the charts are not yet attached, so
                 // adding more loggers does not subscribe the same handlers a second time.
-                if (project.DataLoggerList.Count == 1)
+                if (analysisTabInfo[0].ChartGroupBox.Content != project.ChartManager.Charts[0].LineChart.WindowsFormsHost)
                 {
                     AddProjectToAnalysis();
                 }
@@ -577,7 +577,7 @@ namespace WelriRa
             }
             //Configure Graphs
             int tabCont = 2;
-            for (int i = 0; i < tabCont; i++)
+            for (int i = 0; project != null && i < tabCont; i++)
             {
                 project.ChartManager.Charts[i].LineChart.ResetScaleToDefault();
             }
