@@ -227,8 +227,8 @@ namespace WelriRa
 				int tmpDataXColumnIndex = GetDataColumnIndex((int)INPUT_INDICES.X_INPUT_INDEX);
 				int tmpDataYColumnIndex = GetDataColumnIndex((int)INPUT_INDICES.Y_INPUT_INDEX);
 
-				// When a column is not found, both images stay null. Draw then reads
-				// mapImage.MapBitmap.
+				// When a column is not found, both images stay null. Draw then draws
+				// no image.
 				if(tmpDataXColumnIndex != -1 && tmpDataYColumnIndex != -1)
 				{
 					using(Pen evenPen = evenPenSettings.Pen)
@@ -260,7 +260,7 @@ namespace WelriRa
 			// do overall drawing first
 			if (thumbImage != null)
 				DrawImage(buffer, thumbImage, parentX + x, parentY + y);
-			else
+			else if (mapImage != null)
 				DrawImage(buffer, mapImage.MapBitmap, parentX + x, parentY + y);
 
 			// call super's
