@@ -189,6 +189,15 @@ namespace WelriRa
                 {
                     string gaugeDir = GetGaugeDir();
                     OpenGaugeImageFile(ref origImage, gaugeDir, src);
+                    // A size missing from the gauge file falls back to the file's own pixel size.
+                    if (imageWidth < 0)
+                    {
+                        imageWidth = origImage.Width;
+                    }
+                    if (imageHeight < 0)
+                    {
+                        imageHeight = origImage.Height;
+                    }
                     // The source is pre-scaled once into a premultiplied 32bpp bitmap of the
                     // display size, so each frame draws it at 1:1. A size of 12.3 rounds up to 13
                     // pixels.
