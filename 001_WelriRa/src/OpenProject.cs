@@ -62,7 +62,7 @@ namespace WelriRa
             OpenProject task = new OpenProject();
             if (fileName != null)
             {
-                task.AddParameter(fileName, 0);
+                task.AddParameter("fileName", fileName);
             }
             return task;
         }
