@@ -218,10 +218,10 @@ namespace WelriRa
 			min = Math.Floor(min);
 			max = Math.Ceiling(max);
 
-			// plotMax takes the larger magnitude, so -1.3..0.8 gives plotMax 2. plotMin, however,
-			// is the negative of the rounded max, which is -1 here.
+			// plotMax takes the larger magnitude, so -1.3..0.8 gives plotMax 2. plotMin is the
+			// negative of plotMax, which is -2 here.
 			plotMax = Math.Max(Math.Abs( min ), Math.Abs( max ));
-			plotMin = -max;
+			plotMin = -plotMax;
 
 			// Two rings per G, capped at 10. For example, plotMax 3 gives 6 rings and plotMax 7
 			// gives 10.
@@ -258,7 +258,7 @@ namespace WelriRa
 			// be non-empty.
 			EllipseObj shape = new EllipseObj(0, 0, 30, 30, Color.DarkSlateGray, lineColors[CalculateColorIndex( colorIndex, lapList[0] )]);
 			Refresh();
-			return Pane.CurveList.Count - 1;
+			return Pane.CurveList.Count - 1 - scaleCircle.Length;
 		}
 
 		void ResizeEventHandler( object sender, EventArgs e )
