@@ -474,9 +474,9 @@ namespace WelriRa
             // removes nothing from the list.
             if (badDataProfiles != null)
             {
-                foreach (int badProfileIndex in badDataProfiles)
+                for (int i = badDataProfiles.Count - 1; i >= 0; i--)
                 {
-                    RemoveDataProfile(badProfileIndex, true, false);
+                    RemoveDataProfile(badDataProfiles[i], true, false);
                 }
             }
 
