@@ -519,12 +519,10 @@ namespace WelriRa.Property
                 AnalogStepSettings newAnalogStepSettings = (AnalogStepSettings)oldAnalogStepSettings.Clone();
                 if (selectedIndex >= 0)
                 {
-                    // Modify the existing step value and angle, found by index in the underlying list.
-                    AnalogStepSettings.AnalogStepInfo analogStepInfo = newAnalogStepSettings.Steps[selectedIndex];
-                    // Edit mode overwrites the step at selectedIndex of the fresh clone in place
-                    // instead of removing and re-adding it.
-                    analogStepInfo.stepValue = stepInfo.stepValue;
-                    analogStepInfo.stepAngle = stepInfo.stepAngle;
+                    // Edit mode drops the original step, found by index in the underlying list, and
+                    // re-adds the updated copy through AddStep, which decides its position.
+                    newAnalogStepSettings.Steps.RemoveAt(selectedIndex);
+                    newAnalogStepSettings.AddStep(new AnalogStepSettings.AnalogStepInfo(stepInfo.stepValue, stepInfo.stepAngle));
                 }
                 else
                 {
