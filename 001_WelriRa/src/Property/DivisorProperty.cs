@@ -59,11 +59,13 @@ namespace WelriRa.Property
 			comboBox.VerticalAlignment = VerticalAlignment.Center; // need this in case the height of the combobox is more than the height of the row
 
             double thisValue;
-            // Builds the powers of ten by repeated multiplication, starting at 0.0000001 and
+            // Builds the powers of ten from their exponents, starting at 0.0000001 and
             // stopping at 1000000. Each is shown zero-padded, e.g. 1 as "0000001.0000000".
-            for (thisValue = 0.0000001; thisValue <= 1000000.0; thisValue *= 10.0)
+            for (int exponent = -7; exponent <= 6; exponent++)
             {
-                comboBox.Items.Add(string.Format("{0:0000000.0000000}", thisValue));
+                string text = string.Format("{0:0000000.0000000}", System.Math.Pow(10.0, exponent));
+                thisValue = double.Parse(text);
+                comboBox.Items.Add(text);
                 if (value == thisValue)
                 {
                     comboBox.SelectedIndex = comboBox.Items.Count - 1;
