@@ -150,6 +150,11 @@ namespace WelriRa.Property
                 if (Double.TryParse(valueTextBox.Text, out newValue) && ValidateNewValue(value, ref newValue))
                 {
                     Value = newValue;
+                    if (Double.Parse(valueTextBox.Text) != newValue)
+                    {
+                        valueTextBox.Text = newValue.ToString();
+                        valueTextBox.CaretIndex = valueTextBox.Text.Length;
+                    }
                 }
                 else
                 {
