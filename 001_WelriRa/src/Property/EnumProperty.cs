@@ -57,7 +57,7 @@ namespace WelriRa.Property
             comboBox.VerticalAlignment = VerticalAlignment.Center;
 
             // GetName returns null for a value that matches no single member, such as combined
-            // flags, and the Equals call below would then throw.
+            // flags, and then no name below matches.
             string selectedName = System.Enum.GetName(this.value.GetType(), this.value);
 
             foreach (string name in System.Enum.GetNames(this.value.GetType()))
@@ -65,7 +65,7 @@ namespace WelriRa.Property
                 comboBox.Items.Add(name);
                 // If several names share one value, GetName picks one of them, and only that name
                 // is preselected.
-                if (selectedName.Equals(name))
+                if (name.Equals(selectedName))
                 {
                     comboBox.SelectedIndex = comboBox.Items.Count - 1;
                 }
