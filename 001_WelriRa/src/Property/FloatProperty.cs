@@ -172,6 +172,13 @@ namespace WelriRa.Property {
 				return;
 			}
 
+			if ( i != float.Parse( valueTextBox.Text ) ) {
+				valueTextBox.Text = i.ToString();
+				valueTextBox.CaretIndex = valueTextBox.Text.Length;
+				e.Handled = true;
+				return;
+			}
+
 			this.Value = i;
 		}
 
