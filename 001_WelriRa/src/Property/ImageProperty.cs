@@ -195,7 +195,7 @@ namespace WelriRa.Property
                             }
                             dest = new FileInfo(Path.Combine(gaugeDir, baseDestName + " (" + ++nameCounter + ")" + source.Extension));
                         }
-                        source.CopyTo(dest.FullName, true);
+                        dest = source.CopyTo(dest.FullName, true);
                         // CopyTo keeps the source's read-only attribute; clearing it leaves the
                         // copy in the gauge folder writable.
                         if (dest.IsReadOnly)
