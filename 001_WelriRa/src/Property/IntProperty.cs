@@ -139,7 +139,16 @@ namespace WelriRa.Property
             if (Int32.TryParse(valueTextBox.Text, out value) &&
                 ValidateNewValue(this.value, ref value))
             {
-                this.Value = value;
+                // A clamped value is written back to the box; that pass stores it.
+                if (Int32.Parse(valueTextBox.Text) != value)
+                {
+                    valueTextBox.Text = value.ToString();
+                    valueTextBox.CaretIndex = valueTextBox.Text.Length;
+                }
+                else
+                {
+                    this.Value = value;
+                }
             } 
             else
             {
