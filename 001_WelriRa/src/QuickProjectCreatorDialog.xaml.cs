@@ -165,7 +165,7 @@ namespace WelriRa
 
             // The name is the start time plus the file name without its last extension. For
             // example, 2016-05-03 14:07:09 and "run.mp4" give "2016-05-03 14.07.09 run".
-            projectName = dt.ToString("yyyy-MM-dd HH.mm.ss") + " " + fileInfo.Name.Remove(fileInfo.Name.LastIndexOf('.'));
+            projectName = dt.ToString("yyyy-MM-dd HH.mm.ss") + " " + Path.GetFileNameWithoutExtension(fileInfo.Name);
 
             string v = projectName;
             int n = 2;
