@@ -44,7 +44,9 @@ namespace WelriRa
 
         public override void Stop()
         {
-            render.Stop();
+            FFMpegRenderer.RenderVideo current = render;
+            if (current != null)
+                current.Stop();
         }
 
         public override void Render(Project project, string sourceFileName, string destFileName, double startInMilliseconds, double endInMilliseconds, VideoProfile profile, bool rotate)
