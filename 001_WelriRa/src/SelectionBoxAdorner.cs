@@ -227,6 +227,9 @@ namespace WelriRa
         {
             try
             {
+                resizedComponents = new List<Component>();
+                preResizeProps = new List<IList<PropertyGroup>>();
+                parentOrigins = new List<PointF>();
                 mustKeepFixedAspect = false;
                 Rectangle selectionBox = (Rectangle)AdornedElement;
                 origSelectionRect = new RectangleF((float)Canvas.GetLeft(selectionBox),
@@ -236,16 +239,12 @@ namespace WelriRa
                 // Reset here because HandleResize accumulates deltas over the whole drag.
                 xDelta = 0;
                 yDelta = 0;
-                resizedComponents = new List<Component>();
-                preResizeProps = new List<IList<PropertyGroup>>();
-                parentOrigins = new List<PointF>();
                 foreach (Component selectedComponent in componentResizeHandler.SelectedComponents)
                 {
                     if (selectedComponent.HasAFixedAspectRatio) // if any of the selected components has a fixed aspect
                     { // then we're going to fix the new aspect ratio to that component's
                         mustKeepFixedAspect = true;
                     }
-                    this.resizedComponents.Add(selectedComponent);
                     IList<PropertyGroup> propGroups = selectedComponent.GetPropertyGroups();
                     foreach (PropertyGroup group in propGroups)
                     {
@@ -253,8 +252,10 @@ namespace WelriRa
                         // HandleResize can reapply the pre-drag state on every step.
                         group.InitializeFrom(selectedComponent);
                     }
+                    PointF parentOrigin = selectedComponent.AbsoluteParentOrigin;
+                    this.resizedComponents.Add(selectedComponent);
                     this.preResizeProps.Add(propGroups);
-                    this.parentOrigins.Add(selectedComponent.AbsoluteParentOrigin);
+                    this.parentOrigins.Add(parentOrigin);
                 }
             }
             catch (Exception)
