@@ -38,7 +38,7 @@ namespace WelriRa
             SetVideoProfile task = new SetVideoProfile();
             if (profileName != null)
             {
-                task.AddParameter(profileName, 0);
+                task.AddParameter("profileName", profileName);
             }
             return task;
         }
