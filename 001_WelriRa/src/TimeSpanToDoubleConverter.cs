@@ -18,9 +18,9 @@ namespace WelriRa
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // The input is multiplied by 10,000 ticks, the number in a millisecond, so 1500
+            // The input is multiplied by 10,000,000 ticks, the number in a second, so 1.5
             // becomes 1.5 seconds.
-            Int64 ticks = (Int64)(((double)value)*10000);
+            Int64 ticks = (Int64)(((double)value)*TimeSpan.TicksPerSecond);
             return new TimeSpan(ticks);
         }
     }
