@@ -161,11 +161,15 @@ namespace WelriRa {
                 }
 
                 // Completion is posted only when the loop runs to the end; a cancelled run returns
-                // early and never posts it, and an exception is only traced.
+                // early and never posts it, and an exception closes the dialog and reports the error.
                 this.mainGrid.Dispatcher.BeginInvoke( DispatcherPriority.Normal, new UpdateProgressBarDelegate( this.ProgressDialogComplete ), 0 );
             }
             catch ( Exception ex ) {
                 Trace.WriteLine( "imageSequenceWorker_DoWork() error: " + ex );
+                this.mainGrid.Dispatcher.BeginInvoke( DispatcherPriority.Normal, new System.Action( () => {
+                    this.progressDialog.Close();
+                    Wpf.MessageBox.Show( "Error Image Sequence: " + ex.Message );
+                } ) );
             }
         }
 
@@ -242,7 +246,9 @@ namespace WelriRa {
             }
             catch ( Exception ex ) {
                 this.TaskbarItemInfo.ProgressState = System.Windows.Shell.TaskbarItemProgressState.Error;
-                this.progressDialog.Close();
+                if ( this.progressDialog != null ) {
+                    this.progressDialog.Close();
+                }
                 Trace.WriteLine( "Error Creating Image Sequence: " + ex );
                 Wpf.MessageBox.Show( "Error Image Sequence: " + ex );
                 this.TaskbarItemInfo.ProgressState = System.Windows.Shell.TaskbarItemProgressState.None;
@@ -336,7 +342,9 @@ namespace WelriRa {
             }
             catch ( Exception ex ) {
                 this.TaskbarItemInfo.ProgressState = System.Windows.Shell.TaskbarItemProgressState.Error;
-                this.progressDialog.Close();
+                if ( this.progressDialog != null ) {
+                    this.progressDialog.Close();
+                }
                 Trace.WriteLine( "Error Creating Video: " + ex );
                 Wpf.MessageBox.Show( "Error Creating Video: " + ex );
             }
