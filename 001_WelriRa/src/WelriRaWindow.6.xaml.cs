@@ -488,10 +488,10 @@ namespace WelriRa
                                 refRowIndexSeek = refLog.GetRowIndexFromTime(refLapTimeSeek);
                                 refIndex = Chart.GetReferenceRow(logger, dataIndex, refLog, refRowIndexSeek);
                             }
-                            // The row found for this log is read in this log's time column, but
-                            // the video time is then taken through the reference log's mapping.
+                            // The row found for this log is read in this log's time column, and
+                            // the video time is then taken through this log's own mapping.
                             newPosition = logger.GetDataValueAtRowIndex(refIndex, logger.TimeColumnIndex);
-                            newPosition = refLog.GetVideoTimeFromData(newPosition) * 1000;
+                            newPosition = logger.GetVideoTimeFromData(newPosition) * 1000;
                         }
                         this.MediaPosition = newPosition;
                     }
