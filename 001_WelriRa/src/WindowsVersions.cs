@@ -50,12 +50,19 @@ namespace WelriRa
                         break;
                     case 6:
                         // Any 6.x minor above 0 is reported as Windows7_or_Greater, and major
-                        // versions other than 5 or 6 fall through to UnsupportedOS.
+                        // versions below 5 fall through to UnsupportedOS.
                         if (Version.Minor == 0)
                         {
                             windowsversion = WindowsVersions.Vista;
                         }
                         else
+                        {
+                            windowsversion = WindowsVersions.Windows7_or_Greater;
+                        }
+                        break;
+                    default:
+                        // Major versions above 6 are later releases.
+                        if (Version.Major > 6)
                         {
                             windowsversion = WindowsVersions.Windows7_or_Greater;
                         }
