@@ -106,6 +106,7 @@ namespace WelriRa.DataLoggers
 		private string csvFilename;
 		private bool extractAuxData;
 		private bool extractCanData;
+		private bool extractionDone;
 		#endregion
 
 		#region CTOR
@@ -142,6 +143,16 @@ namespace WelriRa.DataLoggers
 
 		protected override void OnClosing(CancelEventArgs e)
 		{
+			if (!this.extractionDone && this.extractionThread != null)
+			{
+				// The done callback closes the window once the extraction has stopped.
+				e.Cancel = true;
+				if (!this.cancelled)
+				{
+					OnCancel(this, null);
+				}
+				return;
+			}
 			base.OnClosing(e);
 		}
         #endregion
@@ -280,6 +291,7 @@ namespace WelriRa.DataLoggers
 
 		public void OnXDataDone()
 		{
+			this.extractionDone = true;
 			if ((!this.cancelled) && (!this.successfulExtraction))
 			{
 				MessageBox.Show("Data extraction failed.", "Data Extraction Failed");

@@ -21,6 +21,7 @@ namespace WelriRa.DataLoggers {
         private Process dataToolProcess;
         private bool successfulExtraction;
         private double videoDurationSecs;
+        private bool extractionDone;
 
         /// <summary>
         /// Runs ffmpeg with only an input file, which makes it print the stream list to standard
@@ -105,6 +106,14 @@ namespace WelriRa.DataLoggers {
 
 
         protected override void OnClosing( System.ComponentModel.CancelEventArgs e ) {
+            if( !extractionDone && extractionThread != null ) {
+                // The done callback closes the window once the extraction has stopped.
+                e.Cancel = true;
+                if( !cancelled ) {
+                    OnCancel( this, null );
+                }
+                return;
+            }
             base.OnClosing( e );
         }
 
@@ -166,6 +175,7 @@ namespace WelriRa.DataLoggers {
         /// DialogResult on a modal window also closes it.
         /// </summary>
         public void OnDataToolDone() {
+            extractionDone = true;
             if( cancelled == false && successfulExtraction == false ) {
                 MessageBox.Show( "Data extraction failed.", "Data Extraction Failed" );
             }
