@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using System.Windows;
@@ -81,7 +82,7 @@ namespace WelriRa.DataLoggers {
 
                                 double angleValue, maxAngleValue;
 
-                                if( double.TryParse( angle, out angleValue ) && double.TryParse( maxAngle, out maxAngleValue ) ) {
+                                if( double.TryParse( angle, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out angleValue ) && double.TryParse( maxAngle, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out maxAngleValue ) ) {
                                     // Raw angle counts are scaled by 1.5/80, e.g. 80 gives 1.5.
                                     angleValue = angleValue / 80 * 1.5;
                                     maxAngleValue = maxAngleValue / 80 * 1.5;
@@ -91,7 +92,7 @@ namespace WelriRa.DataLoggers {
                                     sw.WriteLine( startTime.AddSeconds( timeSecs ).ToUniversalTime().ToString( @"yyyy/MM/dd HH:mm:ss.fff" ) + ',' +
                                                   latitude + ',' +
                                                   longitude + ",," +
-                                                  angleValue + ",," +
+                                                  angleValue.ToString( CultureInfo.InvariantCulture ) + ",," +
                                                   accelGs + ',' +
                                                   lap + ',' +
                                                   distance + ',' +
@@ -101,7 +102,7 @@ namespace WelriRa.DataLoggers {
                                                   ",,," +
                                                   speed +
                                                   ",," +
-                                                  maxAngleValue + ",," +
+                                                  maxAngleValue.ToString( CultureInfo.InvariantCulture ) + ",," +
                                                   lap + ",," );
                                 }
                             }

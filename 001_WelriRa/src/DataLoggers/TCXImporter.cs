@@ -387,7 +387,7 @@ namespace WelriRa.DataLoggers {
                                         }
                                     }
 
-                                    timeStr = time.ToString();
+                                    timeStr = time.ToString(CultureInfo.InvariantCulture);
                                     time += intervalTime;
                                 }
                                 else
