@@ -173,6 +173,11 @@ namespace WelriRa
                 try
                 {
                     OpenGaugeImageFile(ref origImage, GetGaugeDir(), src);
+                    // A size missing from the gauge file falls back to the file's own pixel size.
+                    if (imageWidth < 0)
+                        imageWidth = origImage.Width;
+                    if (imageHeight < 0)
+                        imageHeight = origImage.Height;
                     image = new Bitmap((int)Math.Ceiling(imageWidth), (int)Math.Ceiling(imageHeight), PixelFormat.Format32bppPArgb);
                     image.SetResolution(96, 96);
                     using (Graphics graphics = Graphics.FromImage(image))
