@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using Xunit;
 
 namespace WelriRa.Tests
@@ -192,6 +194,23 @@ namespace WelriRa.Tests
             Assert.Equal(2, Value(p, 2, "Fitness", "NikeFuel"));
             Assert.Equal(3, Value(p, 2, "Fitness", "NikeFuel Total"));
             Assert.Equal(1, Value(p, 1, "Fitness", "NikeFuel Total"));
+        }
+
+        [Fact]
+        public void ImportsUnderACommaDecimalCultureGiveTheSameValues()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                NmeaLogIsReadIntoValues();
+                SpeedAngleFileIsReadIntoValues();
+                NikeFuelFileIsReadIntoValues();
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

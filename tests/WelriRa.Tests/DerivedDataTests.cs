@@ -372,6 +372,32 @@ namespace WelriRa.Tests
         }
 
         [Fact]
+        public void GearTorqueAndPower_InTheirUnitsOnACopyOfTheProfile()
+        {
+            // Every row: 0.5 G at 3000 rpm, velocity 20 (m/s or mph), 30 km/h; the calculators run
+            // on a copy of the profile, as DataFileAddAction adds a file.
+            string vehicle = " tireDiameter=\"0.6\" finalDriveRatio=\"3.7\" gear1ratio=\"3\" gear2ratio=\"2\" gear3ratio=\"1\" gear4ratio=\"0\" gear5ratio=\"0\" gear6ratio=\"0\"";
+            string car = vehicle + " gearCount=\"3\" mass=\"1000\" useResistanceCalculation=\"False\" rollingResistance=\"0\" dragCoefficient=\"0\" frontalArea=\"0\"";
+            string csvPath;
+            DataProfile written = Write("G,RPM,V,Kph", new[] { Col(0.5, 3000, 20, 30), Col(0.5, 3000, 20, 30) }, "",
+                "<CurrentGearCalculator inputUnits=\"Metric\"" + vehicle + ">" + Columns("RPM|Kph", "Gear") + "</CurrentGearCalculator>" +
+                "<HPAndTorqueCalculator inputUnits=\"Metric\" outputUnits=\"Metric\"" + car + ">" + Columns("G|RPM|V|Gear", "Nm|kW") + "</HPAndTorqueCalculator>" +
+                "<HPAndTorqueCalculator inputUnits=\"Standard\" outputUnits=\"Standard\"" + car + ">" + Columns("G|RPM|V|Gear", "LbFt|HP") + "</HPAndTorqueCalculator>",
+                out csvPath);
+            DataProfile dp = new DataProfile(written);
+            Assert.Null(dp.OpenDataFile(csvPath));
+
+            // 3000 rpm through 3.7 and 3 turns the 0.6 m wheel 270 times a minute: 30.6 km/h.
+            Assert.Equal(1.0, Value(dp, 1, "Gear"));
+            // The wheel turns 20 / 0.6 pi times a second while the engine turns 50 times.
+            double torque = 1000 * 0.5 * 9.80665 * 0.3 / (50 / (20 / (0.6 * Math.PI)));
+            Assert.Equal(torque, Value(dp, 1, "Nm"), 3);
+            Assert.Equal(torque * 3000 / 9549, Value(dp, 1, "kW"), 3);
+            // Horsepower is lb-ft times rpm over 5252.
+            Assert.Equal(Value(dp, 1, "LbFt") * 3000 / 5252, Value(dp, 1, "HP"), 6);
+        }
+
+        [Fact]
         public void CalculatorsSaveAndLoadWithTheProfile()
         {
             TestEnvironment.Init();

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Runtime.Remoting.Messaging;
@@ -571,6 +572,46 @@ namespace WelriRa.Tests
                 Assert.Equal(second, Assert.Single(reopened.DataLoggerList).DataFilename);
                 Assert.Equal(0, reopened.GaugeSettingsList[0].InputMappings["Value"].DataFileIndex);
                 Assert.Equal(2, reopened.DataLoggerList[0].RowCount);
+            }
+        }
+
+        [Fact]
+        public void DataFilesThatCantBeOpenedAreDroppedWithOnlyTheirBindings()
+        {
+            // Four files, a gauge bound to the second and one to the fourth; then the first and
+            // the third are deleted.
+            var kit = ProjectKit.Create();
+            var files = new List<string> { kit.DataFile };
+            for (int i = 1; i < 4; i++)
+            {
+                files.Add(ProjectKit.WriteDataFile(TestEnvironment.NewTempDir(), new double[] { 0, 1 }, new double[] { 10 * i, 10 * i }));
+                Assert.True(kit.AddDataFile(files[i], DataProfileManager.Singleton.GetProfile("GPX (Holux)")).AddedOK);
+            }
+            kit.AddGauge(0, 0, "Speed");
+            kit.AddGauge(0, 20, "Speed");
+            Project project = kit.Project;
+            project.GaugeSettingsList[0].InputMappings["Value"].DataFileIndex = 1;
+            project.GaugeSettingsList[1].InputMappings["Value"].DataFileIndex = 3;
+            project.SetupGauges(true);
+            ProjectKit.Save(project);
+            var remove = new DataFileRemoveAction(kit.Window.Handler);
+            for (int i = 0; i < 4; i++)
+                remove.AddDataInputFile(i);
+            remove.Do();
+            File.Delete(files[0]);
+            File.Delete(files[2]);
+
+            // Undoing the removal puts back the two files that still open, with their bindings.
+            remove.Undo();
+            Assert.Equal(new[] { files[1], files[3] }, project.DataLoggerList.Select(p => p.DataFilename));
+            Assert.Equal(new[] { 0, 1 }, project.GaugeSettingsList.Select(g => g.InputMappings["Value"].DataFileIndex));
+
+            // Opening the saved project drops the same two files and keeps the same bindings.
+            project.Dispose();
+            using (Project reopened = ProjectKit.Open(project.DirName))
+            {
+                Assert.Equal(new[] { files[1], files[3] }, reopened.DataLoggerList.Select(p => p.DataFilename));
+                Assert.Equal(new[] { 0, 1 }, reopened.GaugeSettingsList.Select(g => g.InputMappings["Value"].DataFileIndex));
             }
         }
 
