@@ -42,7 +42,7 @@ namespace WelriRa.Tests
                 case "OnProjectDataInputFilesChanged": Project.SetupGauges(false); break;
                 case "OnGaugeInputMappingsChanged": Project.SetupGauges(true); break;
                 case "OnTitleChanged": Project.SetupTitles(); break;
-                // The chart actions' handlers (WelriRaWindow.5).
+                // The chart actions' handlers (WelriRaWindow.OverlayAndActionHandler.cs).
                 case "OnAddChartGraph":
                     object[] a = call.Args;
                     ((Chart)a[0]).AddGraph((DataProfile)a[1], (DataProfile)a[2], (string)a[3], (string)a[4], (int)a[5], (int)a[6], (int)a[7], (List<int>)a[8]);

@@ -16,7 +16,7 @@ using ZedGraph;
 namespace WelriRa
 {
     /// <summary>
-    /// Interaction logic for Window1.xaml
+    /// Interaction logic for WelriRaWindow.xaml
     /// </summary>
     public partial class WelriRaWindow : System.Windows.Window, INotifyPropertyChanged,
         WelriRa.Actions.MainWindowActions.IActionHandler, IComponentResizeHandler
