@@ -64,7 +64,7 @@ namespace WelriRa.Tests
         {
             for (var info = new DirectoryInfo(dir); info != null; info = info.Parent)
             {
-                if (Directory.Exists(Path.Combine(info.FullName, "stubs")) && Directory.Exists(Path.Combine(info.FullName, "001_WelriRa")))
+                if (Directory.Exists(Path.Combine(info.FullName, "stubs")) && Directory.Exists(Path.Combine(info.FullName, "WelriRa")))
                     return info.FullName;
             }
             return null;
