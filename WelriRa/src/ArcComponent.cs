@@ -180,8 +180,8 @@ namespace WelriRa
       public override void ResizeToRect(RectangleF rect, double deltaRatioWidth, double deltaRatioHeight, double deltaCombinedRatio) {
          base.ResizeToRect(rect, deltaRatioWidth, deltaRatioHeight, deltaCombinedRatio);
 
-         x = (float)(rect.Left + rect.Width/2);
-         y = (float)(rect.Top + rect.Height/2);
+         x = rect.Left + rect.Width/2;
+         y = rect.Top + rect.Height/2;
 
          radius = (float)Math.Max(0.000001F, radius * deltaCombinedRatio);
 

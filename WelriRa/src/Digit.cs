@@ -135,8 +135,8 @@ namespace WelriRa {
 			this.divisor = XMLTools.GetRequiredDoubleAttribute( componentNode, DIVISOR_ATTRIBUTE_NAME );
 			// -1 means the size was not stored; Configure replaces it with 25 x 50 only when some
 			// digit image is missing.
-			this.width = (float)XMLTools.GetFloatAttribute( componentNode, WIDTH_ATTRIBUTE_NAME, -1 ).Value;
-			this.height = (float)XMLTools.GetFloatAttribute( componentNode, HEIGHT_ATTRIBUTE_NAME, -1 ).Value;
+			this.width = XMLTools.GetFloatAttribute( componentNode, WIDTH_ATTRIBUTE_NAME, -1 ).Value;
+			this.height = XMLTools.GetFloatAttribute( componentNode, HEIGHT_ATTRIBUTE_NAME, -1 ).Value;
 
             // Exactly ten attributes, src0 to src9, are read, and each one is required.
             this.imagePaths = new string[10];

@@ -988,7 +988,7 @@ namespace WelriRa
 				}
 				index++;
 			}
-			index = (int) -1;
+			index = -1;
 		}
 
 		private void CheckSelectionModifierKeys(out bool addMode, out bool addSubMode)

@@ -998,7 +998,7 @@ namespace WelriRa
         {
             var gaugePath = Path.Combine(gaugesRootDir, gaugeName);
 
-            return DeleteGaugeHelper(gaugePath.ToString());
+            return DeleteGaugeHelper(gaugePath);
         }
 
         public bool DeleteProjectGauge(Project project, string gaugeName)

@@ -265,11 +265,11 @@ namespace WelriRa
             {
                 if (sender == topLeftThumb || sender == topMidThumb || sender == topRightThumb)
                 {
-                    newSelectionRect.Height = (float)Math.Max(minHeight, newSelectionRect.Height - deltaY);
+                    newSelectionRect.Height = Math.Max(minHeight, newSelectionRect.Height - deltaY);
                 }
                 else
                 {
-                    newSelectionRect.Height = (float)Math.Max(minHeight, newSelectionRect.Height + deltaY);
+                    newSelectionRect.Height = Math.Max(minHeight, newSelectionRect.Height + deltaY);
                 }
             }
 
@@ -419,7 +419,7 @@ namespace WelriRa
             } while (keepChecking);
 
             // The adorned rectangle is not changed here. The window receives the proposed bounds.
-            window.OnLogoResized((RectangleF)newSelectionRect);
+            window.OnLogoResized(newSelectionRect);
         }
 
         /// <summary>
@@ -433,7 +433,7 @@ namespace WelriRa
             double desiredWidthRatio = (double)updatedRectF.Width / (double)origSelectionRect.Width;
             double desiredHeightRatio = (double)updatedRectF.Height / (double)origSelectionRect.Height;
             double aspectRatio = (float)Math.Min(desiredWidthRatio, desiredHeightRatio);
-            window.OnLogoResizingComplete(origSelectionRect, (RectangleF)updatedRectF);
+            window.OnLogoResizingComplete(origSelectionRect, updatedRectF);
         }
 
         /// <summary>

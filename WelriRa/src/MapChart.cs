@@ -276,13 +276,13 @@ namespace WelriRa
 			DataProfile p = gi.logger;
 			// Uses the same lap-start offset as the plotted points, so the marker lands on the
 			// curve.
-			return ( ( double )p.GetDataValueAtRowIndex( closestRow, p.GpsXColumnIndex ) ) - p.LapStart.X;
+			return p.GetDataValueAtRowIndex( closestRow, p.GpsXColumnIndex ) - p.LapStart.X;
 		}
 
 		protected override double GetMarkerY( ChartType chartType, GraphInfo gi, int refRow, int closestRow, double x, int lap )
 		{
 			DataProfile p = gi.logger;
-			return ( ( double )p.GetDataValueAtRowIndex( closestRow, p.GpsYColumnIndex ) ) - p.LapStart.Y;
+			return p.GetDataValueAtRowIndex( closestRow, p.GpsYColumnIndex ) - p.LapStart.Y;
 		}
 	}
 }

@@ -149,7 +149,7 @@ namespace WelriRa
             // Length has no default; offset falls back to 0 and loop to false when their
             // attributes are absent.
             length = XMLTools.GetRequiredFloatAttribute(componentNode, LENGTH_ATTRIBUTE_NAME);
-            offset = (float) XMLTools.GetFloatAttribute(componentNode, OFFSET_ATTRIBUTE_NAME, 0).Value; 
+            offset = XMLTools.GetFloatAttribute(componentNode, OFFSET_ATTRIBUTE_NAME, 0).Value; 
             loop = (bool) XMLTools.GetBoolAttribute(componentNode, LOOP_ATTRIBUTE_NAME, false);
 
 

@@ -99,7 +99,7 @@ namespace WelriRa
 
             // Length is required in the XML; offset and loop fall back to 0 and false when absent.
             length = XMLTools.GetRequiredFloatAttribute(componentNode, LENGTH_ATTRIBUTE_NAME);
-            offset = (float)XMLTools.GetFloatAttribute(componentNode, OFFSET_ATTRIBUTE_NAME, 0f).Value;
+            offset = XMLTools.GetFloatAttribute(componentNode, OFFSET_ATTRIBUTE_NAME, 0f).Value;
             loop = XMLTools.GetBoolAttribute(componentNode, LOOP_ATTRIBUTE_NAME, false).Value;
 
             analogRangeSettings.DeSerialize(componentNode);

@@ -120,7 +120,7 @@ namespace WelriRa
 			double max = plotMax;
 			// The ring spacing is plotMax divided by the ring count. For example, 2 / 6 gives
 			// radii of 2, 1.67, and so on down to 0.33.
-			double dist = (double)max / noOfScaleCircles;
+			double dist = max / noOfScaleCircles;
 			// The old rings are removed before new ones are made. Otherwise every refresh or
 			// resize would add another set of ring curves.
 			for (int j = 0; j < scaleCircle.Count(); j++)

@@ -38,7 +38,7 @@ namespace WelriRa
             }
 
             // Find the percent rendered
-            double percentRendered = (double) value / Duration;
+            double percentRendered = value / Duration;
 
             // Set the progress bar GUI element with the current value
             VideoProgressBar.Value = percentRendered * 100;

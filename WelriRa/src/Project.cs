@@ -946,7 +946,7 @@ namespace WelriRa
         {
             foreach (Gauge gauge in this.gauges)
             {
-                RectangleF gaugeRect = new RectangleF((float)gauge.Left, (float)gauge.Top, (float)gauge.Width, (float)gauge.Height);
+                RectangleF gaugeRect = new RectangleF(gauge.Left, gauge.Top, gauge.Width, gauge.Height);
                 if (selectionRect.Contains(gaugeRect) || selectionRect.IntersectsWith(gaugeRect))
                     list.Add(gauge);
             }
@@ -978,10 +978,10 @@ namespace WelriRa
                         // (0,5,15,10) gives (0,5,30,25).
                         float right = selectionRect.Right;
                         float bottom = selectionRect.Bottom;
-                        selectionRect.X = (float) Math.Min(selectionRect.Left, gaugeRect.Left);
-                        selectionRect.Y = (float) Math.Min(selectionRect.Top, gaugeRect.Top);
-                        selectionRect.Width = (float)Math.Max(right, gaugeRect.Right) - selectionRect.Left;
-                        selectionRect.Height = (float)Math.Max(bottom, gaugeRect.Bottom) - selectionRect.Top;
+                        selectionRect.X = Math.Min(selectionRect.Left, gaugeRect.Left);
+                        selectionRect.Y = Math.Min(selectionRect.Top, gaugeRect.Top);
+                        selectionRect.Width = Math.Max(right, gaugeRect.Right) - selectionRect.Left;
+                        selectionRect.Height = Math.Max(bottom, gaugeRect.Bottom) - selectionRect.Top;
                     }
                 }
             }

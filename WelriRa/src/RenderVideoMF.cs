@@ -80,20 +80,20 @@ namespace WelriRa
 
 			// The bit rate is always parsed, with no "Auto" check, and multiplied by 1000; a
 			// profile value of 5000 gives 5,000,000.
-			rate = (uint)UInt32.Parse(currentProfile.SourceBitRate) * 1000;
+			rate = UInt32.Parse(currentProfile.SourceBitRate) * 1000;
 			render.SetVideoAverageBitrate(rate);
 
 			if (currentProfile.Width != AUTO_VALUE && currentProfile.Height != AUTO_VALUE)
 			{
-				uint width = (uint)UInt32.Parse(currentProfile.Width);
-				uint height = (uint)UInt32.Parse(currentProfile.Height);
+				uint width = UInt32.Parse(currentProfile.Width);
+				uint height = UInt32.Parse(currentProfile.Height);
 				render.SetVideoFrameSize(width, height);
 			}
 
 			if (currentProfile.AspectX != AUTO_VALUE && currentProfile.AspectY != AUTO_VALUE)
 			{
-				uint aspectX = (uint)UInt32.Parse(currentProfile.AspectX);
-				uint aspectY = (uint)UInt32.Parse(currentProfile.AspectY);
+				uint aspectX = UInt32.Parse(currentProfile.AspectX);
+				uint aspectY = UInt32.Parse(currentProfile.AspectY);
 				render.SetVideoAspect(aspectX, aspectY);
 			}
 
@@ -101,14 +101,14 @@ namespace WelriRa
 			{
 				// The variable names are swapped relative to the profile fields, but the values
 				// passed in are numerator then denominator.
-				uint frameRateDenominator = (uint)UInt32.Parse(currentProfile.FrameRateNum);
-				uint frameRateNumerator = (uint)UInt32.Parse(currentProfile.FrameRateDenom);
+				uint frameRateDenominator = UInt32.Parse(currentProfile.FrameRateNum);
+				uint frameRateNumerator = UInt32.Parse(currentProfile.FrameRateDenom);
 				render.SetVideoFrameRate( frameRateDenominator, frameRateNumerator);
 			}
 
 			if (currentProfile.AudioSampleRate != AUTO_VALUE)
 			{
-				uint audio_rate = (uint)UInt32.Parse(currentProfile.AudioSampleRate);
+				uint audio_rate = UInt32.Parse(currentProfile.AudioSampleRate);
 				render.SetAudioSampleRate(audio_rate);
 			}
 

@@ -299,11 +299,11 @@ namespace WelriRa
             {
                 if (sender == topLeftThumb || sender == leftMidThumb || sender == bottomLeftThumb)
                 {
-                    newRect.Width = (float)Math.Max(1, newRect.Width - realXDelta);
+                    newRect.Width = Math.Max(1, newRect.Width - realXDelta);
                 }
                 else
                 {
-                    newRect.Width = (float)Math.Max(1, newRect.Width + realXDelta);
+                    newRect.Width = Math.Max(1, newRect.Width + realXDelta);
                 }
             }
 
@@ -311,11 +311,11 @@ namespace WelriRa
             {
                 if (sender == topLeftThumb || sender == topMidThumb || sender == topRightThumb)
                 {
-                    newRect.Height = (float)Math.Max(1, newRect.Height - realYDelta);
+                    newRect.Height = Math.Max(1, newRect.Height - realYDelta);
                 }
                 else
                 {
-                    newRect.Height = (float)Math.Max(1, newRect.Height + realYDelta);
+                    newRect.Height = Math.Max(1, newRect.Height + realYDelta);
                 }
             }
 

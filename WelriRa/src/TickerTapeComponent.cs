@@ -293,7 +293,7 @@ namespace WelriRa
 					{
 						// Value at the start of the tape, half a tape length before the centre
 						// value.
-						double nearestValueToBegin = value - (((float)length / 2) * valuesPerPixel);
+						double nearestValueToBegin = value - ((length / 2) * valuesPerPixel);
 
 						double tempdevinedValue = nearestValueToBegin / tickSettings.Unit;
 						tempdevinedValue = Math.Ceiling(tempdevinedValue);

@@ -991,7 +991,7 @@ namespace WelriRa
                     speedUpCount++;
                     RepeatButton button = (RepeatButton)sender;
 
-                    button.Interval = (int)Math.Max(1, (double)(button.Interval * 0.3));
+                    button.Interval = (int)Math.Max(1, button.Interval * 0.3);
                     if ((speedUpCount % 2) == 0)
                         spinMultiplier *= 2;
                     spinTimerIntervalChangeTime = now;

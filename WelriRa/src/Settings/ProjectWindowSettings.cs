@@ -98,8 +98,8 @@ namespace WelriRa.Settings
 			XMLTools.AddAttribute(xmlDoc, windowNode, NAME_COLUMN_WIDTH_ATTRIBUTE_NAME, nameColumnWidth);
 			XMLTools.AddAttribute(xmlDoc, windowNode, CREATED_COLUMN_WIDTH_ATTRIBUTE_NAME, createdColumnWidth);
 			XMLTools.AddAttribute(xmlDoc, windowNode, MODIFIED_COLUMN_WIDTH_ATTRIBUTE_NAME, modfiedColumnWidth);
-			XMLTools.AddAttribute(xmlDoc, windowNode, SORT_COLUMN_ATTRIBUTE_NAME, (int)sortColumn);
-			XMLTools.AddAttribute(xmlDoc, windowNode, SORT_DIRECTION_ATTRIBUTE_NAME, (int)sortDirection);
+			XMLTools.AddAttribute(xmlDoc, windowNode, SORT_COLUMN_ATTRIBUTE_NAME, sortColumn);
+			XMLTools.AddAttribute(xmlDoc, windowNode, SORT_DIRECTION_ATTRIBUTE_NAME, sortDirection);
 			XMLTools.AddAttribute(xmlDoc, windowNode, LAST_TEMPLATE_ATTRIBUTE_NAME, lastTemplate);
 		}
 
