@@ -2185,10 +2185,7 @@ namespace WelriRa
 				if (!Object.Equals(origLeft, 0) ||
 					!Object.Equals(origTop, 0))
 				{
-					float xDif = (float) origLeft;
-					float yDif = (float) origTop;
-
-					MoveAction moveAction = new MoveAction(this, -xDif, -yDif);
+					MoveAction moveAction = new MoveAction(this, -origLeft, -origTop);
 
 					// Only top-level children are moved; nested components follow their parents.
 					foreach (Component c in gauge.Children)

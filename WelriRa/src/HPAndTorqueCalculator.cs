@@ -364,9 +364,7 @@ namespace WelriRa
 
 			// The ratio grows as the wheel covers less ground per engine revolution, i.e. in lower
 			// gears.
-			double result = circumference / speedPerSecond;
-
-			return result;
+			return circumference / speedPerSecond;
 		}
 
 		private double CalculateTorque(double tireDiameter, double acceleration, double velocity, double rollingResistance, double Cd, double Area, double p, double finalRatio, double mass)

@@ -200,7 +200,7 @@ namespace WelriRa
 
 
         ///<summary>
-        /// Setups values for a nuevo gauge
+        /// Setups values for a new gauge
         ///</summary>
         override public void Configure(float transparency, IList<Input> inputs, IList<DataProfile> dataLogger) 
         {
@@ -219,12 +219,11 @@ namespace WelriRa
         }
 
         ///<summary>
-        /// Returns a nuevoly created instance of this class
+        /// Returns a newly created instance of this class
         ///</summary>
         public override Component CreateInstance() 
         {
-            Needle nuevoNeedle = new Needle();
-            return nuevoNeedle;
+            return new Needle();
         }
 
         ///<summary>

@@ -195,9 +195,7 @@ namespace WelriRa
 		/// <returns></returns>
 		public override Component CreateInstance()
 		{
-			NonLinearAnimatedArcComponent instance = new NonLinearAnimatedArcComponent();
-
-			return (instance);
+			return new NonLinearAnimatedArcComponent();
 		}
 
 		/// <summary>

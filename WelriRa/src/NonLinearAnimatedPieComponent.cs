@@ -183,9 +183,7 @@ namespace WelriRa
 		/// <returns></returns>
 		public override Component CreateInstance()
 		{
-			NonLinearAnimatedPieComponent instance = new NonLinearAnimatedPieComponent();
-
-			return (instance);
+			return new NonLinearAnimatedPieComponent();
 		}
 
 		/// <summary>

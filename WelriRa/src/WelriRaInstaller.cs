@@ -43,9 +43,7 @@ namespace WelriRa
 		// For registering our filter;
 		ArrayList CreateFileListArray()
 		{
-			ArrayList fileNameList = new ArrayList();
-
-			return fileNameList;
+			return new ArrayList();
 		} // end CreateFileListArray()
 
 		public override void Commit(System.Collections.IDictionary savedState)

@@ -637,12 +637,11 @@ namespace WelriRa
                     if (ati.columnComboBox.SelectedIndex < 0 || ati.inputComboBox.SelectedIndex < 0)
                         return;
 
-                    CheckBox cb = (CheckBox)checkBox;
-                    if (cb.Content.ToString() == MAP_COLUMN_NAME)
+                    if (checkBox.Content.ToString() == MAP_COLUMN_NAME)
                     {
                         RemoveMap(ati);
                     }
-                    else if (cb.Content.ToString() == GPLOT_COLUMN_NAME)
+                    else if (checkBox.Content.ToString() == GPLOT_COLUMN_NAME)
                     {
                         RemoveGplot(ati);
                     }
@@ -652,7 +651,7 @@ namespace WelriRa
 
                         DataProfile dataLogger = project.DataLoggerList[ati.inputComboBox.SelectedIndex];
                         DataProfile gpsLogger = null;
-                        string columnName = cb.Content.ToString();
+                        string columnName = checkBox.Content.ToString();
                         ChartRemoveGraphAction chartAction = new ChartRemoveGraphAction(this, project.ChartManager.Charts[analysisTabIndex].LineChart, project.ChartManager.Charts[analysisTabIndex].LineChart.WindowsFormsHost, dataLogger, gpsLogger, ati.inputComboBox.SelectedIndex, dataLogger.TimeColumnIndex, columnName, null, selectedItems);
                         chartAction.Do();
                         AddAction(chartAction);
@@ -730,22 +729,21 @@ namespace WelriRa
                 if (inActionStack)
                     return;
                 AnalysisTabInfo ati = analysisTabInfo[analysisTabIndex];
-                ZedGraphControl zgc = sender;
                 PlotChart chart = project.ChartManager.Charts[analysisTabIndex].PlotChart;
                 // Copy of the zoom before it is overwritten, kept as the undo state of the action.
                 Chart.ZoomInfo oldZoom = new Chart.ZoomInfo(chart.Zoom);
                 if (chart.Zoom != null)
                 {
-                    chart.Zoom.minX = zgc.GraphPane.XAxis.Scale.Min;
-                    chart.Zoom.maxX = zgc.GraphPane.XAxis.Scale.Max;
-                    chart.Zoom.minY = zgc.GraphPane.YAxis.Scale.Min;
-                    chart.Zoom.maxY = zgc.GraphPane.YAxis.Scale.Max;
+                    chart.Zoom.minX = sender.GraphPane.XAxis.Scale.Min;
+                    chart.Zoom.maxX = sender.GraphPane.XAxis.Scale.Max;
+                    chart.Zoom.minY = sender.GraphPane.YAxis.Scale.Min;
+                    chart.Zoom.maxY = sender.GraphPane.YAxis.Scale.Max;
                     // Aspect is corrected only for a real zoom, so panning keeps the current
                     // scale.
                     if (newState.Type == ZoomState.StateType.Zoom)
                         chart.CorrectAspectRatio();
                     chart.SetGraphBounds(-1.0E20, 1.0E20, 1000.0);
-                    FixedAspectChartZoomAction action = new FixedAspectChartZoomAction(this, zgc, chart, chart.Zoom, oldZoom);
+                    FixedAspectChartZoomAction action = new FixedAspectChartZoomAction(this, sender, chart, chart.Zoom, oldZoom);
 
                     AddAction(action);
                     chart.ResizeMarker();
@@ -770,22 +768,21 @@ namespace WelriRa
                 return;
             AnalysisTabInfo ati = analysisTabInfo[analysisTabIndex];
 
-            ZedGraphControl zgc = sender;
             MapChart chart = project.ChartManager.Charts[analysisTabIndex].MapChart;
 
             if (chart.Zoom != null)
             {
                 Chart.ZoomInfo oldZoom = new Chart.ZoomInfo(chart.Zoom);
-                chart.Zoom.minX = zgc.GraphPane.XAxis.Scale.Min;
-                chart.Zoom.maxX = zgc.GraphPane.XAxis.Scale.Max;
-                chart.Zoom.minY = zgc.GraphPane.YAxis.Scale.Min;
-                chart.Zoom.maxY = zgc.GraphPane.YAxis.Scale.Max;
+                chart.Zoom.minX = sender.GraphPane.XAxis.Scale.Min;
+                chart.Zoom.maxX = sender.GraphPane.XAxis.Scale.Max;
+                chart.Zoom.minY = sender.GraphPane.YAxis.Scale.Min;
+                chart.Zoom.maxY = sender.GraphPane.YAxis.Scale.Max;
 
                 if (newState.Type == ZoomState.StateType.Zoom)
                     chart.CorrectAspectRatio();
                 chart.SetGraphBounds(-1.0E20, 1.0E20, 1000.0);
 
-                FixedAspectChartZoomAction action = new FixedAspectChartZoomAction(this, zgc, chart, chart.Zoom, oldZoom);
+                FixedAspectChartZoomAction action = new FixedAspectChartZoomAction(this, sender, chart, chart.Zoom, oldZoom);
                 AddAction(action);
                 chart.ResizeMarker();
             }

@@ -54,15 +54,14 @@ namespace WelriRa.Actions.MainWindowActions
 
         public override bool AggregateWith(Action action)
         {
-            ChartZoomAction myAction = (ChartZoomAction)action;
+            ChartZoomAction zoomAction = (ChartZoomAction)action;
 
             // Zooms on different charts are kept apart; on the same chart the old states stay and
             // only the newest states are taken, so one undo reverts a whole run of zooms.
-            if (z1 != myAction.z1)
+            if (z1 != zoomAction.z1)
                 return false;
 
-            ChartZoomAction czAction = (ChartZoomAction)action;
-            this.newZoomStateList = czAction.newZoomStateList;
+            this.newZoomStateList = zoomAction.newZoomStateList;
 
             return true;
         }
