@@ -287,7 +287,7 @@ namespace WelriRa
             new IntProperty("GearCount",
                             "Gear Count",
                             0,
-                            6,
+                            GEAR_COUNT,
                             1));
          // Gear1Ratio
          vehicleSettingsGroup.Properties.Add(

@@ -451,8 +451,8 @@ namespace WelriRa
         public override void SetDefaults()
         {
             base.SetDefaults();
-            width = 200;
-            height = 200;
+            width = DEFAULT_GAUGE_WIDTH;
+            height = DEFAULT_GAUGE_HEIGHT;
             transparency = 1.0f;
             gaugeRotation = 0;
         }

@@ -216,16 +216,16 @@ namespace WelriRa
                 }
                 else
                 {
-                    this.wizardBorder.Height = Math.Max(0, wizardBorder.Height - 20);
+                    this.wizardBorder.Height = Math.Max(0, wizardBorder.Height - WIZARD_SIZE_CHANGE_AMOUNT);
                 }
             }
             else if (wizardBorder.Height != HowToWizard.WizardHeight)
             {
-                this.wizardBorder.Height = Math.Min(HowToWizard.WizardHeight, wizardBorder.Height + 20);
+                this.wizardBorder.Height = Math.Min(HowToWizard.WizardHeight, wizardBorder.Height + WIZARD_SIZE_CHANGE_AMOUNT);
             }
             else
             {
-                wizardUpdateTimer.Interval = TimeSpan.FromMilliseconds(500);
+                wizardUpdateTimer.Interval = TimeSpan.FromMilliseconds(WIZARD_FLASH_TIMER_INTERVAL);
                 currentWizard.AnimateRelatedControls();
             }
         }
@@ -247,7 +247,7 @@ namespace WelriRa
                 this.currentWizard = wizard;
                 wizardBorder.DataContext = currentWizard;
 
-                wizardUpdateTimer.Interval = TimeSpan.FromMilliseconds(100);
+                wizardUpdateTimer.Interval = TimeSpan.FromMilliseconds(WIZARD_ANIMATION_TIMER_INTERVAL);
                 wizardUpdateTimer.Start();
             } catch (Exception e)
             {
@@ -261,7 +261,7 @@ namespace WelriRa
             {
                 // Shortened to 100 ms because an open wizard ticks at 500 ms; the close animation
                 // needs the faster rate.
-                wizardUpdateTimer.Interval = TimeSpan.FromMilliseconds(100);
+                wizardUpdateTimer.Interval = TimeSpan.FromMilliseconds(WIZARD_ANIMATION_TIMER_INTERVAL);
                 wizardClosing = true;
             } catch (Exception ex)
             {

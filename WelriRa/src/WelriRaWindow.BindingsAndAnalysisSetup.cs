@@ -44,7 +44,7 @@ namespace WelriRa
                     var position = Math.Min(Math.Max(value, videoSlider.SelectionStart), videoSlider.SelectionEnd);
                     // TimeSpan ticks are 100 ns, so 1 ms is 10000 ticks. The cast truncates before
                     // the multiply, so 1500.7 ms becomes 15,000,000 ticks (exactly 1500 ms).
-                    var timeSpan = new TimeSpan((long)position * 10000);
+                    var timeSpan = new TimeSpan((long)position * TimeSpan.TicksPerMillisecond);
                     mediaElement.Position = timeSpan;
                     videoSlider.Value = position;
                 }

@@ -124,7 +124,7 @@ namespace WelriRa
 
         private void DrawMapDot(System.Drawing.PointF p, Ellipse indicator)
         {
-            DrawMapDot(p, indicator, 16, 16);
+            DrawMapDot(p, indicator, DOT_WIDTH, DOT_HEIGHT);
         }
 
         private void DrawMapDot(System.Drawing.PointF p, Ellipse indicator, double dotWidth, double dotHeight)

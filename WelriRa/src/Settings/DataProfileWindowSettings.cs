@@ -108,8 +108,8 @@ namespace WelriRa.Settings
 
         private void SanityCheckAll()
         {
-            ApplicationSettings.SanityCheck(ref horizontalSplitterPosition, 0, 1, DEFAULT_HORIZONTAL_SPLITTER_POSITION);
-            ApplicationSettings.SanityCheck(ref verticalSplitterPosition, 0, 1, DEFAULT_VERTICAL_SPLITTER_POSITION);
+            ApplicationSettings.SanityCheck(ref horizontalSplitterPosition, ApplicationSettings.MIN_SPLITTER_POSITION, ApplicationSettings.MAX_SPLITTER_POSITION, DEFAULT_HORIZONTAL_SPLITTER_POSITION);
+            ApplicationSettings.SanityCheck(ref verticalSplitterPosition, ApplicationSettings.MIN_SPLITTER_POSITION, ApplicationSettings.MAX_SPLITTER_POSITION, DEFAULT_VERTICAL_SPLITTER_POSITION);
         }
 
         public double HorizontalSplitterPosition
@@ -124,7 +124,7 @@ namespace WelriRa.Settings
                 // rejected assignment leaves the position unchanged.
                 double oldValue = horizontalSplitterPosition;
                 horizontalSplitterPosition = value;
-                ApplicationSettings.SanityCheck(ref horizontalSplitterPosition, 0, 1, oldValue);
+                ApplicationSettings.SanityCheck(ref horizontalSplitterPosition, ApplicationSettings.MIN_SPLITTER_POSITION, ApplicationSettings.MAX_SPLITTER_POSITION, oldValue);
             }
         }
 
@@ -138,7 +138,7 @@ namespace WelriRa.Settings
             {
                 double oldValue = verticalSplitterPosition;
                 verticalSplitterPosition = value;
-                ApplicationSettings.SanityCheck(ref verticalSplitterPosition, 0, 1, oldValue);
+                ApplicationSettings.SanityCheck(ref verticalSplitterPosition, ApplicationSettings.MIN_SPLITTER_POSITION, ApplicationSettings.MAX_SPLITTER_POSITION, oldValue);
             }
         }
 

@@ -147,9 +147,9 @@ namespace WelriRa.Settings
         /// </summary>
         private void SanityCheckAll()
         {
-            ApplicationSettings.SanityCheck( ref this.gaugeTabWidth,      1.0, 5000.0, DEFAULT_GAUGE_TAB_WIDTH      );
-            ApplicationSettings.SanityCheck( ref this.componentsTabWidth, 1.0, 5000.0, DEFAULT_COMPONENTS_TAB_WIDTH );
-            ApplicationSettings.SanityCheck( ref this.historyTabWidth,    1.0, 5000.0, DEFAULT_HISTORY_TAB_WIDTH    );
+            ApplicationSettings.SanityCheck( ref this.gaugeTabWidth,      ApplicationSettings.MIN_DIMENSION_VALUE, ApplicationSettings.MAX_DIMENSION_VALUE, DEFAULT_GAUGE_TAB_WIDTH      );
+            ApplicationSettings.SanityCheck( ref this.componentsTabWidth, ApplicationSettings.MIN_DIMENSION_VALUE, ApplicationSettings.MAX_DIMENSION_VALUE, DEFAULT_COMPONENTS_TAB_WIDTH );
+            ApplicationSettings.SanityCheck( ref this.historyTabWidth,    ApplicationSettings.MIN_DIMENSION_VALUE, ApplicationSettings.MAX_DIMENSION_VALUE, DEFAULT_HISTORY_TAB_WIDTH    );
         }
 
         public bool GaugeTabDocked

@@ -80,8 +80,7 @@ namespace WelriRa.Settings
         private WindowSettings windowSettings;
 
         /// <summary>
-        /// Used only by the VideoVolume setter. SanityCheckAll writes the same range as the
-        /// literals 0.0 and 1.0, so change both together.
+        /// The volume range, used by the VideoVolume setter and SanityCheckAll.
         /// </summary>
         private const double MIN_VOLUME               = 0;
         private const double MAX_VOLUME               = 1;
@@ -193,14 +192,14 @@ namespace WelriRa.Settings
         /// </summary>
         private void SanityCheckAll()
         {
-            ApplicationSettings.SanityCheck( ref this.mainSplitterPosition                      , 0.0, 1.0, DEFAULT_MAIN_SPLITTER_POSITION                      );
-            ApplicationSettings.SanityCheck( ref this.projectGaugeSplitterPosition              , 0.0, 1.0, DEFAULT_PROJECT_GAUGE_SPLITTER_POSITION             );
-            ApplicationSettings.SanityCheck( ref this.syncSplitterPosition                      , 0.0, 1.0, DEFAULT_SYNC_SPLITTER_POSITION                      );
-            ApplicationSettings.SanityCheck( ref this.timeAnalysisHorizontalSplitterPosition    , 0.0, 1.0, DEFAULT_TIME_ANALYSIS_HORIZONTAL_SPLITTER_POSITION  );
-            ApplicationSettings.SanityCheck( ref this.timeAnalysisVerticalSplitterPosition      , 0.0, 1.0, DEFAULT_TIME_ANALYSIS_VERTICAL_SPLITTER_POSITION    );
-            ApplicationSettings.SanityCheck( ref this.positionAnalysisHorizontalSplitterPosition, 0.0, 1.0, DEFAULT_POSITION_ANALYSIS_HORIZONTAL_SPLITTER_POSITION );
-            ApplicationSettings.SanityCheck( ref this.positionAnalysisVerticalSplitterPosition  , 0.0, 1.0, DEFAULT_POSITION_ANALYSIS_VERTICAL_SPLITTER_POSITION   );
-            ApplicationSettings.SanityCheck( ref this.videoVolume                               , 0.0, 1.0, DEFAULT_VIDEO_VOLUME                                );
+            ApplicationSettings.SanityCheck( ref this.mainSplitterPosition                      , ApplicationSettings.MIN_SPLITTER_POSITION, ApplicationSettings.MAX_SPLITTER_POSITION, DEFAULT_MAIN_SPLITTER_POSITION                      );
+            ApplicationSettings.SanityCheck( ref this.projectGaugeSplitterPosition              , ApplicationSettings.MIN_SPLITTER_POSITION, ApplicationSettings.MAX_SPLITTER_POSITION, DEFAULT_PROJECT_GAUGE_SPLITTER_POSITION             );
+            ApplicationSettings.SanityCheck( ref this.syncSplitterPosition                      , ApplicationSettings.MIN_SPLITTER_POSITION, ApplicationSettings.MAX_SPLITTER_POSITION, DEFAULT_SYNC_SPLITTER_POSITION                      );
+            ApplicationSettings.SanityCheck( ref this.timeAnalysisHorizontalSplitterPosition    , ApplicationSettings.MIN_SPLITTER_POSITION, ApplicationSettings.MAX_SPLITTER_POSITION, DEFAULT_TIME_ANALYSIS_HORIZONTAL_SPLITTER_POSITION  );
+            ApplicationSettings.SanityCheck( ref this.timeAnalysisVerticalSplitterPosition      , ApplicationSettings.MIN_SPLITTER_POSITION, ApplicationSettings.MAX_SPLITTER_POSITION, DEFAULT_TIME_ANALYSIS_VERTICAL_SPLITTER_POSITION    );
+            ApplicationSettings.SanityCheck( ref this.positionAnalysisHorizontalSplitterPosition, ApplicationSettings.MIN_SPLITTER_POSITION, ApplicationSettings.MAX_SPLITTER_POSITION, DEFAULT_POSITION_ANALYSIS_HORIZONTAL_SPLITTER_POSITION );
+            ApplicationSettings.SanityCheck( ref this.positionAnalysisVerticalSplitterPosition  , ApplicationSettings.MIN_SPLITTER_POSITION, ApplicationSettings.MAX_SPLITTER_POSITION, DEFAULT_POSITION_ANALYSIS_VERTICAL_SPLITTER_POSITION   );
+            ApplicationSettings.SanityCheck( ref this.videoVolume                               , MIN_VOLUME, MAX_VOLUME, DEFAULT_VIDEO_VOLUME                                );
 
             if (this.gaugeThumbSizeIndex < 0)
                 this.gaugeThumbSizeIndex = DEFAULT_GAUGE_THUMB_SIZE_INDEX;
@@ -232,7 +231,7 @@ namespace WelriRa.Settings
                 // the field itself through ref.
                 double currentValue = this.mainSplitterPosition;
                 this.mainSplitterPosition = value;
-                ApplicationSettings.SanityCheck( ref this.mainSplitterPosition, 0.0, 1.0, currentValue );
+                ApplicationSettings.SanityCheck( ref this.mainSplitterPosition, ApplicationSettings.MIN_SPLITTER_POSITION, ApplicationSettings.MAX_SPLITTER_POSITION, currentValue );
             }
         }
 
@@ -243,7 +242,7 @@ namespace WelriRa.Settings
             {
                 double currentValue = this.projectGaugeSplitterPosition;
                 this.projectGaugeSplitterPosition = value;
-                ApplicationSettings.SanityCheck( ref this.projectGaugeSplitterPosition, 0.0, 1.0, currentValue );
+                ApplicationSettings.SanityCheck( ref this.projectGaugeSplitterPosition, ApplicationSettings.MIN_SPLITTER_POSITION, ApplicationSettings.MAX_SPLITTER_POSITION, currentValue );
             }
         }
 
@@ -254,7 +253,7 @@ namespace WelriRa.Settings
             {
                 double currentValue = this.syncSplitterPosition;
                 this.syncSplitterPosition = value;
-                ApplicationSettings.SanityCheck( ref this.syncSplitterPosition, 0.0, 1.0, currentValue );
+                ApplicationSettings.SanityCheck( ref this.syncSplitterPosition, ApplicationSettings.MIN_SPLITTER_POSITION, ApplicationSettings.MAX_SPLITTER_POSITION, currentValue );
             }
         }
 
@@ -265,7 +264,7 @@ namespace WelriRa.Settings
             {
                 double currentValue = this.timeAnalysisHorizontalSplitterPosition;
                 this.timeAnalysisHorizontalSplitterPosition = value;
-                ApplicationSettings.SanityCheck( ref this.timeAnalysisHorizontalSplitterPosition, 0.0, 1.0, currentValue );
+                ApplicationSettings.SanityCheck( ref this.timeAnalysisHorizontalSplitterPosition, ApplicationSettings.MIN_SPLITTER_POSITION, ApplicationSettings.MAX_SPLITTER_POSITION, currentValue );
             }
         }
 
@@ -276,7 +275,7 @@ namespace WelriRa.Settings
             {
                 double currentValue = this.timeAnalysisVerticalSplitterPosition;
                 this.timeAnalysisVerticalSplitterPosition = value;
-                ApplicationSettings.SanityCheck( ref this.timeAnalysisVerticalSplitterPosition, 0.0, 1.0, currentValue );
+                ApplicationSettings.SanityCheck( ref this.timeAnalysisVerticalSplitterPosition, ApplicationSettings.MIN_SPLITTER_POSITION, ApplicationSettings.MAX_SPLITTER_POSITION, currentValue );
             }
         }
 
@@ -287,7 +286,7 @@ namespace WelriRa.Settings
             {
                 double currentValue = this.positionAnalysisHorizontalSplitterPosition;
                 this.positionAnalysisHorizontalSplitterPosition = value;
-                ApplicationSettings.SanityCheck( ref this.positionAnalysisHorizontalSplitterPosition, 0.0, 1.0, currentValue );
+                ApplicationSettings.SanityCheck( ref this.positionAnalysisHorizontalSplitterPosition, ApplicationSettings.MIN_SPLITTER_POSITION, ApplicationSettings.MAX_SPLITTER_POSITION, currentValue );
             }
         }
 
@@ -298,7 +297,7 @@ namespace WelriRa.Settings
             {
                 double currentValue = this.positionAnalysisVerticalSplitterPosition;
                 this.positionAnalysisVerticalSplitterPosition = value;
-                ApplicationSettings.SanityCheck( ref this.positionAnalysisVerticalSplitterPosition, 0.0, 1.0, currentValue );
+                ApplicationSettings.SanityCheck( ref this.positionAnalysisVerticalSplitterPosition, ApplicationSettings.MIN_SPLITTER_POSITION, ApplicationSettings.MAX_SPLITTER_POSITION, currentValue );
             }
         }
 

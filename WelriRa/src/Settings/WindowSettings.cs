@@ -169,13 +169,13 @@ namespace WelriRa.Settings
         /// </summary>
         private void SanityCheckAll()
         {
-            ApplicationSettings.SanityCheck( ref this.windowLeft,   -1000.0, 5000.0, this.defaultWindowLeft    );
-            ApplicationSettings.SanityCheck( ref this.windowTop,    -1000.0, 5000.0, this.defaultWindowTop     );
+            ApplicationSettings.SanityCheck( ref this.windowLeft,   ApplicationSettings.MIN_POSITION_VALUE, ApplicationSettings.MAX_POSITION_VALUE, this.defaultWindowLeft    );
+            ApplicationSettings.SanityCheck( ref this.windowTop,    ApplicationSettings.MIN_POSITION_VALUE, ApplicationSettings.MAX_POSITION_VALUE, this.defaultWindowTop     );
 
             if (!this.rememberPositionOnly)
             {
-                ApplicationSettings.SanityCheck( ref this.windowWidth,      1.0, 5000.0, this.defaultWindowWidth     );
-                ApplicationSettings.SanityCheck( ref this.windowHeight,     1.0, 5000.0, this.defaultWindowHeight    );
+                ApplicationSettings.SanityCheck( ref this.windowWidth,      ApplicationSettings.MIN_DIMENSION_VALUE, ApplicationSettings.MAX_DIMENSION_VALUE, this.defaultWindowWidth     );
+                ApplicationSettings.SanityCheck( ref this.windowHeight,     ApplicationSettings.MIN_DIMENSION_VALUE, ApplicationSettings.MAX_DIMENSION_VALUE, this.defaultWindowHeight    );
             }
 
         }
