@@ -7,16 +7,16 @@ internal partial class Module1
     /// The source allocator is ignored and the handle comes back unchanged. Callers get the same
     /// pointer they passed in, whatever allocator type the overload is picked for.
     /// </summary>
-    internal unsafe static NativeBlocks.AllocatorHandleBase* ReturnFiPointerForWb(NativeBlocks.AllocatorHandleBase* h, NativeBlocks.MesgCapabilitiesPointerAllocator* source)
+    internal unsafe static NativeBlocks.AllocatorHandleBase* ReturnAllocatorHandleForMesgCapabilitiesPointerAllocator(NativeBlocks.AllocatorHandleBase* h, NativeBlocks.MesgCapabilitiesPointerAllocator* source)
     {
         return h;
     }
     
     /// <summary>
-    /// Same identity rule as the other ReturnFiPointerFor overloads. Only the type of the ignored
+    /// Same identity rule as the other ReturnAllocatorHandleFor overloads. Only the type of the ignored
     /// source argument differs, and that type selects the overload.
     /// </summary>
-    internal unsafe static NativeBlocks.AllocatorHandleBase* ReturnFiPointerForWg(NativeBlocks.AllocatorHandleBase* h, NativeBlocks.FileCapabilitiesPointerAllocator* source)
+    internal unsafe static NativeBlocks.AllocatorHandleBase* ReturnAllocatorHandleForFileCapabilitiesPointerAllocator(NativeBlocks.AllocatorHandleBase* h, NativeBlocks.FileCapabilitiesPointerAllocator* source)
     {
         return h;
     }
@@ -25,7 +25,7 @@ internal partial class Module1
     /// Identity on the handle. The capabilities allocator argument exists only to pick this
     /// overload, so passing any pointer of that type, including null, gives the same result.
     /// </summary>
-    internal unsafe static NativeBlocks.AllocatorHandleBase* ReturnFiPointerForWl(NativeBlocks.AllocatorHandleBase* h, NativeBlocks.CapabilitiesPointerAllocator* source)
+    internal unsafe static NativeBlocks.AllocatorHandleBase* ReturnAllocatorHandleForCapabilitiesPointerAllocator(NativeBlocks.AllocatorHandleBase* h, NativeBlocks.CapabilitiesPointerAllocator* source)
     {
         return h;
     }
@@ -34,7 +34,7 @@ internal partial class Module1
     /// Identity on the handle. The source is never dereferenced here, so a null source does not
     /// fault in this method.
     /// </summary>
-    internal unsafe static NativeBlocks.AllocatorHandleBase* ReturnFiPointerForWq(NativeBlocks.AllocatorHandleBase* h, NativeBlocks.SlaveDevicePointerAllocator* source)
+    internal unsafe static NativeBlocks.AllocatorHandleBase* ReturnAllocatorHandleForSlaveDevicePointerAllocator(NativeBlocks.AllocatorHandleBase* h, NativeBlocks.SlaveDevicePointerAllocator* source)
     {
         return h;
     }
@@ -42,7 +42,7 @@ internal partial class Module1
     /// <summary>
     /// Identity on the handle. The software allocator argument only selects the overload.
     /// </summary>
-    internal unsafe static NativeBlocks.AllocatorHandleBase* ReturnFiPointerForWv(NativeBlocks.AllocatorHandleBase* h, NativeBlocks.SoftwarePointerAllocator* source)
+    internal unsafe static NativeBlocks.AllocatorHandleBase* ReturnAllocatorHandleForSoftwarePointerAllocator(NativeBlocks.AllocatorHandleBase* h, NativeBlocks.SoftwarePointerAllocator* source)
     {
         return h;
     }
@@ -51,7 +51,7 @@ internal partial class Module1
     /// Identity on the handle. The source here is a vector type rather than a pointer allocator,
     /// but it is still ignored.
     /// </summary>
-    internal unsafe static NativeBlocks.AllocatorHandleBase* ReturnFiPointerForXa(NativeBlocks.AllocatorHandleBase* h, NativeBlocks.CapabilitiesVector* source)
+    internal unsafe static NativeBlocks.AllocatorHandleBase* ReturnAllocatorHandleForCapabilitiesVector(NativeBlocks.AllocatorHandleBase* h, NativeBlocks.CapabilitiesVector* source)
     {
         return h;
     }
@@ -59,7 +59,7 @@ internal partial class Module1
     /// <summary>
     /// Identity on the handle, chosen by the file capabilities vector type of the ignored source.
     /// </summary>
-    internal unsafe static NativeBlocks.AllocatorHandleBase* ReturnFiPointerForXf(NativeBlocks.AllocatorHandleBase* h, NativeBlocks.FileCapabilitiesVector* source)
+    internal unsafe static NativeBlocks.AllocatorHandleBase* ReturnAllocatorHandleForFileCapabilitiesVector(NativeBlocks.AllocatorHandleBase* h, NativeBlocks.FileCapabilitiesVector* source)
     {
         return h;
     }
@@ -67,7 +67,7 @@ internal partial class Module1
     /// <summary>
     /// Identity on the handle, chosen by the mesg pointer allocator type of the ignored source.
     /// </summary>
-    internal unsafe static NativeBlocks.AllocatorHandleBase* ReturnFiPointerForXk(NativeBlocks.AllocatorHandleBase* h, NativeBlocks.MesgPointerAllocator* source)
+    internal unsafe static NativeBlocks.AllocatorHandleBase* ReturnAllocatorHandleForMesgPointerAllocator(NativeBlocks.AllocatorHandleBase* h, NativeBlocks.MesgPointerAllocator* source)
     {
         return h;
     }
@@ -75,7 +75,7 @@ internal partial class Module1
     /// <summary>
     /// Identity on the handle, chosen by the mesg definition allocator type of the ignored source.
     /// </summary>
-    internal unsafe static NativeBlocks.AllocatorHandleBase* ReturnFiPointerForXp(NativeBlocks.AllocatorHandleBase* h, NativeBlocks.MesgDefinitionPointerAllocator* source)
+    internal unsafe static NativeBlocks.AllocatorHandleBase* ReturnAllocatorHandleForMesgDefinitionPointerAllocator(NativeBlocks.AllocatorHandleBase* h, NativeBlocks.MesgDefinitionPointerAllocator* source)
     {
         return h;
     }
@@ -84,7 +84,7 @@ internal partial class Module1
     /// Identity on the handle for the base allocator type. Overloads taking more specific allocator
     /// types win over this one when the argument type matches them exactly.
     /// </summary>
-    internal unsafe static NativeBlocks.AllocatorHandleBase* ReturnFiPointerForAbl(NativeBlocks.AllocatorHandleBase* h, NativeBlocks.AllocatorBase* source)
+    internal unsafe static NativeBlocks.AllocatorHandleBase* ReturnAllocatorHandleForAllocatorBase(NativeBlocks.AllocatorHandleBase* h, NativeBlocks.AllocatorBase* source)
     {
         return h;
     }
@@ -92,7 +92,7 @@ internal partial class Module1
     /// <summary>
     /// Identity on the handle for the record allocator base type.
     /// </summary>
-    internal unsafe static NativeBlocks.AllocatorHandleBase* ReturnFiPointerForAbm(NativeBlocks.AllocatorHandleBase* h, NativeBlocks.RecordAllocatorBase* source)
+    internal unsafe static NativeBlocks.AllocatorHandleBase* ReturnAllocatorHandleForRecordAllocatorBase(NativeBlocks.AllocatorHandleBase* h, NativeBlocks.RecordAllocatorBase* source)
     {
         return h;
     }
@@ -843,259 +843,259 @@ internal partial class Module1
     /// Returns the allocator pointer unchanged. The local copy adds no behaviour, and the result is
     /// null exactly when the argument is null.
     /// </summary>
-    internal unsafe static NativeBlocks.PadPointerAllocator* ReturnPnAllocatorPointer(NativeBlocks.PadPointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.PadPointerAllocator* ReturnPadAllocatorPointer(NativeBlocks.PadPointerAllocator* _Arg)
     {
         NativeBlocks.PadPointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.MemoGlobPointerAllocator* ReturnPsAllocatorPointer(NativeBlocks.MemoGlobPointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.MemoGlobPointerAllocator* ReturnMemoGlobAllocatorPointer(NativeBlocks.MemoGlobPointerAllocator* _Arg)
     {
         NativeBlocks.MemoGlobPointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.MonitoringPointerAllocator* ReturnPxAllocatorPointer(NativeBlocks.MonitoringPointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.MonitoringPointerAllocator* ReturnMonitoringAllocatorPointer(NativeBlocks.MonitoringPointerAllocator* _Arg)
     {
         NativeBlocks.MonitoringPointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.MonitoringInfoPointerAllocator* ReturnQcAllocatorPointer(NativeBlocks.MonitoringInfoPointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.MonitoringInfoPointerAllocator* ReturnMonitoringInfoAllocatorPointer(NativeBlocks.MonitoringInfoPointerAllocator* _Arg)
     {
         NativeBlocks.MonitoringInfoPointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.BloodPressurePointerAllocator* ReturnQhAllocatorPointer(NativeBlocks.BloodPressurePointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.BloodPressurePointerAllocator* ReturnBloodPressureAllocatorPointer(NativeBlocks.BloodPressurePointerAllocator* _Arg)
     {
         NativeBlocks.BloodPressurePointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.WeightScalePointerAllocator* ReturnQmAllocatorPointer(NativeBlocks.WeightScalePointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.WeightScalePointerAllocator* ReturnWeightScaleAllocatorPointer(NativeBlocks.WeightScalePointerAllocator* _Arg)
     {
         NativeBlocks.WeightScalePointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.TotalsPointerAllocator* ReturnQrAllocatorPointer(NativeBlocks.TotalsPointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.TotalsPointerAllocator* ReturnTotalsAllocatorPointer(NativeBlocks.TotalsPointerAllocator* _Arg)
     {
         NativeBlocks.TotalsPointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.SchedulePointerAllocator* ReturnQwAllocatorPointer(NativeBlocks.SchedulePointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.SchedulePointerAllocator* ReturnScheduleAllocatorPointer(NativeBlocks.SchedulePointerAllocator* _Arg)
     {
         NativeBlocks.SchedulePointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.WorkoutStepPointerAllocator* ReturnRbAllocatorPointer(NativeBlocks.WorkoutStepPointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.WorkoutStepPointerAllocator* ReturnWorkoutStepAllocatorPointer(NativeBlocks.WorkoutStepPointerAllocator* _Arg)
     {
         NativeBlocks.WorkoutStepPointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.WorkoutPointerAllocator* ReturnRgAllocatorPointer(NativeBlocks.WorkoutPointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.WorkoutPointerAllocator* ReturnWorkoutAllocatorPointer(NativeBlocks.WorkoutPointerAllocator* _Arg)
     {
         NativeBlocks.WorkoutPointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.CoursePointPointerAllocator* ReturnRlAllocatorPointer(NativeBlocks.CoursePointPointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.CoursePointPointerAllocator* ReturnCoursePointAllocatorPointer(NativeBlocks.CoursePointPointerAllocator* _Arg)
     {
         NativeBlocks.CoursePointPointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.CoursePointerAllocator* ReturnRqAllocatorPointer(NativeBlocks.CoursePointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.CoursePointerAllocator* ReturnCourseAllocatorPointer(NativeBlocks.CoursePointerAllocator* _Arg)
     {
         NativeBlocks.CoursePointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.HrvPointerAllocator* ReturnRvAllocatorPointer(NativeBlocks.HrvPointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.HrvPointerAllocator* ReturnHrvAllocatorPointer(NativeBlocks.HrvPointerAllocator* _Arg)
     {
         NativeBlocks.HrvPointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.DeviceInfoPointerAllocator* ReturnSaAllocatorPointer(NativeBlocks.DeviceInfoPointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.DeviceInfoPointerAllocator* ReturnDeviceInfoAllocatorPointer(NativeBlocks.DeviceInfoPointerAllocator* _Arg)
     {
         NativeBlocks.DeviceInfoPointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.EventPointerAllocator* ReturnSfAllocatorPointer(NativeBlocks.EventPointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.EventPointerAllocator* ReturnEventAllocatorPointer(NativeBlocks.EventPointerAllocator* _Arg)
     {
         NativeBlocks.EventPointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.RecordPointerAllocator* ReturnSkAllocatorPointer(NativeBlocks.RecordPointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.RecordPointerAllocator* ReturnRecordAllocatorPointer(NativeBlocks.RecordPointerAllocator* _Arg)
     {
         NativeBlocks.RecordPointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.LengthPointerAllocator* ReturnSpAllocatorPointer(NativeBlocks.LengthPointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.LengthPointerAllocator* ReturnLengthAllocatorPointer(NativeBlocks.LengthPointerAllocator* _Arg)
     {
         NativeBlocks.LengthPointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.LapPointerAllocator* ReturnSuAllocatorPointer(NativeBlocks.LapPointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.LapPointerAllocator* ReturnLapAllocatorPointer(NativeBlocks.LapPointerAllocator* _Arg)
     {
         NativeBlocks.LapPointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.SessionPointerAllocator* ReturnSzAllocatorPointer(NativeBlocks.SessionPointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.SessionPointerAllocator* ReturnSessionAllocatorPointer(NativeBlocks.SessionPointerAllocator* _Arg)
     {
         NativeBlocks.SessionPointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.ActivityPointerAllocator* ReturnTeAllocatorPointer(NativeBlocks.ActivityPointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.ActivityPointerAllocator* ReturnActivityAllocatorPointer(NativeBlocks.ActivityPointerAllocator* _Arg)
     {
         NativeBlocks.ActivityPointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.GoalPointerAllocator* ReturnTjAllocatorPointer(NativeBlocks.GoalPointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.GoalPointerAllocator* ReturnGoalAllocatorPointer(NativeBlocks.GoalPointerAllocator* _Arg)
     {
         NativeBlocks.GoalPointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.MetZonePointerAllocator* ReturnToAllocatorPointer(NativeBlocks.MetZonePointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.MetZonePointerAllocator* ReturnMetZoneAllocatorPointer(NativeBlocks.MetZonePointerAllocator* _Arg)
     {
         NativeBlocks.MetZonePointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.PowerZonePointerAllocator* ReturnTtAllocatorPointer(NativeBlocks.PowerZonePointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.PowerZonePointerAllocator* ReturnPowerZoneAllocatorPointer(NativeBlocks.PowerZonePointerAllocator* _Arg)
     {
         NativeBlocks.PowerZonePointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.CadenceZonePointerAllocator* ReturnTyAllocatorPointer(NativeBlocks.CadenceZonePointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.CadenceZonePointerAllocator* ReturnCadenceZoneAllocatorPointer(NativeBlocks.CadenceZonePointerAllocator* _Arg)
     {
         NativeBlocks.CadenceZonePointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.SpeedZonePointerAllocator* ReturnUdAllocatorPointer(NativeBlocks.SpeedZonePointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.SpeedZonePointerAllocator* ReturnSpeedZoneAllocatorPointer(NativeBlocks.SpeedZonePointerAllocator* _Arg)
     {
         NativeBlocks.SpeedZonePointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.HrZonePointerAllocator* ReturnUiAllocatorPointer(NativeBlocks.HrZonePointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.HrZonePointerAllocator* ReturnHrZoneAllocatorPointer(NativeBlocks.HrZonePointerAllocator* _Arg)
     {
         NativeBlocks.HrZonePointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.SportPointerAllocator* ReturnUnAllocatorPointer(NativeBlocks.SportPointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.SportPointerAllocator* ReturnSportAllocatorPointer(NativeBlocks.SportPointerAllocator* _Arg)
     {
         NativeBlocks.SportPointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.ZonesTargetPointerAllocator* ReturnUsAllocatorPointer(NativeBlocks.ZonesTargetPointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.ZonesTargetPointerAllocator* ReturnZonesTargetAllocatorPointer(NativeBlocks.ZonesTargetPointerAllocator* _Arg)
     {
         NativeBlocks.ZonesTargetPointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.BikeProfilePointerAllocator* ReturnUxAllocatorPointer(NativeBlocks.BikeProfilePointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.BikeProfilePointerAllocator* ReturnBikeProfileAllocatorPointer(NativeBlocks.BikeProfilePointerAllocator* _Arg)
     {
         NativeBlocks.BikeProfilePointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.SdmProfilePointerAllocator* ReturnVcAllocatorPointer(NativeBlocks.SdmProfilePointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.SdmProfilePointerAllocator* ReturnSdmProfileAllocatorPointer(NativeBlocks.SdmProfilePointerAllocator* _Arg)
     {
         NativeBlocks.SdmProfilePointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.HrmProfilePointerAllocator* ReturnVhAllocatorPointer(NativeBlocks.HrmProfilePointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.HrmProfilePointerAllocator* ReturnHrmProfileAllocatorPointer(NativeBlocks.HrmProfilePointerAllocator* _Arg)
     {
         NativeBlocks.HrmProfilePointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.UserProfilePointerAllocator* ReturnVmAllocatorPointer(NativeBlocks.UserProfilePointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.UserProfilePointerAllocator* ReturnUserProfileAllocatorPointer(NativeBlocks.UserProfilePointerAllocator* _Arg)
     {
         NativeBlocks.UserProfilePointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.DeviceSettingsPointerAllocator* ReturnVrAllocatorPointer(NativeBlocks.DeviceSettingsPointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.DeviceSettingsPointerAllocator* ReturnDeviceSettingsAllocatorPointer(NativeBlocks.DeviceSettingsPointerAllocator* _Arg)
     {
         NativeBlocks.DeviceSettingsPointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.FieldCapabilitiesPointerAllocator* ReturnVwAllocatorPointer(NativeBlocks.FieldCapabilitiesPointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.FieldCapabilitiesPointerAllocator* ReturnFieldCapabilitiesAllocatorPointer(NativeBlocks.FieldCapabilitiesPointerAllocator* _Arg)
     {
         NativeBlocks.FieldCapabilitiesPointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.MesgCapabilitiesPointerAllocator* ReturnWbAllocatorPointer(NativeBlocks.MesgCapabilitiesPointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.MesgCapabilitiesPointerAllocator* ReturnMesgCapabilitiesAllocatorPointer(NativeBlocks.MesgCapabilitiesPointerAllocator* _Arg)
     {
         NativeBlocks.MesgCapabilitiesPointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.FileCapabilitiesPointerAllocator* ReturnWgAllocatorPointer(NativeBlocks.FileCapabilitiesPointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.FileCapabilitiesPointerAllocator* ReturnFileCapabilitiesAllocatorPointer(NativeBlocks.FileCapabilitiesPointerAllocator* _Arg)
     {
         NativeBlocks.FileCapabilitiesPointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.CapabilitiesPointerAllocator* ReturnWlAllocatorPointer(NativeBlocks.CapabilitiesPointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.CapabilitiesPointerAllocator* ReturnCapabilitiesAllocatorPointer(NativeBlocks.CapabilitiesPointerAllocator* _Arg)
     {
         NativeBlocks.CapabilitiesPointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.SlaveDevicePointerAllocator* ReturnWqAllocatorPointer(NativeBlocks.SlaveDevicePointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.SlaveDevicePointerAllocator* ReturnSlaveDeviceAllocatorPointer(NativeBlocks.SlaveDevicePointerAllocator* _Arg)
     {
         NativeBlocks.SlaveDevicePointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.SoftwarePointerAllocator* ReturnWvAllocatorPointer(NativeBlocks.SoftwarePointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.SoftwarePointerAllocator* ReturnSoftwareAllocatorPointer(NativeBlocks.SoftwarePointerAllocator* _Arg)
     {
         NativeBlocks.SoftwarePointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.CapabilitiesVector* ReturnXaAllocatorPointer(NativeBlocks.CapabilitiesVector* _Arg)
+    internal unsafe static NativeBlocks.CapabilitiesVector* ReturnCapabilitiesVectorAllocatorPointer(NativeBlocks.CapabilitiesVector* _Arg)
     {
         NativeBlocks.CapabilitiesVector* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.FileCapabilitiesVector* ReturnXfAllocatorPointer(NativeBlocks.FileCapabilitiesVector* _Arg)
+    internal unsafe static NativeBlocks.FileCapabilitiesVector* ReturnFileCapabilitiesVectorAllocatorPointer(NativeBlocks.FileCapabilitiesVector* _Arg)
     {
         NativeBlocks.FileCapabilitiesVector* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.MesgPointerAllocator* ReturnXkAllocatorPointer(NativeBlocks.MesgPointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.MesgPointerAllocator* ReturnMesgAllocatorPointer(NativeBlocks.MesgPointerAllocator* _Arg)
     {
         NativeBlocks.MesgPointerAllocator* _Val = _Arg;
         return _Val;
     }
     
-    internal unsafe static NativeBlocks.MesgDefinitionPointerAllocator* ReturnXpAllocatorPointer(NativeBlocks.MesgDefinitionPointerAllocator* _Arg)
+    internal unsafe static NativeBlocks.MesgDefinitionPointerAllocator* ReturnMesgDefinitionAllocatorPointer(NativeBlocks.MesgDefinitionPointerAllocator* _Arg)
     {
         NativeBlocks.MesgDefinitionPointerAllocator* _Val = _Arg;
         return _Val;

@@ -94,7 +94,7 @@ internal unsafe partial class Module1
             Module1.mvk(h, Module1.GrowVectorCapacity(h, (Module1.GetMapSize(h) + _Count)));
         }
     }
-    internal static NativeBlocks.ElementAllocatorCore* ReturnJuSelf(NativeBlocks.ElementAllocatorCore *h)
+    internal static NativeBlocks.ElementAllocatorCore* ReturnElementAllocatorCoreSelf(NativeBlocks.ElementAllocatorCore *h)
     {
         NativeBlocks.ElementAllocatorCore *result;
         result = h;
@@ -115,7 +115,7 @@ internal unsafe partial class Module1
             Module1.mvo(h, Module1.GrowDequeCapacity(h, (Module1.GetElementBufferSize(h) + _Count)));
         }
     }
-    internal static NativeBlocks.ByteAllocatorCore* ReturnKcSelf(NativeBlocks.ByteAllocatorCore *h)
+    internal static NativeBlocks.ByteAllocatorCore* ReturnByteAllocatorCoreSelf(NativeBlocks.ByteAllocatorCore *h)
     {
         NativeBlocks.ByteAllocatorCore *result;
         result = h;
@@ -123,7 +123,7 @@ internal unsafe partial class Module1
     }
     /// <summary>
     /// lpu runs before the assignment and lpv after it. AssignStrings does no work of its own,
-    /// because AssignStringsTagged ends in ReturnEhSelf.
+    /// because AssignStringsTagged ends in ReturnStringBaseSelf.
     /// </summary>
     internal static void AssignStringFromStr(NativeBlocks.StringStorage *h, NativeBlocks.StringBase *_Al)
     {
@@ -224,19 +224,19 @@ internal unsafe partial class Module1
         result = Module1.lrx((NativeBlocks._Container_base12 *)Module1.GetByteEndView(h));
         return result;
     }
-    internal static NativeBlocks.ElementAllocatorCore* AssignJu(NativeBlocks.ElementAllocatorCore *h, NativeBlocks.ElementAllocatorCore *_Al)
+    internal static NativeBlocks.ElementAllocatorCore* AssignElementAllocatorCore(NativeBlocks.ElementAllocatorCore *h, NativeBlocks.ElementAllocatorCore *_Al)
     {
-        Module1.AssignJuSpecial(h, _Al);
+        Module1.AssignElementAllocatorCoreSpecial(h, _Al);
         NativeBlocks.ElementAllocatorCore *result;
         result = h;
         return result;
     }
-    internal static NativeBlocks.ElementBufferAllocator* AssignJqFromJu(NativeBlocks.ElementBufferAllocator *h, NativeBlocks.ElementAllocatorCore *_Right)
+    internal static NativeBlocks.ElementBufferAllocator* AssignElementBufferAllocatorFromElementAllocatorCore(NativeBlocks.ElementBufferAllocator *h, NativeBlocks.ElementAllocatorCore *_Right)
     {
-        Module1.AssignJuSpecial((NativeBlocks.ElementAllocatorCore *)h, _Right);
+        Module1.AssignElementAllocatorCoreSpecial((NativeBlocks.ElementAllocatorCore *)h, _Right);
         return h;
     }
-    internal static NativeBlocks._Iterator_base12** GetContainerHeadJn(NativeBlocks.ElementVectorImpl *h)
+    internal static NativeBlocks._Iterator_base12** GetContainerHeadElementVectorImpl(NativeBlocks.ElementVectorImpl *h)
     {
         NativeBlocks._Iterator_base12** result;
         result = Module1.lrx((NativeBlocks._Container_base12 *)Module1.GetNodeEndView(h));
@@ -269,7 +269,7 @@ internal unsafe partial class Module1
     }
     /// <summary>
     /// Returns an element count, not a byte count. The difference between the two stored positions
-    /// is shifted right by 5, which divides it by the 32-byte element size that AllocateJu
+    /// is shifted right by 5, which divides it by the 32-byte element size that AllocateElementAllocatorCore
     /// constructs. For example, 96 bytes gives 3.
     /// </summary>
     internal static ulong GetVectorSize(NativeBlocks.SlotPhi *h)
@@ -335,10 +335,10 @@ internal unsafe partial class Module1
         return h;
     }
     /// <summary>
-    /// Does nothing with A_0 and only returns h, so AssignJu and AssignJqFromJu leave the target
+    /// Does nothing with A_0 and only returns h, so AssignElementAllocatorCore and AssignElementBufferAllocatorFromElementAllocatorCore leave the target
     /// unchanged.
     /// </summary>
-    internal static NativeBlocks.ElementAllocatorCore* AssignJuSpecial(NativeBlocks.ElementAllocatorCore *h, NativeBlocks.ElementAllocatorCore *A_0)
+    internal static NativeBlocks.ElementAllocatorCore* AssignElementAllocatorCoreSpecial(NativeBlocks.ElementAllocatorCore *h, NativeBlocks.ElementAllocatorCore *A_0)
     {
         NativeBlocks.ElementAllocatorCore *result;
         result = h;
@@ -385,26 +385,26 @@ internal unsafe partial class Module1
     /// The AllocTag argument is only a default value used to pick the overload, so the pointer is
     /// returned unchanged.
     /// </summary>
-    internal static NativeBlocks.SlotChi* CopyJtValue(NativeBlocks.SlotChi *_Val)
+    internal static NativeBlocks.SlotChi* CopySlotChiValue(NativeBlocks.SlotChi *_Val)
     {
         NativeBlocks.SlotChi *__retval;
         NativeBlocks.AllocTag _Unused = default(NativeBlocks.AllocTag);
-        __retval = Module1.ReturnJtValue(_Val, _Unused);
+        __retval = Module1.ReturnSlotChiValue(_Val, _Unused);
         return __retval;
     }
-    internal static void ConstructJtFromRange(NativeBlocks.ElementBufferAllocator *h, NativeBlocks.SlotChi *_Ptr, NativeBlocks.SlotChi *__unnamed000)
+    internal static void ConstructSlotChiFromRange(NativeBlocks.ElementBufferAllocator *h, NativeBlocks.SlotChi *_Ptr, NativeBlocks.SlotChi *__unnamed000)
     {
-        Module1.ConstructJuAt((NativeBlocks.ElementAllocatorCore *)h, _Ptr, Module1.ReturnJtArg(__unnamed000));
+        Module1.ConstructElementAllocatorCoreAt((NativeBlocks.ElementAllocatorCore *)h, _Ptr, Module1.ReturnSlotChiArg(__unnamed000));
     }
-    internal static NativeBlocks.SlotChi* ReturnJtSelf(NativeBlocks.SlotChi *_Arg)
+    internal static NativeBlocks.SlotChi* ReturnSlotChiSelf(NativeBlocks.SlotChi *_Arg)
     {
         NativeBlocks.SlotChi *result;
         result = _Arg;
         return result;
     }
-    internal static void ConstructJtMoved(NativeBlocks.ElementBufferAllocator *h, NativeBlocks.SlotChi *_Ptr, NativeBlocks.SlotChi *__unnamed000)
+    internal static void ConstructSlotChiMoved(NativeBlocks.ElementBufferAllocator *h, NativeBlocks.SlotChi *_Ptr, NativeBlocks.SlotChi *__unnamed000)
     {
-        Module1.ConstructJuMoved((NativeBlocks.ElementAllocatorCore *)h, _Ptr, Module1.ReturnJtSelf(__unnamed000));
+        Module1.ConstructElementAllocatorCoreMoved((NativeBlocks.ElementAllocatorCore *)h, _Ptr, Module1.ReturnSlotChiSelf(__unnamed000));
     }
     internal static byte* CopyByteValue(byte *_Val)
     {
@@ -415,11 +415,11 @@ internal unsafe partial class Module1
     }
     internal static void ConstructByteRange(NativeBlocks.ByteBufferAllocator *h, byte *_Ptr, byte *__unnamed000)
     {
-        Module1.ConstructKcFromByte((NativeBlocks.ByteAllocatorCore *)h, _Ptr, Module1.ReturnByteArg(__unnamed000));
+        Module1.ConstructByteAllocatorCoreFromByte((NativeBlocks.ByteAllocatorCore *)h, _Ptr, Module1.ReturnByteArg(__unnamed000));
     }
     internal static void ConstructByteMoved(NativeBlocks.ByteBufferAllocator *h, byte *_Ptr, byte *__unnamed000)
     {
-        Module1.ConstructKcMoved((NativeBlocks.ByteAllocatorCore *)h, _Ptr, Module1.ReturnByteArgAlt(__unnamed000));
+        Module1.ConstructByteAllocatorCoreMoved((NativeBlocks.ByteAllocatorCore *)h, _Ptr, Module1.ReturnByteArgAlt(__unnamed000));
     }
     internal static byte* CopyByteValueAlt(byte *_Val)
     {
@@ -436,7 +436,7 @@ internal unsafe partial class Module1
     }
     internal static void ConstructByteCopy(NativeBlocks.ByteBufferAllocator *h, byte *_Ptr, byte *__unnamed000)
     {
-        Module1.ConstructKcCopy((NativeBlocks.ByteAllocatorCore *)h, _Ptr, Module1.ReturnByteSelf(__unnamed000));
+        Module1.ConstructByteAllocatorCoreCopy((NativeBlocks.ByteAllocatorCore *)h, _Ptr, Module1.ReturnByteSelf(__unnamed000));
     }
     /// <summary>
     /// Always false, because EqualStrings ends in AlwaysEqual.
@@ -449,31 +449,31 @@ internal unsafe partial class Module1
     /// <summary>
     /// Assigns the byte allocator first, then runs mlt on the holder.
     /// </summary>
-    internal static NativeBlocks.ElementVectorProxyCore* ConstructJxFromValue(NativeBlocks.ElementVectorProxyCore *h, NativeBlocks._One_then_variadic_args_t __unnamed000, NativeBlocks.ByteAllocatorCore *_Val1)
+    internal static NativeBlocks.ElementVectorProxyCore* ConstructElementVectorProxyCoreFromValue(NativeBlocks.ElementVectorProxyCore *h, NativeBlocks._One_then_variadic_args_t __unnamed000, NativeBlocks.ByteAllocatorCore *_Val1)
     {
-        Module1.AssignByteAllocatorValue((NativeBlocks.ByteBufferAllocator *)h, Module1.ReturnKcArg(_Val1));
+        Module1.AssignByteAllocatorValue((NativeBlocks.ByteBufferAllocator *)h, Module1.ReturnByteAllocatorCoreArg(_Val1));
         Module1.mlt((NativeBlocks.ElementVectorHolderCore *)h);
         return h;
     }
-    internal static NativeBlocks.ElementAllocatorCore* ReturnJuArg(NativeBlocks.ElementAllocatorCore *_Arg)
+    internal static NativeBlocks.ElementAllocatorCore* ReturnElementAllocatorCoreArg(NativeBlocks.ElementAllocatorCore *_Arg)
     {
         NativeBlocks.ElementAllocatorCore *result;
         result = _Arg;
         return result;
     }
     /// <summary>
-    /// Assigns the allocator through AssignJqFromJu first, which leaves the target unchanged, then
+    /// Assigns the allocator through AssignElementBufferAllocatorFromElementAllocatorCore first, which leaves the target unchanged, then
     /// runs mxk on the holder.
     /// </summary>
-    internal static NativeBlocks.ElementVectorProxy* ConstructJoFromJu(NativeBlocks.ElementVectorProxy *h, NativeBlocks._One_then_variadic_args_t __unnamed000, NativeBlocks.ElementAllocatorCore *_Val1)
+    internal static NativeBlocks.ElementVectorProxy* ConstructElementVectorProxyFromElementAllocatorCore(NativeBlocks.ElementVectorProxy *h, NativeBlocks._One_then_variadic_args_t __unnamed000, NativeBlocks.ElementAllocatorCore *_Val1)
     {
-        Module1.AssignJqFromJu((NativeBlocks.ElementBufferAllocator *)h, Module1.ReturnJuArgAlt(_Val1));
+        Module1.AssignElementBufferAllocatorFromElementAllocatorCore((NativeBlocks.ElementBufferAllocator *)h, Module1.ReturnElementAllocatorCoreArgAlt(_Val1));
         Module1.mxk((NativeBlocks.ElementVectorHolder *)h);
         return h;
     }
-    internal static NativeBlocks.ElementVectorProxy* ConstructJoFromJuAlt(NativeBlocks.ElementVectorProxy *h, NativeBlocks._One_then_variadic_args_t __unnamed000, NativeBlocks.ElementAllocatorCore *_Val1)
+    internal static NativeBlocks.ElementVectorProxy* ConstructElementVectorProxyFromElementAllocatorCoreAlt(NativeBlocks.ElementVectorProxy *h, NativeBlocks._One_then_variadic_args_t __unnamed000, NativeBlocks.ElementAllocatorCore *_Val1)
     {
-        Module1.AssignJqFromJu((NativeBlocks.ElementBufferAllocator *)h, Module1.ReturnJuArgAltTwo(_Val1));
+        Module1.AssignElementBufferAllocatorFromElementAllocatorCore((NativeBlocks.ElementBufferAllocator *)h, Module1.ReturnElementAllocatorCoreArgAltTwo(_Val1));
         Module1.mxk((NativeBlocks.ElementVectorHolder *)h);
         return h;
     }
@@ -531,9 +531,9 @@ internal unsafe partial class Module1
         byte *_Result = Module1.myr(_First, _Last, _Ptr, Module1.GetElementAllocator((NativeBlocks.ElementVectorCore *)h));
         return _Result;
     }
-    internal static NativeBlocks.AllocatorHandle* AssignFhFromFb(NativeBlocks.AllocatorHandle *h, NativeBlocks.fb *_Right)
+    internal static NativeBlocks.AllocatorHandle* AssignAllocatorHandleFromFb(NativeBlocks.AllocatorHandle *h, NativeBlocks.fb *_Right)
     {
-        Module1.ReturnFiSelf((NativeBlocks.AllocatorHandleBase *)h, (NativeBlocks.eg *)_Right);
+        Module1.ReturnAllocatorHandleBaseSelf((NativeBlocks.AllocatorHandleBase *)h, (NativeBlocks.eg *)_Right);
         NativeBlocks.AllocatorHandle *result;
         result = h;
         return result;
@@ -571,29 +571,29 @@ internal unsafe partial class Module1
         bool result = true;
         return result;
     }
-    internal static NativeBlocks.AllocatorHandleBase* ReturnFiSelf(NativeBlocks.AllocatorHandleBase *h, NativeBlocks.eg *__unnamed000)
+    internal static NativeBlocks.AllocatorHandleBase* ReturnAllocatorHandleBaseSelf(NativeBlocks.AllocatorHandleBase *h, NativeBlocks.eg *__unnamed000)
     {
         return h;
     }
-    internal static NativeBlocks.SlotChi* ReturnJtValue(NativeBlocks.SlotChi *_Val, NativeBlocks.AllocTag __unnamed000)
+    internal static NativeBlocks.SlotChi* ReturnSlotChiValue(NativeBlocks.SlotChi *_Val, NativeBlocks.AllocTag __unnamed000)
     {
         NativeBlocks.SlotChi *result;
         result = _Val;
         return result;
     }
-    internal static NativeBlocks.SlotChi* ReturnJtArg(NativeBlocks.SlotChi *_Arg)
+    internal static NativeBlocks.SlotChi* ReturnSlotChiArg(NativeBlocks.SlotChi *_Arg)
     {
         NativeBlocks.SlotChi *result;
         result = _Arg;
         return result;
     }
-    internal static void ConstructJuAt(NativeBlocks.ElementAllocatorCore *_Al, NativeBlocks.SlotChi *_Ptr, NativeBlocks.SlotChi *h)
+    internal static void ConstructElementAllocatorCoreAt(NativeBlocks.ElementAllocatorCore *_Al, NativeBlocks.SlotChi *_Ptr, NativeBlocks.SlotChi *h)
     {
-        Module1.myt(_Al, _Ptr, Module1.ReturnJtArg(h));
+        Module1.myt(_Al, _Ptr, Module1.ReturnSlotChiArg(h));
     }
-    internal static void ConstructJuMoved(NativeBlocks.ElementAllocatorCore *_Al, NativeBlocks.SlotChi *_Ptr, NativeBlocks.SlotChi *h)
+    internal static void ConstructElementAllocatorCoreMoved(NativeBlocks.ElementAllocatorCore *_Al, NativeBlocks.SlotChi *_Ptr, NativeBlocks.SlotChi *h)
     {
-        Module1.AllocateJu(_Al, _Ptr, Module1.ReturnJtSelf(h));
+        Module1.AllocateElementAllocatorCore(_Al, _Ptr, Module1.ReturnSlotChiSelf(h));
     }
     internal static byte* ReturnByteValue(byte *_Val, NativeBlocks.AllocTag __unnamed000)
     {
@@ -607,7 +607,7 @@ internal unsafe partial class Module1
         result = _Arg;
         return result;
     }
-    internal static void ConstructKcFromByte(NativeBlocks.ByteAllocatorCore *_Al, byte *_Ptr, byte *h)
+    internal static void ConstructByteAllocatorCoreFromByte(NativeBlocks.ByteAllocatorCore *_Al, byte *_Ptr, byte *h)
     {
         Module1.AllocateByteCopy(_Al, _Ptr, Module1.ReturnByteArg(h));
     }
@@ -617,7 +617,7 @@ internal unsafe partial class Module1
         result = _Arg;
         return result;
     }
-    internal static void ConstructKcMoved(NativeBlocks.ByteAllocatorCore *_Al, byte *_Ptr, byte *h)
+    internal static void ConstructByteAllocatorCoreMoved(NativeBlocks.ByteAllocatorCore *_Al, byte *_Ptr, byte *h)
     {
         Module1.AllocateByteMoved(_Al, _Ptr, Module1.ReturnByteArgAlt(h));
     }
@@ -627,23 +627,23 @@ internal unsafe partial class Module1
         result = _Val;
         return result;
     }
-    internal static void ConstructKcCopy(NativeBlocks.ByteAllocatorCore *_Al, byte *_Ptr, byte *h)
+    internal static void ConstructByteAllocatorCoreCopy(NativeBlocks.ByteAllocatorCore *_Al, byte *_Ptr, byte *h)
     {
         Module1.AllocateByteAlt(_Al, _Ptr, Module1.ReturnByteSelf(h));
     }
-    internal static NativeBlocks.ByteAllocatorCore* ReturnKcArg(NativeBlocks.ByteAllocatorCore *_Arg)
+    internal static NativeBlocks.ByteAllocatorCore* ReturnByteAllocatorCoreArg(NativeBlocks.ByteAllocatorCore *_Arg)
     {
         NativeBlocks.ByteAllocatorCore *result;
         result = _Arg;
         return result;
     }
-    internal static NativeBlocks.ElementAllocatorCore* ReturnJuArgAlt(NativeBlocks.ElementAllocatorCore *_Arg)
+    internal static NativeBlocks.ElementAllocatorCore* ReturnElementAllocatorCoreArgAlt(NativeBlocks.ElementAllocatorCore *_Arg)
     {
         NativeBlocks.ElementAllocatorCore *result;
         result = _Arg;
         return result;
     }
-    internal static NativeBlocks.ElementAllocatorCore* ReturnJuArgAltTwo(NativeBlocks.ElementAllocatorCore *_Arg)
+    internal static NativeBlocks.ElementAllocatorCore* ReturnElementAllocatorCoreArgAltTwo(NativeBlocks.ElementAllocatorCore *_Arg)
     {
         NativeBlocks.ElementAllocatorCore *result;
         result = _Arg;
@@ -657,7 +657,7 @@ internal unsafe partial class Module1
     }
     internal static void AssignStringsTagged(NativeBlocks.StringBase *_Left, NativeBlocks.StringBase *_Right, NativeBlocks.MoveTag __unnamed001)
     {
-        Module1.ReturnEhSelf(_Left, Module1.IdentityStringBase(_Right));
+        Module1.ReturnStringBaseSelf(_Left, Module1.IdentityStringBase(_Right));
     }
     internal static void AssignCharPointer(NativeBlocks.eg *_Al, char **_Ptr)
     {
@@ -682,26 +682,26 @@ internal unsafe partial class Module1
     {
         Module1.mru(_First, (System.UInt64)_Count, *_Pval);
     }
-    internal static NativeBlocks.StringBase* ReturnEhSelf(NativeBlocks.StringBase *h, NativeBlocks.StringBase *_Right)
+    internal static NativeBlocks.StringBase* ReturnStringBaseSelf(NativeBlocks.StringBase *h, NativeBlocks.StringBase *_Right)
     {
         NativeBlocks.StringBase *result;
         result = h;
         return result;
     }
-    internal static void AllocateJu(NativeBlocks.ElementAllocatorCore *h, NativeBlocks.SlotChi *_Ptr, NativeBlocks.SlotChi *__unnamed000)
+    internal static void AllocateElementAllocatorCore(NativeBlocks.ElementAllocatorCore *h, NativeBlocks.SlotChi *_Ptr, NativeBlocks.SlotChi *__unnamed000)
     {
         NativeBlocks.SlotChi *__retval;
         NativeBlocks.SlotChi *block = (NativeBlocks.SlotChi*)Module1.@new((System.UInt64)32, (void*)_Ptr);
         if (block != null)
         {
-            __retval = Module1.tzk(block, Module1.ReturnJtSelf(__unnamed000));
+            __retval = Module1.tzk(block, Module1.ReturnSlotChiSelf(__unnamed000));
         }
     }
     /// <summary>
     /// Always picks the non-scalar tag, so the SlotChi elements are copied one at a time through
     /// mzg.
     /// </summary>
-    internal static NativeBlocks.SlotChi* CopyJtRange(NativeBlocks.SlotChi *_First, NativeBlocks.SlotChi *_Last, NativeBlocks.SlotChi *_Dest, NativeBlocks.ElementBufferAllocator *_Al)
+    internal static NativeBlocks.SlotChi* CopySlotChiRange(NativeBlocks.SlotChi *_First, NativeBlocks.SlotChi *_Last, NativeBlocks.SlotChi *_Dest, NativeBlocks.ElementBufferAllocator *_Al)
     {
         NativeBlocks.SlotChi *_Result;
         NativeBlocks._Nonscalar_ptr_iterator_tag _Tag = Module1.SelectNonscalarTag(_First, _Dest);
@@ -744,11 +744,11 @@ internal unsafe partial class Module1
     internal static void NoopCharPointer(NativeBlocks.eg *_Al, char **_Ptr)
     {
     }
-    internal static NativeBlocks.SlotChi* CopyJtRangeAlt(NativeBlocks.SlotChi *_First, NativeBlocks.SlotChi *_Last, NativeBlocks.SlotChi *_Dest, NativeBlocks.ElementBufferAllocator *_Al)
+    internal static NativeBlocks.SlotChi* CopySlotChiRangeAlt(NativeBlocks.SlotChi *_First, NativeBlocks.SlotChi *_Last, NativeBlocks.SlotChi *_Dest, NativeBlocks.ElementBufferAllocator *_Al)
     {
         NativeBlocks.SlotChi * _Result;
         NativeBlocks._Nonscalar_ptr_iterator_tag _Tag = Module1.NonscalarIteratorTag(_First, _Dest);
-        _Result = Module1.mzi(_First, _Last, _Dest, _Al, Module1.NullJtPointer(_First), _Tag);
+        _Result = Module1.mzi(_First, _Last, _Dest, _Al, Module1.NullSlotChiPointer(_First), _Tag);
         return _Result;
     }
     /// <summary>
@@ -786,12 +786,12 @@ internal unsafe partial class Module1
         NativeBlocks._Nonscalar_ptr_iterator_tag _Ok = default(NativeBlocks._Nonscalar_ptr_iterator_tag);
         return _Ok;
     }
-    internal static NativeBlocks.SlotChi* NullJtPointer(NativeBlocks.SlotChi *__unnamed000)
+    internal static NativeBlocks.SlotChi* NullSlotChiPointer(NativeBlocks.SlotChi *__unnamed000)
     {
         NativeBlocks.SlotChi *result = null;
         return result;
     }
-    internal static NativeBlocks.ByteBufferAllocator* ReturnJzSelf(NativeBlocks.ByteBufferAllocator *_Arg)
+    internal static NativeBlocks.ByteBufferAllocator* ReturnByteBufferAllocatorSelf(NativeBlocks.ByteBufferAllocator *_Arg)
     {
         NativeBlocks.ByteBufferAllocator *result;
         result = _Arg;
@@ -842,7 +842,7 @@ internal unsafe partial class Module1
         {
             result = (System.Byte)255;
         }
-        else if (((System.Int32)subFieldIndex) == 65534)
+        else if (((System.Int32)subFieldIndex) == MainFieldIndex)
         {
             // A subFieldIndex of 65534 makes the index come from nap for this field instead of
             // from the caller. Every getter and setter below follows the same rule.
@@ -861,7 +861,7 @@ internal unsafe partial class Module1
         {
             result = (System.Byte)255;
         }
-        else if (((System.Int32)subFieldIndex) == 65534)
+        else if (((System.Int32)subFieldIndex) == MainFieldIndex)
         {
             result = Module1.msp(field, fieldArrayIndex, Module1.nap(h, fieldNum));
         }
@@ -881,7 +881,7 @@ internal unsafe partial class Module1
         {
             result = (System.SByte)127;
         }
-        else if (((System.Int32)subFieldIndex) == 65534)
+        else if (((System.Int32)subFieldIndex) == MainFieldIndex)
         {
             result = Module1.msq(field, fieldArrayIndex, Module1.nap(h, fieldNum));
         }
@@ -901,7 +901,7 @@ internal unsafe partial class Module1
         {
             result = (System.Byte)255;
         }
-        else if (((System.Int32)subFieldIndex) == 65534)
+        else if (((System.Int32)subFieldIndex) == MainFieldIndex)
         {
             result = Module1.msr(field, fieldArrayIndex, Module1.nap(h, fieldNum));
         }
@@ -923,7 +923,7 @@ internal unsafe partial class Module1
         {
             result = (System.Byte)0;
         }
-        else if (((System.Int32)subFieldIndex) == 65534)
+        else if (((System.Int32)subFieldIndex) == MainFieldIndex)
         {
             result = Module1.mss(field, fieldArrayIndex, Module1.nap(h, fieldNum));
         }
@@ -943,7 +943,7 @@ internal unsafe partial class Module1
         {
             result = (System.Int16)32767;
         }
-        else if (((System.Int32)subFieldIndex) == 65534)
+        else if (((System.Int32)subFieldIndex) == MainFieldIndex)
         {
             result = Module1.mst(field, fieldArrayIndex, Module1.nap(h, fieldNum));
         }
@@ -963,7 +963,7 @@ internal unsafe partial class Module1
         {
             result = (System.UInt16)65535;
         }
-        else if (((System.Int32)subFieldIndex) == 65534)
+        else if (((System.Int32)subFieldIndex) == MainFieldIndex)
         {
             result = Module1.msu(field, fieldArrayIndex, Module1.nap(h, fieldNum));
         }
@@ -983,7 +983,7 @@ internal unsafe partial class Module1
         {
             result = (System.UInt16)0;
         }
-        else if (((System.Int32)subFieldIndex) == 65534)
+        else if (((System.Int32)subFieldIndex) == MainFieldIndex)
         {
             result = Module1.msv(field, fieldArrayIndex, Module1.nap(h, fieldNum));
         }
@@ -1004,7 +1004,7 @@ internal unsafe partial class Module1
         {
             result = (System.Int32)2147483647;
         }
-        else if (((System.Int32)subFieldIndex) == 65534)
+        else if (((System.Int32)subFieldIndex) == MainFieldIndex)
         {
             result = Module1.msw(field, fieldArrayIndex, Module1.nap(h, fieldNum));
         }
@@ -1025,7 +1025,7 @@ internal unsafe partial class Module1
         {
             result = (System.UInt32)4294967295;
         }
-        else if (((System.Int32)subFieldIndex) == 65534)
+        else if (((System.Int32)subFieldIndex) == MainFieldIndex)
         {
             result = Module1.msx(field, fieldArrayIndex, Module1.nap(h, fieldNum));
         }
@@ -1046,7 +1046,7 @@ internal unsafe partial class Module1
         {
             result = (System.UInt32)0;
         }
-        else if (((System.Int32)subFieldIndex) == 65534)
+        else if (((System.Int32)subFieldIndex) == MainFieldIndex)
         {
             result = Module1.msy(field, fieldArrayIndex, Module1.nap(h, fieldNum));
         }
@@ -1068,7 +1068,7 @@ internal unsafe partial class Module1
         {
             result = (System.Single)4.2949673E+09;
         }
-        else if (((System.Int32)subFieldIndex) == 65534)
+        else if (((System.Int32)subFieldIndex) == MainFieldIndex)
         {
             result = Module1.msz(field, fieldArrayIndex, Module1.nap(h, fieldNum));
         }
@@ -1090,7 +1090,7 @@ internal unsafe partial class Module1
         {
             result = (System.Double)1.844674407370955E+19;
         }
-        else if (((System.Int32)subFieldIndex) == 65534)
+        else if (((System.Int32)subFieldIndex) == MainFieldIndex)
         {
             result = Module1.mta(field, fieldArrayIndex, Module1.nap(h, fieldNum));
         }
@@ -1113,7 +1113,7 @@ internal unsafe partial class Module1
         fit.Field* field = Module1.nah(h, fieldNum);
         if ((field) == null) { return; }
         {
-            if (((System.Int32)subFieldIndex) == 65534)
+            if (((System.Int32)subFieldIndex) == MainFieldIndex)
             {
                 Module1.SetByte(field, value, fieldArrayIndex, Module1.nap(h, fieldNum));
             }
@@ -1132,7 +1132,7 @@ internal unsafe partial class Module1
         fit.Field* field = Module1.nah(h, fieldNum);
         if ((field) == null) { return; }
         {
-            if (((System.Int32)subFieldIndex) == 65534)
+            if (((System.Int32)subFieldIndex) == MainFieldIndex)
             {
                 Module1.SetUInt8(field, value, fieldArrayIndex, Module1.nap(h, fieldNum));
             }
@@ -1150,7 +1150,7 @@ internal unsafe partial class Module1
         fit.Field* field = Module1.nah(h, fieldNum);
         if ((field) == null) { return; }
         {
-            if (((System.Int32)subFieldIndex) == 65534)
+            if (((System.Int32)subFieldIndex) == MainFieldIndex)
             {
                 Module1.SetSInt8(field, value, fieldArrayIndex, Module1.nap(h, fieldNum));
             }
@@ -1169,7 +1169,7 @@ internal unsafe partial class Module1
         fit.Field* field = Module1.nah(h, fieldNum);
         if ((field) == null) { return; }
         {
-            if (((System.Int32)subFieldIndex) == 65534)
+            if (((System.Int32)subFieldIndex) == MainFieldIndex)
             {
                 Module1.mtf(field, value, fieldArrayIndex, Module1.nap(h, fieldNum));
             }
@@ -1188,7 +1188,7 @@ internal unsafe partial class Module1
         fit.Field* field = Module1.nah(h, fieldNum);
         if ((field) == null) { return; }
         {
-            if (((System.Int32)subFieldIndex) == 65534)
+            if (((System.Int32)subFieldIndex) == MainFieldIndex)
             {
                 Module1.SetEnumValue(field, value, fieldArrayIndex, Module1.nap(h, fieldNum));
             }
@@ -1207,7 +1207,7 @@ internal unsafe partial class Module1
         fit.Field* field = Module1.nah(h, fieldNum);
         if ((field) == null) { return; }
         {
-            if (((System.Int32)subFieldIndex) == 65534)
+            if (((System.Int32)subFieldIndex) == MainFieldIndex)
             {
                 Module1.SetSInt16(field, value, fieldArrayIndex, Module1.nap(h, fieldNum));
             }
@@ -1226,7 +1226,7 @@ internal unsafe partial class Module1
         fit.Field* field = Module1.nah(h, fieldNum);
         if ((field) == null) { return; }
         {
-            if (((System.Int32)subFieldIndex) == 65534)
+            if (((System.Int32)subFieldIndex) == MainFieldIndex)
             {
                 Module1.mti(field, value, fieldArrayIndex, Module1.nap(h, fieldNum));
             }
@@ -1245,7 +1245,7 @@ internal unsafe partial class Module1
         fit.Field* field = Module1.nah(h, fieldNum);
         if ((field) == null) { return; }
         {
-            if (((System.Int32)subFieldIndex) == 65534)
+            if (((System.Int32)subFieldIndex) == MainFieldIndex)
             {
                 Module1.SetUInt16(field, value, fieldArrayIndex, Module1.nap(h, fieldNum));
             }
