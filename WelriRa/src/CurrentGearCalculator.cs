@@ -176,9 +176,9 @@ namespace WelriRa
             // comparison.
             double distance = Double.MaxValue;
 
-            for ( int testing = 0 ; testing < GEAR_COUNT; ++testing )
+            for ( int gearIndex = 0 ; gearIndex < GEAR_COUNT; ++gearIndex )
             {
-               double testRatio = gearRatios[testing];
+               double testRatio = gearRatios[gearIndex];
                // A zero ratio marks an unused gear; skipping it also avoids dividing by zero
                // below.
                if ( testRatio == 0 )
@@ -219,7 +219,7 @@ namespace WelriRa
                if (Math.Abs(expectedSpeed - speed) < distance)
                {
                   distance = Math.Abs(expectedSpeed - speed);
-                  gear = testing + 1;
+                  gear = gearIndex + 1;
                }
             }
 

@@ -72,7 +72,7 @@ namespace WelriRa
 
             // Start/finish edits are sent to the logger at once so the caller can redraw a live
             // preview; lap display edits wait for OK.
-            Property.Property.PropertyChangedDelegate myStartFinishPropertyChangedDelegate = new Property.Property.PropertyChangedDelegate(OnDistanceThresholdChangedChanged);
+            Property.Property.PropertyChangedDelegate myStartFinishPropertyChangedDelegate = new Property.Property.PropertyChangedDelegate(OnDistanceThresholdChanged);
             startFinishDistanceThresholdProperty.AddUIControls(startFinishStackPanel, myStartFinishPropertyChangedDelegate);
             showDistanceThresholdProperty.AddUIControls(startFinishStackPanel, myStartFinishPropertyChangedDelegate);
 
@@ -125,7 +125,7 @@ namespace WelriRa
         /// Copies the two start/finish values into the logger and then notifies the caller, which
         /// is why Cancel has to restore them.
         /// </summary>
-        private void OnDistanceThresholdChangedChanged()
+        private void OnDistanceThresholdChanged()
         {
             startFinishDistanceThresholdProperty.ApplyTo(this);
             showDistanceThresholdProperty.ApplyTo(this);

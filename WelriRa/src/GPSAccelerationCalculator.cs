@@ -84,7 +84,7 @@ namespace WelriRa
 		
             // Cleared first so that an empty log leaves the getters returning 0 rather than
             // results from an earlier log.
-            accellerationGs = null;
+            accelerationGs = null;
             lateralGs = null;
 
             if (logger.RowCount == 0)
@@ -109,7 +109,7 @@ namespace WelriRa
 
             //Figure out starting and stopping points
             //Compute the acceleration and lateral gs
-            accellerationGs = new double[logger.RowCount];
+            accelerationGs = new double[logger.RowCount];
             lateralGs = new double[logger.RowCount];
             // Row 0 has no earlier sample to form an interval, so it stays at the array default of
             // 0 rather than NaN.
@@ -186,7 +186,7 @@ namespace WelriRa
 						}
 					}
 					
-                    //Now, if we got a stopping time that is good enough, compute accelleration
+                    //Now, if we got a stopping time that is good enough, compute acceleration
 					if (goodIntervalFound)
 					{
                         // The span is measured between the two chosen rows, not 2 * 0.15, so
@@ -198,31 +198,31 @@ namespace WelriRa
 						double deltaVelocityY = velocityY[nextIndex] - velocityY[startIndex];
 						
                         //Accelleration in meters / second^2
-                        double accellerationX = deltaVelocityX / actualDeltaTime;
-						double accellerationY = deltaVelocityY / actualDeltaTime;
+                        double accelerationX = deltaVelocityX / actualDeltaTime;
+						double accelerationY = deltaVelocityY / actualDeltaTime;
 						
                         //Convert to Gs
-                        accellerationGs[i] = accellerationY / 9.80665;
-						lateralGs[i] = accellerationX / 9.80665;
+                        accelerationGs[i] = accelerationY / 9.80665;
+						lateralGs[i] = accelerationX / 9.80665;
 
                         //Perform rotational transform so that acceleration is measured relative to the vehicle heading
                         double displayedHeading = logger.GetDataValueAtRowIndex(i, inputColumnIndices[1]) * Math.PI / 180.0;  //Convert degrees to radians
                         // Rotates the world-frame acceleration by -heading into the vehicle frame.
                         // Example: heading 0 (north) with 1 m/s^2 along X gives longitudinal 1
                         // m/s^2, which is about 0.102 G.
-                        double longitudinalAccel = accellerationX * Math.Cos(-displayedHeading) - accellerationY * Math.Sin(-displayedHeading);
-                        double lateralAccel = accellerationX * Math.Sin(-displayedHeading) + accellerationY * Math.Cos(-displayedHeading);
+                        double longitudinalAccel = accelerationX * Math.Cos(-displayedHeading) - accelerationY * Math.Sin(-displayedHeading);
+                        double lateralAccel = accelerationX * Math.Sin(-displayedHeading) + accelerationY * Math.Cos(-displayedHeading);
 
-                        accellerationGs[i] = longitudinalAccel / 9.80665;
+                        accelerationGs[i] = longitudinalAccel / 9.80665;
                         // Sign is flipped so that lateral G follows the sign convention of the
                         // vehicle frame used here.
                         lateralGs[i] = -lateralAccel / 9.80665;
 
                         // Magnitudes above 3 G are treated as GPS glitches and blanked to NaN
                         // rather than clamped.
-                        if (Math.Abs(accellerationGs[i]) > 3.0)
+                        if (Math.Abs(accelerationGs[i]) > 3.0)
                         {
-                            accellerationGs[i] = double.NaN;
+                            accelerationGs[i] = double.NaN;
                         }
                         if (Math.Abs(lateralGs[i]) > 3.0)
                         {
@@ -235,7 +235,7 @@ namespace WelriRa
 				// is reset to false between the two searches.
 				if (!goodIntervalFound)
 				{
-					accellerationGs[i] = double.NaN;
+					accelerationGs[i] = double.NaN;
                     lateralGs[i] = double.NaN;
 				}
 			
@@ -253,13 +253,13 @@ namespace WelriRa
 		{
             if (0 == calculatorColumnIndex)
             {
-                if (accellerationGs == null)
+                if (accelerationGs == null)
                 {
                     return 0;
                 }
                 // Expects CurrentRow to lie inside the RowCount that was used in the last
                 // Initialize; a longer log without re-initializing would index out of range.
-                return accellerationGs[logger.CurrentRow];
+                return accelerationGs[logger.CurrentRow];
             }
             else
             {
@@ -276,11 +276,11 @@ namespace WelriRa
         {
             if (0 == calculatorColumnIndex)
             {
-                if (accellerationGs == null)
+                if (accelerationGs == null)
                 {
                     return 0;
                 }
-                return accellerationGs[rowIndex];
+                return accelerationGs[rowIndex];
             }
             else
             {
@@ -348,7 +348,7 @@ namespace WelriRa
         public enum SpeedUnit { MPH=0, KPH=1 };
         private SpeedUnit inputUnit = SpeedUnit.MPH;
 
-        private double[] accellerationGs;
+        private double[] accelerationGs;
         private double[] lateralGs;
 
         #endregion

@@ -146,11 +146,11 @@ namespace WelriRa {
         public override void CloneFrom ( Component orig ) {
             // This throws InvalidCastException unless orig is a GaugeImage. Only settings are
             // copied, not the bitmap, so Configure must run before this draws.
-            GaugeImage mo = (GaugeImage)(object)orig;
-            this.transparency = mo.transparency;
-            this.src = mo.src;
-            this.width = mo.width;
-            this.height = mo.height;
+            GaugeImage source = (GaugeImage)(object)orig;
+            this.transparency = source.transparency;
+            this.src = source.src;
+            this.width = source.width;
+            this.height = source.height;
             base.CloneFrom( orig );
         }
 

@@ -156,14 +156,14 @@ namespace WelriRa
 
 		public override void CloneFrom(Component orig)
 		{
-			MapComponent origPC = (MapComponent)orig;
+			MapComponent source = (MapComponent)orig;
 
-			width = origPC.width;
-			height = origPC.height;
-			align = origPC.align;
-			vAlign = origPC.vAlign;
-			evenPenSettings = (PenSettings)origPC.evenPenSettings.Clone();
-			oddPenSettings = (PenSettings)origPC.oddPenSettings.Clone();
+			width = source.width;
+			height = source.height;
+			align = source.align;
+			vAlign = source.vAlign;
+			evenPenSettings = (PenSettings)source.evenPenSettings.Clone();
+			oddPenSettings = (PenSettings)source.oddPenSettings.Clone();
 
 			// call super's
 			base.CloneFrom(orig);

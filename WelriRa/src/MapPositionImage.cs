@@ -144,11 +144,11 @@ namespace WelriRa
 
         public override void CloneFrom(Component orig)
         {
-            MapPositionImage origZPI = (MapPositionImage)orig;
-            transparency = origZPI.transparency;
-            imageWidth = origZPI.imageWidth;
-            imageHeight = origZPI.imageHeight;
-            src = origZPI.src;
+            MapPositionImage source = (MapPositionImage)orig;
+            transparency = source.transparency;
+            imageWidth = source.imageWidth;
+            imageHeight = source.imageHeight;
+            src = source.src;
             // Fields are copied before the base clone runs, so base logic already sees this
             // component's image settings.
             base.CloneFrom(orig);

@@ -141,16 +141,16 @@ namespace WelriRa
 		/// </summary>
 		public override void CloneFrom(Component orig)
 		{
-			NonLinearAnimatedPieComponent nlac = (NonLinearAnimatedPieComponent)orig;
+			NonLinearAnimatedPieComponent source = (NonLinearAnimatedPieComponent)orig;
 
-			radius = nlac.radius;
-			loop = nlac.loop;
-			testValue = nlac.testValue;
-			analogRangeSettings = (AnalogRangeSettings)nlac.analogRangeSettings.Clone();
+			radius = source.radius;
+			loop = source.loop;
+			testValue = source.testValue;
+			analogRangeSettings = (AnalogRangeSettings)source.analogRangeSettings.Clone();
 
 
-			colorSettings = (ColorSettings)nlac.colorSettings.Clone();
-			analogStepSettings = (AnalogStepSettings)nlac.analogStepSettings.Clone();
+			colorSettings = (ColorSettings)source.colorSettings.Clone();
+			analogStepSettings = (AnalogStepSettings)source.analogStepSettings.Clone();
 
 			base.CloneFrom (orig);
 		}

@@ -705,17 +705,17 @@ namespace WelriRa
                 buffer.FillRectangle(backgroundBrush, bounds);
             }
 
-            int sa = 0;
-            int salt = 0;
+            int safeMarginX = 0;
+            int safeMarginY = 0;
             if (this.useSafeArea)
             {
                 // Text is kept inside the safe area, which has half the overscan trimmed from each
                 // side. At 10% on 1920x1080 the margins are 96 and 54, leaving a 1728x972 text
                 // box.
-                sa = (int)(((double)width * ((double)overscanPercentage / 100.0)) / 2.0);
-                salt = (int)(((double)height * ((double)overscanPercentage / 100.0)) / 2.0);
+                safeMarginX = (int)(((double)width * ((double)overscanPercentage / 100.0)) / 2.0);
+                safeMarginY = (int)(((double)height * ((double)overscanPercentage / 100.0)) / 2.0);
             }
-            RectangleF safeBounds = new RectangleF(sa, salt, width - (sa * 2), height - (salt * 2));
+            RectangleF safeBounds = new RectangleF(safeMarginX, safeMarginY, width - (safeMarginX * 2), height - (safeMarginY * 2));
             using (Brush fontBrush = new SolidBrush(fontColor))
             {
                 buffer.DrawString(titleData.Text, titleData.TextSettings.Font, fontBrush, safeBounds, titleData.TextSettings.StringFormat);

@@ -90,7 +90,7 @@ namespace WelriRa
 		/// (msStart-msEnd) onto destFileName using the specified profile.
 		/// </summary>
 		public virtual void Render(Project project, string sourceFileName, string destFileName, double startInMilliseconds,
-			double endInMilliseconds, VideoProfile profile, bool rotage)
+			double endInMilliseconds, VideoProfile profile, bool rotate)
 		{
 		}
 

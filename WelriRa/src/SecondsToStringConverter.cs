@@ -10,7 +10,7 @@ namespace WelriRa
     /// </summary>
     public class MillisecondsToStringConverter : IValueConverter
     {
-        public object Convert(object value, Type targetType, object paramater, System.Globalization.CultureInfo culture)
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             double time = (double)value / 1000;
 
@@ -50,7 +50,7 @@ namespace WelriRa
     /// </summary>
     public class SecondsToStringConverter : IValueConverter
     {
-        public object Convert(object value, Type targetType, object paramater, System.Globalization.CultureInfo culture)
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             double time = (double)value;
 

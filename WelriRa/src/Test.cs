@@ -112,14 +112,14 @@ namespace WelriRa
         void WaitForCompletion(object myObject, EventArgs myEventArgs)
         {
                 // A task that never reports complete holds the sequence at that position.
-                ITask tasky = (ITask)sequence[currentTask];
-                if (tasky.IsComplete(window))
+                ITask task = (ITask)sequence[currentTask];
+                if (task.IsComplete(window))
                 {
                     currentTask++;
                     if (currentTask < sequence.Count)
                     {
-                        tasky = (ITask)sequence[currentTask];
-                        tasky.Execute(window);
+                        task = (ITask)sequence[currentTask];
+                        task.Execute(window);
                     }
                     else // all the tasks in the sequence are done
                     {

@@ -295,9 +295,9 @@ namespace WelriRa
 						// value.
 						double nearestValueToBegin = value - ((length / 2) * valuesPerPixel);
 
-						double tempdevinedValue = nearestValueToBegin / tickSettings.Unit;
-						tempdevinedValue = Math.Ceiling(tempdevinedValue);
-						double nearestTickValue = tickSettings.Unit * tempdevinedValue;
+						double dividedValue = nearestValueToBegin / tickSettings.Unit;
+						dividedValue = Math.Ceiling(dividedValue);
+						double nearestTickValue = tickSettings.Unit * dividedValue;
 
 						// Back up a tick so that we can count forward to the max
 						float pos = (float)((nearestTickValue - nearestValueToBegin) / valuesPerPixel);

@@ -487,11 +487,11 @@ namespace WelriRa
                         }
                     }
                 }
-                string dalteNoVideoDataFile = null;
+                string dalteNoUniqueID = null;
 
                 bool haveDalteNoDataID = false;
-                bool dalteNoCostInputData = false;
-                bool dalteNoSlowTelemetry = false;
+                bool dalteNoHasAuxData = false;
+                bool dalteNoHasCanData = false;
                 bool haveContourGPSID = false;
 
                 bool haveGPMFData = false;
@@ -502,7 +502,7 @@ namespace WelriRa
                 if ((fi.Extension.Equals(".mpg", StringComparison.CurrentCultureIgnoreCase)
                     || fi.Extension.Equals(".mp4", StringComparison.CurrentCultureIgnoreCase))
                     && DataLoggers.CSVExtractionDialog.GetDalteNoeVideoDataFileID(fi.FullName,
-                        out dalteNoVideoDataFile, out dalteNoCostInputData, out dalteNoSlowTelemetry))
+                        out dalteNoUniqueID, out dalteNoHasAuxData, out dalteNoHasCanData))
                 {
                     haveDalteNoDataID = true;
                 }
@@ -520,7 +520,7 @@ namespace WelriRa
 
                 // The video change is made and recorded as undoable before any extraction prompt.
                 // Cancelling an extraction later leaves the new video in place.
-                VideoInputFileChangeAction action = new VideoInputFileChangeAction(this, project.VideoInputFile, project.VideoUniqueID, videoSlider.SelectionStart, videoSlider.SelectionEnd, fi.FullName, dalteNoVideoDataFile);
+                VideoInputFileChangeAction action = new VideoInputFileChangeAction(this, project.VideoInputFile, project.VideoUniqueID, videoSlider.SelectionStart, videoSlider.SelectionEnd, fi.FullName, dalteNoUniqueID);
                 action.Do();
                 AddAction(action);
 
@@ -541,7 +541,7 @@ namespace WelriRa
                     if (extractDalteNoData)
                     {
                         // do extraction dialog
-                        DataLoggers.CSVExtractionDialog ed = new DataLoggers.CSVExtractionDialog(fi.FullName, dalteNoVideoDataFile, project.DirName, dalteNoCostInputData, dalteNoSlowTelemetry);
+                        DataLoggers.CSVExtractionDialog ed = new DataLoggers.CSVExtractionDialog(fi.FullName, dalteNoUniqueID, project.DirName, dalteNoHasAuxData, dalteNoHasCanData);
 
                         bool? result = ed.ShowDialog();
                         // ShowDialog returns a nullable bool, and only an explicit true counts as

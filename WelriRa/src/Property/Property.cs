@@ -44,9 +44,9 @@ namespace WelriRa.Property
         protected Object GetNestedPropertyValue(Object component, String propertyPath)
         {
             Object value = component;
-            foreach (String component2 in propertyPath.Split('.'))
+            foreach (String pathComponent in propertyPath.Split('.'))
             {
-                value = value.GetType().GetProperty(component2).GetValue(value, null);
+                value = value.GetType().GetProperty(pathComponent).GetValue(value, null);
             }
             return value;
         }
@@ -59,10 +59,10 @@ namespace WelriRa.Property
             Object container = component;
             String[] propertyPathComponents = propertyPath.Split('.');
             int componentCount = 0;
-            foreach (String component2 in propertyPathComponents)
+            foreach (String pathComponent in propertyPathComponents)
             {
                 componentCount++;
-                PropertyInfo propertyInfo = container.GetType().GetProperty(component2);
+                PropertyInfo propertyInfo = container.GetType().GetProperty(pathComponent);
                 if (componentCount == propertyPathComponents.Length)
                 {
                     propertyInfo.SetValue(container, value, null);

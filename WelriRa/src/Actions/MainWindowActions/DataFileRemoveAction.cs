@@ -64,7 +64,7 @@ namespace WelriRa.Actions.MainWindowActions
             // again.
             if (projectDataLoggerReferences.Count == 0)
             {
-                RememberOldShit(project);
+                RememberAffectedInputMappings(project);
             }
 
             // Removing from the highest index down keeps the lower stored indices valid while the
@@ -117,17 +117,17 @@ namespace WelriRa.Actions.MainWindowActions
                 project.InsertDataProfile(removedFileIndices[i], newProfile);
             }
 
-            foreach (ProjectDataLoggerReference refe in projectDataLoggerReferences)
+            foreach (ProjectDataLoggerReference reference in projectDataLoggerReferences)
             {
-                GaugeSettings settings = project.GaugeSettingsList[refe.gaugeIndex];
+                GaugeSettings settings = project.GaugeSettingsList[reference.gaugeIndex];
 
                 // A mapping whose input the gauge no longer has is skipped.
-                if (settings.InputMappings.ContainsKey(refe.inputMapping.GaugeInput) == false)
+                if (settings.InputMappings.ContainsKey(reference.inputMapping.GaugeInput) == false)
                 {
                     continue;
                 }
 
-                settings.InputMappings[refe.inputMapping.GaugeInput] = new InputMapping(refe.inputMapping);
+                settings.InputMappings[reference.inputMapping.GaugeInput] = new InputMapping(reference.inputMapping);
             }
 
             // Error indices are in ascending order, so they are removed from the highest down to
@@ -163,7 +163,7 @@ namespace WelriRa.Actions.MainWindowActions
         /// Saves a copy of every gauge mapping that points at a file being removed, before Do
         /// changes them.
         /// </summary>
-        private void RememberOldShit(Project project)
+        private void RememberAffectedInputMappings(Project project)
         {
             for (int i = 0; i < project.Gauges.Count; i++)
             {

@@ -37,14 +37,14 @@ namespace WelriRa.Actions.MainWindowActions {
         public override bool AggregateWith(Action action)
         {
             // The cast holds because ActionStack only merges actions of the same type.
-            LogoRectChangeAction fixtureRectChangeAction = (LogoRectChangeAction)action;
+            LogoRectChangeAction otherAction = (LogoRectChangeAction)action;
 
             // A move and a resize stay separate history entries.
-            if (this.actionMode != fixtureRectChangeAction.actionMode)
+            if (this.actionMode != otherAction.actionMode)
                 return false;
 
             // Aggregate the two together, take the new value from the other action
-            this.newValue = fixtureRectChangeAction.newValue;
+            this.newValue = otherAction.newValue;
             return true;
         }
 
