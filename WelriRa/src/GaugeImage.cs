@@ -146,7 +146,7 @@ namespace WelriRa {
         public override void CloneFrom ( Component orig ) {
             // This throws InvalidCastException unless orig is a GaugeImage. Only settings are
             // copied, not the bitmap, so Configure must run before this draws.
-            GaugeImage source = (GaugeImage)(object)orig;
+            GaugeImage source = (GaugeImage)orig;
             this.transparency = source.transparency;
             this.src = source.src;
             this.width = source.width;
