@@ -122,7 +122,7 @@ namespace WelriRa
 				MessageBox.Show(errormsg);
 			}
 			
-			// Cleared after the render, so Stop calls made later hit a null reference.
+			// Cleared after the render, so a later Stop finds nothing to stop.
 			render = null;
 		}
 
