@@ -199,6 +199,9 @@ namespace WelriRa.Tests
         [Fact]
         public void ImportsUnderACommaDecimalCultureGiveTheSameValues()
         {
+            // The program's shared profiles and settings are read first, as on the machine that
+            // wrote them; only the imports run under the other culture.
+            TestEnvironment.Init();
             CultureInfo culture = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
             try
