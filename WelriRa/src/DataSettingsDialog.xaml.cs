@@ -158,17 +158,11 @@ namespace WelriRa
         }
 
         /// <summary>
-        /// Puts back the snapshot values and notifies the caller again so any preview returns to
-        /// the state it had before the dialog opened.
+        /// Closing without OK makes OnClosing put back the snapshot values and notify the caller
+        /// again, so any preview returns to the state it had before the dialog opened.
         /// </summary>
         private void OnCancel(object target, RoutedEventArgs e)
         {
-            logger.StartFinishDistanceThreshold = oldStartFinishDistanceThreshold;
-            logger.ShowDistanceThreshold = oldShowDistanceThreshold;
-            if (distanceThresholdChangedDelegate != null)
-            {
-                distanceThresholdChangedDelegate();
-            }
             Close();
         }
     }

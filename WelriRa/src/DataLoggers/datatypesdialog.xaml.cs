@@ -314,9 +314,7 @@ namespace WelriRa.DataLoggers
         }
       }
 
-      // Blow the new stuff away!!!
-      DataProfileManager.Singleton.MappableDataTypes = oldDataTypes;
-
+      // OnClosing swaps the snapshot back in.
       Close();
     }
 
