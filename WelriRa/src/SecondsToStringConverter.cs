@@ -33,15 +33,7 @@ namespace WelriRa
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            if (targetType != typeof(double))
-                throw new InvalidOperationException("target type must be of double");  
-            string text = ((string)value).Trim();
-            bool negative = text.StartsWith("-");
-            if (negative)
-                text = text.Substring(1);
-            int colon = text.IndexOf(':');
-            double seconds = double.Parse(text.Substring(0, colon)) * 60 + double.Parse(text.Substring(colon + 1));
-            return (negative ? -seconds : seconds) * 1000;
+            return (double)new SecondsToStringConverter().ConvertBack(value, targetType, parameter, culture) * 1000;
         }
     }
 
