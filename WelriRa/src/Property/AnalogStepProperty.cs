@@ -522,13 +522,8 @@ namespace WelriRa.Property
                     // Edit mode drops the original step, found by index in the underlying list, and
                     // re-adds the updated copy through AddStep, which decides its position.
                     newAnalogStepSettings.Steps.RemoveAt(selectedIndex);
-                    newAnalogStepSettings.AddStep(new AnalogStepSettings.AnalogStepInfo(stepInfo.stepValue, stepInfo.stepAngle));
                 }
-                else
-                {
-                    // Just add another step.
-                    newAnalogStepSettings.AddStep(new AnalogStepSettings.AnalogStepInfo(stepInfo.stepValue, stepInfo.stepAngle));
-                }
+                newAnalogStepSettings.AddStep(new AnalogStepSettings.AnalogStepInfo(stepInfo.stepValue, stepInfo.stepAngle));
                 analogStepProperty.AnalogStepSettings = newAnalogStepSettings;
             }
         }
