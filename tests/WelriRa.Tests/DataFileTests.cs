@@ -179,13 +179,18 @@ namespace WelriRa.Tests
             Assert.Equal(60, Value(p, 3, "Velocity", "Speed (KPH)"));
             Assert.Equal(30, Value(p, 3, "Positional", "Max Lean Angle (Degrees)"), 6);
             Assert.True(double.IsNaN(Value(p, 1, "Positional", "Latitude (Degrees)")));
+
+            // A month-first dotted date is read where the culture can, else the import time stands.
+            p = Open(Import("dotted.sa", sa.Replace("2024-05-01 10:00:00", "01.15.2016 10:06:12"), out projectDir), "SpeedAngle");
+            Assert.True(p.DataStartTime.Value.Year >= 2016);
         }
 
         [Fact]
         public void NikeFuelFileIsReadIntoValues()
         {
-            // ms from start, -, -, fuel x 10000; every 25th ms counts, as one second.
-            string fuel = "ms,a,b,fuel\r\n0,0,0,0\r\n10,0,0,5000\r\n25,0,0,10000\r\n50,0,0,30000\r\n";
+            // Kind, start and end (ms), fuel x 10000, ...; seconds count from the first line.
+            string fuel = "Sleep,1451898367091,1451898367091,0,0\r\nActive,1451898368091,1451898368091,10000,0\r\n" +
+                          "Active,1451898369591,1451898369591,30000,0,0,0\r\n\r\n";
             string projectDir;
             DataProfile p = Open(Import("day.fuel", fuel, out projectDir), "NikeFuel");
 
@@ -299,7 +304,7 @@ namespace WelriRa.Tests
             string zip = Path.Combine(dir, "export.zip");
             using (var zipOut = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(File.Create(zip)))
             {
-                foreach (string[] entry in new[] { new[] { "readme.md", "notes" }, new[] { "day.fuel", "0,0,0,0\r\n25,0,0,20000\r\n" } })
+                foreach (string[] entry in new[] { new[] { "readme.md", "notes" }, new[] { "day.fuel", "Sleep,1000,1000,0,0\r\nActive,2000,2000,20000,0\r\n" } })
                 {
                     zipOut.PutNextEntry(new ICSharpCode.SharpZipLib.Zip.ZipEntry(entry[0]));
                     byte[] bytes = System.Text.Encoding.ASCII.GetBytes(entry[1]);

@@ -154,6 +154,25 @@ namespace WelriRa.Tests
             Assert.Equal(-122.6, DataFileTests.Value(p, 3, "Positional", "Longitude (Degrees)"), 6);
             Assert.Equal(104, DataFileTests.Value(p, 4, "Positional", "Altitude / Z Position (Meters)"));
             Assert.Equal(18.52, DataFileTests.Value(p, 4, "Velocity", "Speed (KPH)"), 6);
+
+            // Start dates on either side of daylight saving time keep the logged UTC times.
+            string zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "America/New_York");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                foreach (int month in new[] { 1, 7 })
+                {
+                    DateTime day = new DateTime(2024, month, 15, 10, 0, 0, DateTimeKind.Utc);
+                    csv = NMEAImporter.ConvertNMEAFileToCSV(new FileInfo(nmea), projectDir, true, day.ToLocalTime());
+                    Assert.Equal(day, DataFileTests.Open(csv, "Contour GPS").DataStartTime);
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
 
         [Fact]

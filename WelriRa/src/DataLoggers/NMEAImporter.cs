@@ -227,9 +227,10 @@ namespace WelriRa.DataLoggers {
                 {
                     // Some NMEA strings just have a time portion. To create a 
                     // DateTime using just this information, we use the date
-                    // supplied by the caller
-                    dateTime = new DateTime(startDate.Value.Year, startDate.Value.Month, startDate.Value.Day,
-                        dateTime.Hour, dateTime.Minute, dateTime.Second, dateTime.Millisecond);
+                    // supplied by the caller, both taken in UTC
+                    DateTime utcDate = startDate.Value.ToUniversalTime(), utcTime = dateTime.ToUniversalTime();
+                    dateTime = new DateTime(utcDate.Year, utcDate.Month, utcDate.Day,
+                        utcTime.Hour, utcTime.Minute, utcTime.Second, utcTime.Millisecond, DateTimeKind.Utc);
                 }
                 dateTime = dateTime.AddDays(elapsedDays);
 

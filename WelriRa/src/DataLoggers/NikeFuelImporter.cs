@@ -25,6 +25,7 @@ namespace WelriRa.DataLoggers {
 
                     using( StreamReader sr = new StreamReader( fuelFi.FullName ) ) {
                         double nikeFuelTotal = 0;
+                        long startMilliseconds = -1;
                         string line = null;
 
                         char[] commas = new char[] { ',' };
@@ -37,27 +38,27 @@ namespace WelriRa.DataLoggers {
                             string[] tokens = line.Split( commas );
 
 
-                            // Only lines whose first field is an integer count; the sample lines
-                            // above start with a word, so they fail this parse and are skipped.
-                            int millisecondsFromStart = 0;
-                            if( int.TryParse( tokens[ 0 ], out millisecondsFromStart ) == true ) {
-                                // Only every 25th count is kept, and the count divided by 25
-                                // becomes the seconds column, e.g. 250 gives 10.
-                                if( ( millisecondsFromStart % 25 ) == 0 ) {
-                                    double nikeFuel = 0;
-                                    if( double.TryParse( tokens[ 3 ], out nikeFuel ) == true ) {
-                                        // Field 3 is scaled down by 10000, e.g. 41924 becomes
-                                        // 4.1924. The delta is that value minus the previous kept
-                                        // value, starting from 0.
-                                        nikeFuel /= 10000;
+                            // Field 1 of the sample lines above is the time in milliseconds;
+                            // the seconds column counts from the first line's time.
+                            long milliseconds = 0;
+                            if( tokens.Length > 3 && long.TryParse( tokens[ 1 ], out milliseconds ) == true ) {
+                                if( startMilliseconds < 0 ) {
+                                    startMilliseconds = milliseconds;
+                                }
+                                long millisecondsFromStart = milliseconds - startMilliseconds;
+                                double nikeFuel = 0;
+                                if( double.TryParse( tokens[ 3 ], out nikeFuel ) == true ) {
+                                    // Field 3 is scaled down by 10000, e.g. 41924 becomes
+                                    // 4.1924. The delta is that value minus the previous kept
+                                    // value, starting from 0.
+                                    nikeFuel /= 10000;
 
-                                        double nikeFuelDelta = nikeFuel - nikeFuelTotal;
-                                        nikeFuelTotal = nikeFuel;
+                                    double nikeFuelDelta = nikeFuel - nikeFuelTotal;
+                                    nikeFuelTotal = nikeFuel;
 
-                                        int seconds = millisecondsFromStart == 0 ? 0 : millisecondsFromStart / 25;
+                                    long seconds = millisecondsFromStart / 1000;
 
-                                        sw.WriteLine( seconds + @"," + nikeFuelDelta.ToString( CultureInfo.InvariantCulture ) + ',' + nikeFuel.ToString( CultureInfo.InvariantCulture ) );
-                                    }
+                                    sw.WriteLine( seconds + @"," + nikeFuelDelta.ToString( CultureInfo.InvariantCulture ) + ',' + nikeFuel.ToString( CultureInfo.InvariantCulture ) );
                                 }
                             }
                         }

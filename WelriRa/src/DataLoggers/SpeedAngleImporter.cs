@@ -39,9 +39,11 @@ namespace WelriRa.DataLoggers {
                                 // #D=01.15.2016 10:06:12           or          #D=2016/01/25 11:08:15
                                 string[] tokens = line.Split( new char[] { '=' } );
                                 if( tokens.Length >= 2 ) {
-                                    // A failed parse sets startTime to DateTime.MinValue, not to
-                                    // the current time set above.
-                                    DateTime.TryParse( tokens[1], Thread.CurrentThread.CurrentCulture, System.Globalization.DateTimeStyles.AssumeLocal, out startTime );
+                                    // A failed parse keeps the current time set above.
+                                    DateTime parsedTime;
+                                    if( DateTime.TryParse( tokens[1], Thread.CurrentThread.CurrentCulture, System.Globalization.DateTimeStyles.AssumeLocal, out parsedTime ) ) {
+                                        startTime = parsedTime;
+                                    }
                                 }
                             }
                         }

@@ -163,9 +163,13 @@ namespace WelriRa.DataLoggers
       {
         DataProfileManager.DataCategory cat = keyValue.Value;
         // The key must follow the name, so the entry is removed under the old name before renaming
-        // and then re-added with the same object. Types keep their old Category value.
+        // and then re-added with the same object. Its types take the new name as their Category.
         DataProfileManager.Singleton.MappableDataTypes.Remove(cat.Name);
         cat.Name = dialog.Text;
+        foreach (DataProfileManager.DataType dt in cat.DataTypes)
+        {
+          dt.Category = dialog.Text;
+        }
         DataProfileManager.Singleton.MappableDataTypes.Add(dialog.Text, cat);
 
         categoriesListBox.DataContext = null;

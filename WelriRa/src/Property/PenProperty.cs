@@ -20,10 +20,11 @@ namespace WelriRa.Property
                 object enableDisableObject, String enableDisablePropertyName) :
             base(propertyName, friendlyNamePrefix + " Pen", enableDisableObject, enableDisablePropertyName)
         {
-            // The child editors get no enable/disable source, so their controls are never bound to
-            // one.
-            widthProperty = new FloatProperty(propertyName + ".Width", this.FriendlyName + " Width", 0, 100, 1);
-            colorProperty = new ColorProperty(propertyName + ".ColorSettings", this.FriendlyName);
+            // The child editors build the controls, so they get the enable/disable source.
+            widthProperty = new FloatProperty(propertyName + ".Width", this.FriendlyName + " Width", 0, 100, 1,
+                enableDisableObject, enableDisablePropertyName);
+            colorProperty = new ColorProperty(propertyName + ".ColorSettings", this.FriendlyName,
+                enableDisableObject, enableDisablePropertyName);
         }
 
         public override void InitializeFrom(Object component)
